@@ -1,0 +1,194 @@
+using AccLib;
+using PCA.CloudLib;
+using PCA.CloudLib.DatabaseAccess;
+using SharedUI;
+using SharedUI.ResPrompt;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using SharedUI.Android.Res;
+using AccApp;
+
+namespace AccApp
+{
+    /// <summary>
+    /// 所属部門参照
+    /// </summary>
+    public class A020RefBuViewModel : RefViewModelBase<AccLib.Bu, int>
+    {
+        #region Fields
+
+        private const string KeyRecent = "A020_RefBu";
+        private const string KeyScope = "A020_BuScope";
+        private StackLimited<string> _RecentIds = new StackLimited<string>(20, true);
+        object _syncRoot = new Object();
+
+        #endregion
+
+        #region Constructors
+
+        public A020RefBuViewModel()
+        {
+        }
+
+        #endregion
+
+        #region Public Methods
+
+        public override void LoadProfile()
+        {
+            using (var pp = PcaAppContext.Instance.OpenProfile("A020", ProfileUnit.Session))
+            {
+                var left = pp.GetString(KeyRecent, string.Empty);
+                if (!string.IsNullOrEmpty(left))
+                {
+                    var recents = left.XmlDeserialize<StackLimited<string>>();
+                    if (recents != null)
+                    {
+                        this._RecentIds = recents;
+                    }
+                }
+                var v = pp.GetString(KeyScope, this.ScopeButtonTitles[SearchScope]);
+                this.SetRecentScope(v, 0);
+            }
+        }
+
+        public override void SaveProfile(RefCellViewModel<AccLib.Bu> item)
+        {
+            using (var pp = PcaAppContext.Instance.OpenProfile("A020", ProfileUnit.Session))
+            {
+                _RecentIds.Push(item.Entity.Id.ToString());
+                var val = _RecentIds.XmlSerialize();
+
+                pp.SetString(KeyRecent, val);
+                pp.SetString(KeyScope, this.ScopeButtonTitles[SearchScope]);
+            }
+
+        }
+
+        public override RefCellViewModel<Bu> CreateCellViewModel(int index)
+        {
+            return new BuRefCellViewModel(index, this);
+        }
+
+        public override List<int> GetIdList(int searchScope, string searchString)
+        {
+            if (_RecentIds == null)
+            {
+                throw new ArgumentNullException("recentIds");
+            }
+            var recentIds = _RecentIds.ToArray();
+            try
+            {
+                var sb = new StringBuilder();
+                string search = !string.IsNullOrEmpty(SearchString) ? QueryHelper.SqliteGlobString(SearchString) : string.Empty;
+                if (!string.IsNullOrEmpty(search))
+                {
+                    sb.AppendLine("AND (Code GLOB @Text OR Kana GLOB @Text OR Name GLOB @Text) ");
+                }
+                var idlist = new List<int>();
+                switch (SearchScope)
+                {
+                    case 0:
+                        using (var sqlite = SqliteScope.NewForRead())
+                        {
+                            sb.AppendLine("ORDER BY Code");
+                            idlist = new DABu().SelectCanUseIdList(sqlite, PcaAppContext.Instance.Account.SystemUserId, sb.ToString(), new { Text = search });
+                        }
+                        break;
+                    case 1:
+                        using (var sqlite = SqliteScope.NewForRead())
+                        {
+                            sb.AppendFormat("AND Id IN ({0})", string.Join(", ", recentIds.Select(c => "'" + c.Replace("'", "''") + "'")));
+                            idlist = new DABu().SelectCanUseIdList(sqlite, PcaAppContext.Instance.Account.SystemUserId, sb.ToString(), new { Text = search });
+                            idlist.Sort(new CompareIdByRecentsId(recentIds.ToList()));
+                        }
+                        break;
+                    default:
+                        throw new ArgumentOutOfRangeException("searchScope");
+                }
+                return idlist.ToList();
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override object GetEntity(int indexPath)
+        {
+            if (indexPath < 0 || IdList.Count <= indexPath)
+            {
+                return null;
+            }
+            var id = IdList[indexPath];
+
+            // cachceヒットなら終了
+            if (EntityCache.ContainsKey(id))
+            {
+                return EntityCache[id];
+            }
+
+            try
+            {
+                var allids = Enumerable.Range(indexPath - 100, 200).Where(r => 0 <= r && r < IdList.Count).Select(r => IdList[r]).ToArray();
+                var ids = new List<int>();
+                var cache = new Dictionary<int, Bu>();
+                foreach (var i in allids)
+                {
+                    if (EntityCache.ContainsKey(i))
+                    {
+                        cache[i] = EntityCache[i];
+                    }
+                    else
+                    {
+                        ids.Add(i);
+                    }
+                }
+
+                // 定義取得
+                var query = string.Format(@"AND Id in ({0});", string.Join(", ", ids));
+                this.SetEntitiesCacheCore(cache, query);
+
+                lock (_syncRoot)
+                {
+                    EntityCache = cache;
+                    return cache.ContainsKey(id) ? cache[id] : null;
+                }
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public override string Title => "所属部門";
+
+        #endregion
+
+        #region Protected Methods
+
+        /// <summary>
+        /// データベースからエンティティを取得し、cacheにセットする。
+        /// </summary>
+        /// <returns>The entity from database core.</returns>
+        /// <param name="cache">Cache.</param>
+        /// <param name="query">Query.</param>
+        public override void SetEntitiesCacheCore(Dictionary<int, Bu> cache, string query)
+        {
+            using (var sqlite = SqliteScope.NewForRead())
+            {
+                var list = new DABu().Select(sqlite, query);
+                foreach (var item in list)
+                {
+                    cache[item.Id] = item;
+                }
+
+                return;
+            }
+        }
+
+        #endregion
+    }
+}

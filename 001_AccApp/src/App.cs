@@ -1,0 +1,147 @@
+using System;
+
+using Xamarin.Forms;
+
+namespace AccApp
+{
+    public class App : SharedUI.ApplicationBase
+    {
+        public App()
+        {
+            var c = SharedUI.PcaAppContext.Instance;
+            c.DataAreaInfoComparison = (area1, area2) =>
+            {
+                int order;
+                if ((order = area1.CompanyTermStart.CompareTo(area2.CompanyTermStart)) != 0) return order;
+                if ((order = area1.CompanyTerm.CompareTo(area2.CompanyTerm)) != 0) return order;
+                if ((order = area1.Name.CompareTo(area2.Name)) != 0) return order;
+                return 0;
+            };
+
+            c.ContextByApp = AccApp.ContextByApp.Instance;
+
+            c.DataAreaInfoDetailConverter = area =>
+            {
+                var startDate = new DateTime(area.CompanyTermStart / 10000, (area.CompanyTermStart % 10000) / 100, area.CompanyTermStart % 100);
+                var endDate = new DateTime(area.CompanyTermEnd / 10000, (area.CompanyTermEnd % 10000) / 100, area.CompanyTermEnd % 100);
+                return $"{startDate:yyyy/MM/dd}〜{endDate:yyyy/MM/dd} 第{area.CompanyTerm}期";
+            };
+
+            var isPhone = Device.Idiom == TargetIdiom.Phone;
+            c.DataAreaInfoCaptionValueConverter = area =>
+            {
+                return new[]{
+                        new SharedUI.CaptionValue("コード", area.CompanyCode, false),
+                        new SharedUI.CaptionValue("会社名", area.CompanyName, isPhone),
+                        new SharedUI.CaptionValue("会計期間(開始)", ((PCA.CloudLib.IntDate)area.CompanyTermStart).ToDisplayString(PCA.CloudLib.KoyomiMode.Western, PCA.CloudLib.IntDateDisplayStyle.YMd), false),
+                        new SharedUI.CaptionValue("会計期間(終了)", ((PCA.CloudLib.IntDate)area.CompanyTermEnd).ToDisplayString(PCA.CloudLib.KoyomiMode.Western, PCA.CloudLib.IntDateDisplayStyle.YMd), false),
+                        new SharedUI.CaptionValue("決算期数", $"第{area.CompanyTerm}期", false),
+                        new SharedUI.CaptionValue("データベース", area.Name, isPhone),
+                        new SharedUI.CaptionValue("データバージョン", area.DataVersion, false),
+                    };
+            };
+
+            var profile = new PCA.CloudLib.DeviceProfile();
+            if (string.IsNullOrEmpty(profile.GetValueOrDefault("SelectedAppId", (string)null)) && c.IsServiceLoggedIn)
+            {
+                c.Account.CurrentAppId = "Acc10";
+                c.Save();
+                profile.AddOrUpdateValue("SelectedAppId", c.Account.CurrentAppId);
+                profile.Save();
+            }
+
+            // The root page of your application
+            MainPage = GetMainPage();
+        }
+
+        public static Page GetMainPage()
+        {
+            var mainPage = new SharedUI.MenuPage();
+            mainPage.BindingContext = new MenuPageViewModel() { View = mainPage };
+
+            return new SharedUI.RootNavigationPage(mainPage);
+        }
+    }
+
+    public class ContextByApp : SharedUI.IContextByApp
+    {
+        static ContextByApp s_Instance;
+
+        ContextByApp() { }
+
+        public static ContextByApp Instance
+        {
+            get
+            {
+                if (s_Instance == null) s_Instance = new ContextByApp();
+                return s_Instance;
+            }
+        }
+
+        public void ClearAppDataPartial()
+        {
+        }
+
+        public void InitializeMastersPartial(PCA.CloudLib.ExecuteTargetSpecify targetSpec, string target, bool needClearDataAreaCaches)
+        {
+            try
+            {
+                if (needClearDataAreaCaches)
+                {
+                    using (var scope = PCA.CloudLib.SqliteScope.NewForWrite(null))
+                    {
+                        A010Tools.ClearLocalCache(scope);
+                        A020Tools.ClearLocalCache(scope);
+                        scope.CommitIfNeed();
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        public PCA.CloudLib.SqliteFileInfo PermanentDBFileInfo
+        {
+            get
+            {
+                var c = SharedUI.PcaAppContext.Instance;
+
+                var userId = c.Account.SystemUserId;
+                var defaultUserId = c.DataAreaInfo.IntegrationId;
+
+                var m = System.Text.RegularExpressions.Regex.Match(c.DataAreaInfo.Name, "P\\d{2}V\\d{2}(?<dbname>C\\d{3}[A-Z]+\\d{4})", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                if (!m.Success) throw new PCA.CloudLib.PcaException("データ領域名が不明です。");
+                var dbName = m.Groups["dbname"].Value;
+                var oldInfo = new PCA.CloudLib.SqliteFileInfo(PCA.CloudLib.SqliteFilePlace.PermanentFolder, $"{userId}{defaultUserId}.db");
+
+                var info = new PCA.CloudLib.SqliteFileInfo(PCA.CloudLib.SqliteFilePlace.PermanentFolder, $"{dbName}_{defaultUserId}_{userId}.db");
+
+                if (System.IO.File.Exists(oldInfo.FullPath) && !System.IO.File.Exists(info.FullPath))
+                {
+                    System.IO.File.Move(oldInfo.FullPath, info.FullPath);
+                }
+
+                var oldWalPath = oldInfo.FullPath + "-wal";
+                var walPath = info.FullPath + "-wal";
+
+                if (System.IO.File.Exists(oldWalPath) && !System.IO.File.Exists(walPath))
+                {
+                    System.IO.File.Move(oldWalPath, walPath);
+                }
+
+                var oldShmPath = oldInfo.FullPath + "-shm";
+                var shmPath = info.FullPath + "-shm";
+
+                if (System.IO.File.Exists(oldShmPath) && !System.IO.File.Exists(shmPath))
+                {
+                    System.IO.File.Move(oldShmPath, shmPath);
+                }
+
+                return info;
+
+            }
+        }
+    }
+}

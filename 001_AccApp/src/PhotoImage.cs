@@ -1,0 +1,17 @@
+using SharedUI;
+using Xamarin.Forms;
+
+namespace AccApp
+{
+    public class PhotoImage : Image
+    {
+        public static readonly BindableProperty FileNameProperty =
+            BindableProperty.Create("FileName", typeof(string), typeof(PhotoImage), string.Empty, BindingMode.TwoWay);
+
+        public string FileName
+        {
+            get => (string)GetValue(FileNameProperty);
+            set => SetValue(FileNameProperty, value);
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace AccLib
+{
+    /// <summary>
+    /// 同期範囲区分Enum
+    /// </summary>
+    public enum SyncRangeType : short
+    {
+        /// <summary>0.なし</summary>
+        None,
+        /// <summary>1.差分</summary>
+        Difference,
+        /// <summary>2.全件</summary>
+        All,
+    }
+}

@@ -1,0 +1,8 @@
+namespace SharedUI.Drawing
+{
+    public enum GraphicsUnit
+    {
+        Forms,
+        Platform,
+    }
+}

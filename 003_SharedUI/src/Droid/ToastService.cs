@@ -1,0 +1,21 @@
+using Android.Widget;
+
+using Xamarin.Essentials;
+
+namespace SharedUI.Droid
+{
+    public class ToastService : IToastManager
+    {
+        private Toast _Toast;
+
+        public void Show(string message)
+        {
+            if (_Toast == null)
+                _Toast = Toast.MakeText(Platform.CurrentActivity, message, ToastLength.Short);
+            else
+                _Toast.SetText(message);
+
+            _Toast.Show();
+        }
+    }
+}

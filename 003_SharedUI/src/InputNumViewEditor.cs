@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace SharedUI
+{
+    public class InputNumViewEditor
+        :Editor
+    {
+    }
+}
