@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TORMETO;
 using TORMETO.CloudLib;
 using AccLib;
 using System.Text;

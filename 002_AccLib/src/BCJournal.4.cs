@@ -658,7 +658,7 @@ namespace AccLib
 			StringBuilder query = new StringBuilder
 				("SELECT JournalData.Id FROM JournalData " +
 					" INNER JOIN JournalHeader ON JournalData.JournalHeaderId = JournalHeader.Id ");
-			query.AppendFormat(" WHERE JournalHeader.ManageClass = {0} ", (int)ManageClass.Normal);
+			query.AppendFormat(" WHERE JournalHeader.ManageClass = {0} ", (int)ManageClass.Financial);
 
 			query.AppendFormat(" AND (JournalHeader.State = {0} OR JournalHeader.State = {1} ) "
 				, (int)JournalState.Registered

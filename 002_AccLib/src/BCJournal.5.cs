@@ -728,7 +728,7 @@ namespace AccLib
         /// <param name="comp">会社設定情報。</param>
         /// <param name="kmk">科目マスタ情報。</param>
         /// <param name="hojo">補助科目マスタ情報。</param>
-        private static TaxRoundType GetDefaultTaxRoundType(Comp comp, Kmk kmk, Hojo hojo)
+        private static TaxRoundType GetDefaultTaxRoundType(Comp comp, Kmk kmk, Hojo hojo = null)
         {
             if (hojo != null)
             {
@@ -961,7 +961,7 @@ namespace AccLib
         /// <param name="comp">会社設定情報。</param>
         /// <param name="kmk">科目マスタ情報。</param>
         /// <param name="hojo">補助科目マスタ情報。</param>
-        public static TaxCalcMode GetDefaultTaxCalcMode(Comp comp, Kmk kmk, Hojo hojo)
+        public static TaxCalcMode GetDefaultTaxCalcMode(Comp comp, Kmk kmk, Hojo hojo = null)
         {
             //引数チェック
             if (comp == null)

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using TORMETO.CloudLib;
 using System.Linq;
-using AccCommonBase;
-using AccCommonLib;
 using System.Threading;
 
 namespace AccLib {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Linq.Expressions;
 using TORMETO.CloudLib;
-using TORMETO.CloudLib.Linq;
 
 namespace AccLib {
     /// <remarks>
@@ -84,7 +83,7 @@ namespace AccLib {
                 }
             });
             // ユーザーの変更・削除権限
-            if (masters.InputUser.AlterRight == ApplyInsertUpdateFlag.Unpermit)
+            if (masters.InputUser.AlterRight == AlterRight.Unpermit)
             {
                 ThrowError_306();
             }
@@ -134,7 +133,7 @@ namespace AccLib {
             RecordCollection rcollection;
             using (var executer = TormetoServlet.Instance.Execute(ExecuteTargetSpecify.Target, jSessionId, builder.ToString(), pcol, null, ExecuterCloseMode.AutoClose))
             {
-                rcollection = this.ExecuteCore(executer);
+                rcollection = ExecuteCore(executer);
             }
             if (rcollection == null)
             {

@@ -210,7 +210,7 @@ namespace AccLib
             });
 
             // 書き込むDateZanを作成
-            List<DateZan> insertDateZanList = this.CreateInsertDateZans(beDateZanList);
+            List<DateZan> insertDateZanList = CreateInsertDateZans(beDateZanList);
 
             // マスタの最大値を取得
             List<MaxIdParameter> maxIdParameterList = new List<MaxIdParameter>();
@@ -604,7 +604,7 @@ namespace AccLib
                     RecordCollection recordCollection = null;
                     using (ServletExecuter executer = PcaServlet.Instance.Execute(ExecuteTargetSpecify.SDO, securityScope.JSessionId, query, null, null))
                     {
-                        recordCollection = this.ExecuteCore(executer);
+                        recordCollection = ExecuteCore(executer);
                     }
 
                     if (recordCollection == null)

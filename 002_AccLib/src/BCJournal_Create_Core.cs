@@ -374,7 +374,7 @@ namespace AccLib
             RecordCollection result;
             using (ServletExecuter executer = PcaServlet.Instance.Execute(ExecuteTargetSpecify.SqlExecuteService, jSessionId, sql.ToString(), ret))
             {
-                result = this.ExecuteCore(executer);
+                result = ExecuteCore(executer);
             }
             #endregion
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Linq.Expressions;
 using TORMETO.CloudLib;
-using TORMETO.CloudLib.Linq;
 
 namespace AccLib {
     /// <remarks>

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Linq.Expressions;
 using TORMETO.CloudLib;
-using TORMETO.CloudLib.Linq;
 
 namespace AccLib {
     /// <remarks>

@@ -4,8 +4,6 @@ namespace AccLib {
 	using System.Collections.Generic;
 	using PCA.CloudLib;
 	using Mono.Data.Sqlite;
-	using Android.Content;
-	using Android.Database.Sqlite;
 
     internal class DAExpenseReportImage
     {

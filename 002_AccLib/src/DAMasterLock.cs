@@ -245,7 +245,7 @@ namespace AccLib
 			entity.AreaUserId = reader.GetInt32(i++);
 			entity.LockKmkId = reader.GetInt32(i++, 0);
 			entity.LockBuId = reader.GetInt32(i++, 0);
-			entity.LockType = (TORMETO.CloudLib.MasterLockType)reader.GetInt32(i++);
+			entity.LockType = (PCA.CloudLib.MasterLockType)reader.GetInt32(i++);
 			entity.UpdateTime = reader.GetTimeStamp(i++);
 			return entity;
 		}

@@ -11,5 +11,9 @@ namespace AccLib
         Difference,
         /// <summary>2.全件</summary>
         All,
+        /// <summary>0.なし（別名）</summary>
+        NA = None,
+        /// <summary>0.なし（別名）</summary>
+        NoSync = None,
     }
 }

@@ -1,0 +1,9 @@
+namespace AccLib
+{
+	/// <summary>
+	/// 合算領域フラグenum（サーバーの値をそのまま保持します）
+	/// </summary>
+	public enum CombinationMode : short
+	{
+	}
+}

@@ -1,0 +1,220 @@
+// 代役 (stand-in): Xamarin.Forms のコントロール (Button, Label, Entry, Editor, Image, BoxView, WebView, ListView, Cell, ToolbarItem, DataTemplate …)。
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Windows.Input;
+
+namespace Xamarin.Forms
+{
+	public class Button : View
+	{
+		public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(Button));
+		public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(Button),
+			propertyChanging: (b, o, n) => { if (o is ICommand c) c.CanExecuteChanged -= ((Button)b).OnCanExecuteChanged; },
+			propertyChanged: (b, o, n) => { if (n is ICommand c) c.CanExecuteChanged += ((Button)b).OnCanExecuteChanged; ((Button)b).OnCanExecuteChanged(null, null); });
+		public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(Button),
+			propertyChanged: (b, o, n) => ((Button)b).OnCanExecuteChanged(null, null));
+		public static readonly BindableProperty BorderWidthProperty = BindableProperty.Create(nameof(BorderWidth), typeof(double), typeof(Button), -1.0);
+		public static readonly BindableProperty CornerRadiusProperty = BindableProperty.Create(nameof(CornerRadius), typeof(int), typeof(Button), -1);
+
+		public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+		public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
+		public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
+		public double BorderWidth { get => (double)GetValue(BorderWidthProperty); set => SetValue(BorderWidthProperty, value); }
+		public int CornerRadius { get => (int)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
+
+		/// <summary>押す (プラットフォームの代わり): 実行できれば Command を実行する。</summary>
+		public void SendClicked()
+		{
+			if (IsEnabled && Command?.CanExecute(CommandParameter) == true) Command.Execute(CommandParameter);
+		}
+
+		void OnCanExecuteChanged(object sender, EventArgs e) => IsEnabled = Command?.CanExecute(CommandParameter) ?? true;
+	}
+
+	public class Label : View
+	{
+		public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(Label));
+		public static readonly BindableProperty HorizontalTextAlignmentProperty = BindableProperty.Create(nameof(HorizontalTextAlignment), typeof(TextAlignment), typeof(Label));
+		public static readonly BindableProperty VerticalTextAlignmentProperty = BindableProperty.Create(nameof(VerticalTextAlignment), typeof(TextAlignment), typeof(Label));
+
+		public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+		public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty); set => SetValue(HorizontalTextAlignmentProperty, value); }
+		public TextAlignment VerticalTextAlignment { get => (TextAlignment)GetValue(VerticalTextAlignmentProperty); set => SetValue(VerticalTextAlignmentProperty, value); }
+	}
+
+	public class InputView : View
+	{
+		public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(InputView), defaultBindingMode: BindingMode.TwoWay);
+
+		public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+	}
+
+	public class Entry : InputView { }
+	public class Editor : InputView { }
+	public class DatePicker : View { }
+	public class TimePicker : View { }
+	public class Picker : View { }
+
+	public class BoxView : View
+	{
+		public static readonly BindableProperty ColorProperty = BindableProperty.Create(nameof(Color), typeof(Color), typeof(BoxView));
+
+		public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
+	}
+
+	public abstract class ImageSource : Element
+	{
+		public static ImageSource FromFile(string file) => new FileImageSource { File = file };
+	}
+
+	public sealed class FileImageSource : ImageSource
+	{
+		public string File { get; set; }
+	}
+
+	public class Image : View
+	{
+		public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(ImageSource), typeof(Image));
+		public static readonly BindableProperty AspectProperty = BindableProperty.Create(nameof(Aspect), typeof(Aspect), typeof(Image));
+
+		public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
+		public Aspect Aspect { get => (Aspect)GetValue(AspectProperty); set => SetValue(AspectProperty, value); }
+	}
+
+	public abstract class WebViewSource : BindableObject { }
+
+	public sealed class UrlWebViewSource : WebViewSource
+	{
+		public string Url { get; set; }
+	}
+
+	public class WebView : View
+	{
+		public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(WebViewSource), typeof(WebView));
+
+		public WebViewSource Source { get => (WebViewSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
+
+		/// <summary>ブラウザーが無いので、戻る履歴も無い。</summary>
+		public void GoBack() { }
+	}
+
+	/// <summary>セルやビューを作るテンプレート。</summary>
+	public class DataTemplate
+	{
+		readonly Func<object> _loadTemplate;
+
+		public DataTemplate(Func<object> loadTemplate) { _loadTemplate = loadTemplate; }
+		public DataTemplate(Type type) : this(() => Activator.CreateInstance(type)) { }
+
+		public object CreateContent() => _loadTemplate();
+	}
+
+	public abstract class Cell : Element
+	{
+		bool _appeared;
+
+		protected virtual void OnAppearing() { }
+		protected virtual void OnDisappearing() { }
+
+		/// <summary>セルが表示された (プラットフォームの代わり)。</summary>
+		public void SendAppearing()
+		{
+			if (_appeared) return;
+			_appeared = true;
+			OnAppearing();
+		}
+
+		public void SendDisappearing()
+		{
+			if (!_appeared) return;
+			_appeared = false;
+			OnDisappearing();
+		}
+	}
+
+	[ContentProperty("View")]
+	public class ViewCell : Cell
+	{
+		View _view;
+
+		public View View
+		{
+			get => _view;
+			set
+			{
+				ContentView.Reparent(this, _view, value);
+				_view = value;
+			}
+		}
+
+		internal override IEnumerable<Element> LogicalChildren => new Element[] { _view };
+	}
+
+	public sealed class TableSection : List<Cell> { }
+	public sealed class TableRoot : List<TableSection> { }
+
+	public class TableView : View
+	{
+		public TableRoot Root { get; set; }
+	}
+
+	public class ItemsView<TVisual> : View where TVisual : BindableObject
+	{
+		public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(ItemsView<TVisual>));
+		public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(ItemsView<TVisual>));
+
+		public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+		public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
+	}
+
+	public class SelectedItemChangedEventArgs : EventArgs
+	{
+		public SelectedItemChangedEventArgs(object selectedItem) { SelectedItem = selectedItem; }
+		public object SelectedItem { get; }
+	}
+
+	public class ListView : ItemsView<Cell>
+	{
+		public static readonly BindableProperty RowHeightProperty = BindableProperty.Create(nameof(RowHeight), typeof(int), typeof(ListView), -1);
+		public static readonly BindableProperty IsGroupingEnabledProperty = BindableProperty.Create(nameof(IsGroupingEnabled), typeof(bool), typeof(ListView));
+		public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView),
+			defaultBindingMode: BindingMode.OneWayToSource,
+			propertyChanged: (b, o, n) => ((ListView)b).ItemSelected?.Invoke(b, new SelectedItemChangedEventArgs(n)));
+
+		public ListView() { }
+		public ListView(ListViewCachingStrategy strategy) { }
+
+		public int RowHeight { get => (int)GetValue(RowHeightProperty); set => SetValue(RowHeightProperty, value); }
+		public bool IsGroupingEnabled { get => (bool)GetValue(IsGroupingEnabledProperty); set => SetValue(IsGroupingEnabledProperty, value); }
+		public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
+
+		public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
+	}
+
+	public class ToolbarItem : Element
+	{
+		public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(ToolbarItem));
+		public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(ToolbarItem));
+
+		readonly Action _activated;
+
+		public ToolbarItem() { }
+
+		public ToolbarItem(string name, string icon, Action activated, ToolbarItemOrder order = ToolbarItemOrder.Default, int priority = 0)
+		{
+			Text = name;
+			_activated = activated;
+		}
+
+		public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
+		public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
+
+		/// <summary>押す (プラットフォームの代わり)。</summary>
+		public void Activate()
+		{
+			_activated?.Invoke();
+			if (Command?.CanExecute(null) == true) Command.Execute(null);
+		}
+	}
+}

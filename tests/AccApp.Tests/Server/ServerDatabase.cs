@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AccLib;
+using Npgsql;
+using PCA.CloudLib;
+using Xunit;
+
+namespace AccApp.Tests.Server
+{
+	/// <summary>
+	/// サーバーの代役を使うテストは環境変数 (PCA_SERVER_DB、ACCAPP_DATA_DIR) とサーブレットの
+	/// インスタンスを共有するので、ほかのテストと並行させない。
+	/// </summary>
+	[CollectionDefinition("Server", DisableParallelization = true)]
+	public class ServerCollection
+	{
+	}
+
+	/// <summary>
+	/// テストごとに新しいサーバーのデータベース (データ領域 area1) と空の端末データフォルダを作る。
+	/// </summary>
+	public abstract class ServerDatabase : IDisposable
+	{
+		protected const string Area = "area1";
+
+		protected static readonly string ConnectionString = "Host=localhost;Username=postgres;Database=pcacloud_test";
+
+		private readonly string m_DataDir = Path.Combine(Path.GetTempPath(), "accapp-server-" + Guid.NewGuid().ToString("N"));
+
+		/// <summary>会社 1 社分のマスター。user1 は A250 (出納帳入力) を実行でき、user2 はできない。</summary>
+		private const string Seed = @"
+INSERT INTO Common_Global_SystemUser VALUES ('user1', 'pass1'), ('user2', 'pass2');
+SET search_path TO area1;
+INSERT INTO Common_App_AreaUser VALUES (1, 'user1', '経理 太郎', 0, '2024-04-01 09:00:00'), (2, 'user2', '営業 花子', 0, '2024-04-01 09:00:00');
+INSERT INTO AccAreaUser VALUES (1, 1, 0, NULL, NULL), (2, 1, 0, NULL, NULL);
+INSERT INTO Common_App_ProgramLevelPerm VALUES ('user1', 'A250');
+INSERT INTO Comp VALUES (1, 20240401, 20250331, 0, 0, 0, 0, 20240331, 0, 0, 0, 0, 1, '3.8', '1.0', 5, '2024-04-01 09:00:00');
+INSERT INTO KmkAttribute VALUES (1, 11110100, 0, 1, '2024-04-01 09:00:00'), (2, 41110100, 0, 1, '2024-04-01 09:00:00'),
+    (3, 11150100, 0, 1, '2024-04-01 09:00:00'), (4, 12120420, 0, 1, '2024-04-01 09:00:00'), (5, 19900010, 0, 1, '2024-04-01 09:00:00');
+INSERT INTO Kmk VALUES
+    (34, 11110100, '111', '現金', 'ｹﾞﾝｷﾝ', 0, 1, 1, 1, 1, 0, 0, 0, 0, 0, '2024-04-01 09:00:00'),
+    (80, 41110100, '811', '売上高', 'ｳﾘｱｹﾞﾀﾞｶ', 1, 1, 1, 1, 1, 0, 0, 0, 0, 0, '2024-04-01 09:00:00'),
+    (50, 11150100, '152', '仮払消費税等', 'ｶﾘﾊﾞﾗｲ', 0, 1, 1, 1, 1, 0, 0, 0, 0, 0, '2024-04-01 09:00:00'),
+    (60, 12120420, '335', '仮受消費税等', 'ｶﾘｳｹ', 1, 1, 1, 1, 1, 0, 0, 0, 0, 0, '2024-04-01 09:00:00'),
+    (99, 19900010, '999', '諸口', 'ｼｮｸﾁ', 0, 1, 1, 1, 1, 0, 0, 0, 0, 0, '2024-04-01 09:00:00');
+INSERT INTO Bu VALUES (1, '0000', '共通部門', 'ｷｮｳﾂｳ', 0, '2024-04-01 09:00:00');
+INSERT INTO TaxClass VALUES (1, '00', '対象外', '対象外', 0, 0, 19000101, 99991231, 0, 1, 0, 0, 0, '2024-04-01 09:00:00');
+INSERT INTO MonthRange SELECT m, m, to_char(date '2024-04-01' + (m - 1) * interval '1 month', 'YYYYMMDD')::int,
+    to_char(date '2024-04-01' + m * interval '1 month' - interval '1 day', 'YYYYMMDD')::int, 0, m FROM generate_series(1, 12) m;
+INSERT INTO CashFlowItem VALUES (1, 0, '2024-04-01 09:00:00');
+INSERT INTO FinancingItem VALUES (1, 0, '2024-04-01 09:00:00');
+INSERT INTO JournalNumber (BuId, Month1, UpdateTime) VALUES (NULL, 5, '2024-04-01 09:00:00');
+";
+
+		protected ServerDatabase()
+		{
+			Environment.SetEnvironmentVariable("PCA_SERVER_DB", ConnectionString);
+			Environment.SetEnvironmentVariable("ACCAPP_DATA_DIR", this.m_DataDir);
+			PcaServlet.Instance.IsDemoMode = false;
+			PcaServerDatabase.Create(ConnectionString, Area);
+			this.Sql(Seed);
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(this.m_DataDir, true);
+		}
+
+		/// <summary>サーバーのデータベースで SQL を実行し、最初の列の値を返す。</summary>
+		protected object Sql(string sql)
+		{
+			using (var connection = new NpgsqlConnection(ConnectionString + ";Search Path=" + Area + ",public"))
+			{
+				connection.Open();
+				using (var cmd = new NpgsqlCommand(sql, connection))
+				{
+					return cmd.ExecuteScalar();
+				}
+			}
+		}
+
+		/// <summary>アプリの初期同期と同じく、出納帳入力が読むマスターをサーバーから端末の SQLite へ取り込む。</summary>
+		protected static void SyncMasters(SqliteScope scope)
+		{
+			const ExecuteTargetSpecify spec = ExecuteTargetSpecify.DataArea;
+			var tables = new List<string> { "Comp", "KmkAttribute", "Kmk", "Hojo", "HojoUnion", "Bu", "TaxClass", "MonthRange", "CashFlowItem", "FinancingItem", "MasterLock", "AccAreaUser", "Common_App_AreaUser" };
+			var results = new BCSyncLocal().Find(scope, spec, Area, tables).ToDictionary(r => r.SyncLocal.TableName);
+			new DAComp().MergeDiff(scope, new BCComp().FindDiff(spec, Area, "3.8", results["Comp"]), "Acc10");
+			new DAKmkAttribute().MergeDiff(scope, new BCKmkAttribute().FindDiff(spec, Area, results["KmkAttribute"]));
+			new DAKmk().CreateTableIfNeed(scope);
+			new DAKmk().MergeDiff(scope, new BCKmk().FindDiff(spec, Area, results["Kmk"]));
+			new DAHojo().MergeDiff(scope, new BCHojo().FindDiff(spec, Area, results["Hojo"], results["HojoUnion"]));
+			new DABu().MergeDiff(scope, new BCBu().FindDiff(spec, Area, results["Bu"]));
+			new DATaxClass().MergeDiff(scope, new BCTaxClass().FindDiff(spec, Area, "3.8", results["TaxClass"]));
+			new DAMonthRange().MergeDiff(scope, new BCMonthRange().FindDiff(spec, Area, results["MonthRange"]));
+			new DACashFlowItem().MergeDiff(scope, new BCCashFlowItem().FindDiff(spec, Area, results["CashFlowItem"]));
+			new DAFinancingItem().MergeDiff(scope, new BCFinancingItem().FindDiff(spec, Area, results["FinancingItem"]));
+			new DAMasterLock().MergeDiff(scope, new BCMasterLock().FindDiff(spec, Area, 1, results["MasterLock"]));
+			new DAAreaUser().MergeDiff(scope, new BCAreaUser().GetDiff(spec, Area, "user1", "3.8", results["AccAreaUser"], results["Common_App_AreaUser"]));
+		}
+	}
+}

@@ -1,0 +1,146 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using AccLib;
+using Npgsql;
+using PCA.CloudLib;
+using Xunit;
+
+namespace AccApp.Tests.Server
+{
+	/// <summary>
+	/// AccLib のコードをサーバーの代役 (PostgreSQL) に向けて動かす。
+	/// </summary>
+	[Collection("Server")]
+	public class ServerTests : ServerDatabase
+	{
+		[Fact]
+		public void 勘定科目がサーバーから端末のSQLiteへ同期される()
+		{
+			this.Sql("SET search_path TO area1; UPDATE Kmk SET Name = '小口現金' WHERE Id = 34;"
+				+ "INSERT INTO Common_Unit_SyncLocal VALUES ('Kmk', 7, 1, '2024-05-01 10:00:00')");
+			using (var scope = SqliteScope.NewForWrite())
+			{
+				var result = new BCSyncLocal().Find(scope, ExecuteTargetSpecify.DataArea, Area, new List<string> { "Kmk" }).Single();
+				var diff = new BCKmk().FindDiff(ExecuteTargetSpecify.DataArea, Area, result);
+				Assert.Equal(5, diff.EntityList.Count);
+				new DAKmk().CreateTableIfNeed(scope);
+				new DAKmk().MergeDiff(scope, diff);
+				scope.CommitIfNeed();
+			}
+			using (var scope = SqliteScope.NewForRead())
+			{
+				Assert.Equal("小口現金", scope.ExecuteScalar("SELECT Name FROM Kmk WHERE Id = 34"));
+				Assert.Equal(1L, scope.ExecuteScalar("SELECT DrCrMode FROM Kmk WHERE Id = 80"));
+				Assert.Equal(7L, scope.ExecuteScalar("SELECT LastUpdateCount FROM SyncChanges WHERE TableName = 'Kmk'"));
+			}
+		}
+
+		[Fact]
+		public void 出納帳の行が次の伝票番号で仕訳として転送される()
+		{
+			JournalBookEntry created;
+			using (var scope = SqliteScope.NewForWrite())
+			{
+				SyncMasters(scope);
+				created = new BCJournal().CreateFromTyobo(scope, Account("user1", "pass1"), Area, CashSale());
+				scope.CommitIfNeed();
+			}
+
+			Assert.Equal(6, created.Number);
+			Assert.Equal(6, this.Sql("SELECT Month1 FROM JournalNumber"));
+			Assert.Equal(6, this.Sql($"SELECT Number FROM JournalHeader WHERE Id = {created.JournalHeaderId} AND Date = 20240415 AND InputAreaUserId = 1"));
+			Assert.Equal("34:0:1000 80:1:1000", this.Sql($"SELECT string_agg(KmkId || ':' || DrCrMode || ':' || Money, ' ' ORDER BY DrCrMode) FROM JournalData WHERE JournalHeaderId = {created.JournalHeaderId}"));
+			Assert.Equal(1000m, this.Sql("SELECT SUM(DrMoney) FROM DateZan WHERE KmkId = 34"));
+			Assert.Equal("A250", this.Sql("SELECT ProgramId FROM Common_Unit_OpLog"));
+		}
+
+		[Fact]
+		public void 出納帳入力の権限がない利用者の転送は拒否される()
+		{
+			using (var scope = SqliteScope.NewForWrite())
+			{
+				SyncMasters(scope);
+				var ex = Assert.Throws<PcaSecurityException>(() => new BCJournal().CreateFromTyobo(scope, Account("user2", "pass2"), Area, CashSale()));
+				Assert.Contains("転送できません。", ex.Message);
+			}
+			Assert.Equal(0L, this.Sql("SELECT COUNT(*) FROM JournalHeader"));
+		}
+
+		[Fact]
+		public void 伝票登録中の同期ロックの一意制約違反は登録中のメッセージになる()
+		{
+			using (var scope = SqliteScope.NewForWrite())
+			{
+				SyncMasters(scope);
+				scope.CommitIfNeed();
+			}
+			// ほかの利用者が伝票を登録中 (同期ロックの行をまだコミットしていない)
+			using (var other = new NpgsqlConnection(ConnectionString + ";Search Path=" + Area))
+			{
+				other.Open();
+				var tx = other.BeginTransaction();
+				new NpgsqlCommand("INSERT INTO Common_Unit_SyncLock VALUES ('Acc10Unit', 'Journal', now())", other, tx).ExecuteNonQuery();
+				var transfer = Task.Run(() =>
+				{
+					using (var scope = SqliteScope.NewForWrite())
+					{
+						new BCJournal().CreateFromTyobo(scope, Account("user1", "pass1"), Area, CashSale());
+					}
+				});
+				// 転送が同じ行の INSERT で待つのを見てからコミットする
+				while (!transfer.IsCompleted && (long)this.Sql("SELECT COUNT(*) FROM pg_stat_activity WHERE wait_event_type = 'Lock' AND query LIKE '%Common_Unit_SyncLock%'") == 0)
+				{
+					Thread.Sleep(50);
+				}
+				tx.Commit();
+				var ex = Assert.ThrowsAny<PcaException>(() => transfer.GetAwaiter().GetResult());
+				Assert.Equal("他のユーザーが伝票を登録中です。\nしばらく待ってから、実行してください。", ex.Message);
+			}
+			Assert.Equal(0L, this.Sql("SELECT COUNT(*) FROM JournalHeader"));
+		}
+
+		[Fact]
+		public void デモモードではテンプレートファイルから勘定科目を読む()
+		{
+			PcaServlet.Instance.IsDemoMode = true;
+			try
+			{
+				using (var scope = SqliteScope.NewForWrite())
+				{
+					var result = new BCSyncLocal().Find(scope, ExecuteTargetSpecify.DataArea, "DEMO", new List<string> { "Kmk" }).Single();
+					var cash = new BCKmk().FindDiff(ExecuteTargetSpecify.DataArea, "DEMO", result).EntityList.Single(k => k.Id == 34);
+					Assert.Equal("現金", cash.Name);
+				}
+			}
+			finally
+			{
+				PcaServlet.Instance.IsDemoMode = false;
+			}
+		}
+
+		private static Account Account(string systemUserId, string password)
+		{
+			return new Account { CurrentAppId = "Acc10", SystemUserId = systemUserId, SystemUserPassword = StringTool.EncodeByTripleDES(password) };
+		}
+
+		/// <summary>4 月 15 日、現金売上 1,000 円 (現金 / 売上高)。</summary>
+		private static JournalBookEntry CashSale()
+		{
+			return new JournalBookEntry
+			{
+				Date = (IntDate)20240415,
+				InputUserId = 1,
+				MainDataDrCrMode = DrCrMode.Dr,
+				MainKmkId = 34,
+				MainTaxClassId = 1,
+				MatchKmkId = 80,
+				MatchTaxClassId = 1,
+				Money = 1000m,
+				Summary = "現金売上",
+			};
+		}
+	}
+}
