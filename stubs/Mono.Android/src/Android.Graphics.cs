@@ -158,8 +158,8 @@ namespace Android.Graphics
 		{
 			get
 			{
-				var b = m_Native.LocalClipBounds;
-				return new Rect((int)Math.Floor(b.Left), (int)Math.Floor(b.Top), (int)Math.Ceiling(b.Right), (int)Math.Ceiling(b.Bottom));
+				var b = m_Native.DeviceClipBounds;
+				return new Rect(b.Left, b.Top, b.Right, b.Bottom);
 			}
 		}
 
@@ -170,7 +170,7 @@ namespace Android.Graphics
 		public bool ClipRect(Rect rect)
 		{
 			m_Native.ClipRect(rect.ToSKRect());
-			return !m_Native.LocalClipBounds.IsEmpty;
+			return !m_Native.DeviceClipBounds.IsEmpty;
 		}
 
 		public void DrawColor(Color color, PorterDuff.Mode mode) => m_Native.DrawColor(color.ToSKColor(), mode.BlendMode);

@@ -1,4 +1,4 @@
-// 代役 (stand-in): Xamarin.Forms のコントロール (Button, Label, Entry, Editor, Image, BoxView, WebView, ListView, Cell, ToolbarItem, DataTemplate …)。
+// 代役 (stand-in): Xamarin.Forms のコントロール (Button, Label, Entry, Editor, Picker, Switch, Image, BoxView, WebView, ListView, Cell, ToolbarItem, DataTemplate …)。
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -50,11 +50,30 @@ namespace Xamarin.Forms
 		public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
 	}
 
-	public class Entry : InputView { }
+	public class Entry : InputView
+	{
+		public bool IsPassword { get; set; }
+	}
+
 	public class Editor : InputView { }
 	public class DatePicker : View { }
 	public class TimePicker : View { }
-	public class Picker : View { }
+
+	public class Picker : View
+	{
+		public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IList), typeof(Picker));
+		public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(Picker), -1, BindingMode.TwoWay);
+
+		public IList ItemsSource { get => (IList)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+		public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
+	}
+
+	public class Switch : View
+	{
+		public static readonly BindableProperty IsToggledProperty = BindableProperty.Create(nameof(IsToggled), typeof(bool), typeof(Switch), false, BindingMode.TwoWay);
+
+		public bool IsToggled { get => (bool)GetValue(IsToggledProperty); set => SetValue(IsToggledProperty, value); }
+	}
 
 	public class BoxView : View
 	{

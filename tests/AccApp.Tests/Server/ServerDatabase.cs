@@ -87,18 +87,40 @@ INSERT INTO JournalNumber (BuId, Month1, UpdateTime) VALUES (NULL, 5, '2024-04-0
 			const ExecuteTargetSpecify spec = ExecuteTargetSpecify.DataArea;
 			var tables = new List<string> { "Comp", "KmkAttribute", "Kmk", "Hojo", "HojoUnion", "Bu", "TaxClass", "MonthRange", "CashFlowItem", "FinancingItem", "MasterLock", "AccAreaUser", "Common_App_AreaUser" };
 			var results = new BCSyncLocal().Find(scope, spec, Area, tables).ToDictionary(r => r.SyncLocal.TableName);
-			new DAComp().MergeDiff(scope, new BCComp().FindDiff(spec, Area, "3.8", results["Comp"]), "Acc10");
-			new DAKmkAttribute().MergeDiff(scope, new BCKmkAttribute().FindDiff(spec, Area, results["KmkAttribute"]));
-			new DAKmk().CreateTableIfNeed(scope);
-			new DAKmk().MergeDiff(scope, new BCKmk().FindDiff(spec, Area, results["Kmk"]));
-			new DAHojo().MergeDiff(scope, new BCHojo().FindDiff(spec, Area, results["Hojo"], results["HojoUnion"]));
-			new DABu().MergeDiff(scope, new BCBu().FindDiff(spec, Area, results["Bu"]));
-			new DATaxClass().MergeDiff(scope, new BCTaxClass().FindDiff(spec, Area, "3.8", results["TaxClass"]));
-			new DAMonthRange().MergeDiff(scope, new BCMonthRange().FindDiff(spec, Area, results["MonthRange"]));
-			new DACashFlowItem().MergeDiff(scope, new BCCashFlowItem().FindDiff(spec, Area, results["CashFlowItem"]));
-			new DAFinancingItem().MergeDiff(scope, new BCFinancingItem().FindDiff(spec, Area, results["FinancingItem"]));
-			new DAMasterLock().MergeDiff(scope, new BCMasterLock().FindDiff(spec, Area, 1, results["MasterLock"]));
-			new DAAreaUser().MergeDiff(scope, new BCAreaUser().GetDiff(spec, Area, "user1", "3.8", results["AccAreaUser"], results["Common_App_AreaUser"]));
+			var comp = new DAComp();
+			var kmkAttribute = new DAKmkAttribute();
+			var kmk = new DAKmk();
+			var hojo = new DAHojo();
+			var bu = new DABu();
+			var taxClass = new DATaxClass();
+			var monthRange = new DAMonthRange();
+			var cashFlowItem = new DACashFlowItem();
+			var financingItem = new DAFinancingItem();
+			var masterLock = new DAMasterLock();
+			var areaUser = new DAAreaUser();
+			// 端末の表を作ってから差分を取り込む
+			comp.CreateTableIfNeed(scope);
+			kmkAttribute.CreateTableIfNeed(scope);
+			kmk.CreateTableIfNeed(scope);
+			hojo.CreateTableIfNeed(scope);
+			bu.CreateTableIfNeed(scope);
+			taxClass.CreateTableIfNeed(scope);
+			monthRange.CreateTableIfNeed(scope);
+			cashFlowItem.CreateTableIfNeed(scope);
+			financingItem.CreateTableIfNeed(scope);
+			masterLock.CreateTableIfNeed(scope);
+			areaUser.CreateTableIfNeed(scope);
+			comp.MergeDiff(scope, new BCComp().FindDiff(spec, Area, "3.8", results["Comp"]), "Acc10");
+			kmkAttribute.MergeDiff(scope, new BCKmkAttribute().FindDiff(spec, Area, results["KmkAttribute"]));
+			kmk.MergeDiff(scope, new BCKmk().FindDiff(spec, Area, results["Kmk"]));
+			hojo.MergeDiff(scope, new BCHojo().FindDiff(spec, Area, results["Hojo"], results["HojoUnion"]));
+			bu.MergeDiff(scope, new BCBu().FindDiff(spec, Area, results["Bu"]));
+			taxClass.MergeDiff(scope, new BCTaxClass().FindDiff(spec, Area, "3.8", results["TaxClass"]));
+			monthRange.MergeDiff(scope, new BCMonthRange().FindDiff(spec, Area, results["MonthRange"]));
+			cashFlowItem.MergeDiff(scope, new BCCashFlowItem().FindDiff(spec, Area, results["CashFlowItem"]));
+			financingItem.MergeDiff(scope, new BCFinancingItem().FindDiff(spec, Area, results["FinancingItem"]));
+			masterLock.MergeDiff(scope, new BCMasterLock().FindDiff(spec, Area, 1, results["MasterLock"]));
+			areaUser.MergeDiff(scope, new BCAreaUser().GetDiff(spec, Area, "user1", "3.8", results["AccAreaUser"], results["Common_App_AreaUser"]));
 		}
 	}
 }

@@ -19,22 +19,19 @@ namespace AccApp.Tests.Server
 		[Fact]
 		public void 勘定科目がサーバーから端末のSQLiteへ同期される()
 		{
-			this.Sql("SET search_path TO area1; UPDATE Kmk SET Name = '小口現金' WHERE Id = 34;"
-				+ "INSERT INTO Common_Unit_SyncLocal VALUES ('Kmk', 7, 1, '2024-05-01 10:00:00')");
-			using (var scope = SqliteScope.NewForWrite())
-			{
-				var result = new BCSyncLocal().Find(scope, ExecuteTargetSpecify.DataArea, Area, new List<string> { "Kmk" }).Single();
-				var diff = new BCKmk().FindDiff(ExecuteTargetSpecify.DataArea, Area, result);
-				Assert.Equal(5, diff.EntityList.Count);
-				new DAKmk().CreateTableIfNeed(scope);
-				new DAKmk().MergeDiff(scope, diff);
-				scope.CommitIfNeed();
-			}
+			this.Sql("INSERT INTO Common_Unit_SyncLocal VALUES ('Kmk', 7, 1, '2024-05-01 10:00:00')");
+			SyncKmk();
+			// サーバーで科目を 1 つ変えると、更新ログの条件の行だけが取り込まれる
+			this.Sql("UPDATE Kmk SET Name = '小口現金', UpdateTime = '2024-06-01 10:00:00' WHERE Id = 34;"
+				+ "UPDATE Common_Unit_SyncLocal SET UpdateCount = 8, UpdateTime = '2024-06-01 10:00:00';"
+				+ "INSERT INTO Common_Unit_SyncLocalLog VALUES ('Kmk', 2, 'Id = 34', '2024-06-01 10:00:00')");
+			Assert.Equal(new[] { 34 }, SyncKmk());
 			using (var scope = SqliteScope.NewForRead())
 			{
 				Assert.Equal("小口現金", scope.ExecuteScalar("SELECT Name FROM Kmk WHERE Id = 34"));
 				Assert.Equal(1L, scope.ExecuteScalar("SELECT DrCrMode FROM Kmk WHERE Id = 80"));
-				Assert.Equal(7L, scope.ExecuteScalar("SELECT LastUpdateCount FROM SyncChanges WHERE TableName = 'Kmk'"));
+				Assert.Equal(5L, scope.ExecuteScalar("SELECT COUNT(*) FROM Kmk"));
+				Assert.Equal(8L, scope.ExecuteScalar("SELECT LastUpdateCount FROM SyncChanges WHERE TableName = 'Kmk'"));
 			}
 		}
 
@@ -121,6 +118,20 @@ namespace AccApp.Tests.Server
 			}
 		}
 
+		/// <summary>勘定科目を同期し、取り込んだ科目の Id を返す。</summary>
+		private static int[] SyncKmk()
+		{
+			using (var scope = SqliteScope.NewForWrite())
+			{
+				var result = new BCSyncLocal().Find(scope, ExecuteTargetSpecify.DataArea, Area, new List<string> { "Kmk" }).Single();
+				var diff = new BCKmk().FindDiff(ExecuteTargetSpecify.DataArea, Area, result);
+				new DAKmk().CreateTableIfNeed(scope);
+				new DAKmk().MergeDiff(scope, diff);
+				scope.CommitIfNeed();
+				return diff.EntityList.Select(k => k.Id).ToArray();
+			}
+		}
+
 		private static Account Account(string systemUserId, string password)
 		{
 			return new Account { CurrentAppId = "Acc10", SystemUserId = systemUserId, SystemUserPassword = StringTool.EncodeByTripleDES(password) };
@@ -134,8 +145,10 @@ namespace AccApp.Tests.Server
 				Date = (IntDate)20240415,
 				InputUserId = 1,
 				MainDataDrCrMode = DrCrMode.Dr,
+				MainBuId = 1,
 				MainKmkId = 34,
 				MainTaxClassId = 1,
+				MatchBuId = 1,
 				MatchKmkId = 80,
 				MatchTaxClassId = 1,
 				Money = 1000m,

@@ -24,13 +24,28 @@ namespace System.Collections.Generic
 		/// <summary>新しい順の要素</summary>
 		public List<T> Items { get; set; } = new List<T>();
 
-		/// <summary>先頭に積みます。上限を超えた古いものは捨てます。</summary>
-		public void Push(T item)
+		/// <summary>
+		/// 先頭に積みます。押し出された要素 (Distinct で前からあった同じ値、または上限を超えた最も古い値) を返します。無ければ既定値です。
+		/// </summary>
+		public T Push(T item)
 		{
-			if (Distinct) Items.Remove(item);
+			T removed = default;
+			int index = Distinct ? Items.IndexOf(item) : -1;
+			if (index >= 0)
+			{
+				removed = Items[index];
+				Items.RemoveAt(index);
+			}
 			Items.Insert(0, item);
-			if (Items.Count > Limit) Items.RemoveRange(Limit, Items.Count - Limit);
+			if (Items.Count > Limit)
+			{
+				removed = Items[Items.Count - 1];
+				Items.RemoveRange(Limit, Items.Count - Limit);
+			}
+			return removed;
 		}
+
+		public void Clear() => Items.Clear();
 
 		/// <summary>新しい順の配列</summary>
 		public T[] ToArray() => Items.ToArray();

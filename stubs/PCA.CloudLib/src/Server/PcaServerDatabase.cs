@@ -31,7 +31,7 @@ namespace PCA.CloudLib
 			{
 				schema = reader.ReadToEnd();
 			}
-			var area = schema.IndexOf("-- @area");
+			var area = schema.IndexOf("\n-- @area\n");
 			builder.Pooling = false;
 			using (var connection = new NpgsqlConnection(builder.ConnectionString))
 			{

@@ -141,14 +141,23 @@ namespace PCA.CloudLib
 			}
 		}
 
+		/// <summary>セッションのトランザクションを始めます (デモモードでは何もしません)。</summary>
 		public void BeginTransaction(string jSessionId)
 		{
+			if (this.IsDemoMode)
+			{
+				return;
+			}
 			var session = this.GetSession(jSessionId);
 			session.Transaction = session.Connection.BeginTransaction();
 		}
 
 		public void Commit(string jSessionId)
 		{
+			if (this.IsDemoMode)
+			{
+				return;
+			}
 			var session = this.GetSession(jSessionId);
 			session.Transaction.Commit();
 			session.Transaction = null;
@@ -156,6 +165,10 @@ namespace PCA.CloudLib
 
 		public void Rollback(string jSessionId)
 		{
+			if (this.IsDemoMode)
+			{
+				return;
+			}
 			var session = this.GetSession(jSessionId);
 			session.Transaction?.Rollback();
 			session.Transaction = null;

@@ -13,8 +13,6 @@ namespace Xamarin.Forms
 		/// <summary>Forms.Init に渡された Activity。</summary>
 		public static Context Context { get; private set; }
 
-		public static bool IsInitialized { get; private set; }
-
 		/// <summary>
 		/// 初期化する。Android のアラート (AlertDialog) の答えも、Page.AlertAnswer (ホストやテストが設定する) に任せる。
 		/// </summary>
@@ -22,7 +20,6 @@ namespace Xamarin.Forms
 		{
 			Context = activity;
 			AlertDialog.AlertAnswer = (title, message, choices) => Page.AlertAnswer?.Invoke(title, message, choices);
-			IsInitialized = true;
 		}
 	}
 
