@@ -5,5 +5,7 @@ namespace AccLib
 	/// </summary>
 	public enum CfUniqueItemType : short
 	{
+		/// <summary>0.なし</summary>
+		None = 0,
 	}
 }

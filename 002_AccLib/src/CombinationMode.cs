@@ -5,5 +5,7 @@ namespace AccLib
 	/// </summary>
 	public enum CombinationMode : short
 	{
+		/// <summary>0.なし</summary>
+		None = 0,
 	}
 }

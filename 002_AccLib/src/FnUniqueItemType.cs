@@ -5,5 +5,7 @@ namespace AccLib
 	/// </summary>
 	public enum FnUniqueItemType : short
 	{
+		/// <summary>0.なし</summary>
+		None = 0,
 	}
 }

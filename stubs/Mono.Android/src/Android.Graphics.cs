@@ -269,7 +269,9 @@ namespace Android.Graphics
 
 		public void SetStyle(Style style) => Native.Style = style.Native;
 
-		internal SKFont CreateFont() => new SKFont(s_Typeface, TextSize);
+		public bool FakeBoldText { get; set; }
+
+		internal SKFont CreateFont() => new SKFont(s_Typeface, TextSize) { Embolden = FakeBoldText };
 
 		public float MeasureText(string text)
 		{
