@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -81,7 +82,7 @@ namespace SharedUI
         /// <returns>生成した ContentView。</returns>
         protected ActivationContentView CreateContentView(ActivationViewType viewType, ActivationViewType oldViewType)
         {
-            var appContext = TormetoAppContext.Instance;
+            var appContext = PcaAppContext.Instance;
 
             // サービスログイン画面ではキーボードでサインイン画面を隠さないようにする
             if (viewType == ActivationViewType.ServiceLogin)
@@ -144,7 +145,7 @@ namespace SharedUI
         /// <returns>遷移先の ViewType</returns>
         public static ActivationViewType GetNextViewType(bool fromOnActivated = false, int activatedCount = 0, ActivationViewType oldViewType = ActivationViewType.None)
         {
-            var appContext = TormetoAppContext.Instance;
+            var appContext = PcaAppContext.Instance;
 
             var appLockSettings = AppLockSettings.Instance;
 
@@ -218,7 +219,7 @@ namespace SharedUI
             // 起動中にパスコードが有効な状態でアプリロックへ遷移する場合は、パスコード解除画面からの遷移として扱う。
             ActivationViewType oldViewType;
             if (viewType == ActivationViewType.AppLock
-                && TormetoAppContext.Instance.OnStarting
+                && PcaAppContext.Instance.OnStarting
                 && AppLockSettings.Instance.PasscodeEnabled)
             {
                 oldViewType = ActivationViewType.PasscodeEnter;
@@ -311,7 +312,7 @@ namespace SharedUI
             {
                 // 何もしない
             }
-            else if (!TormetoAppContext.Instance.IsDataAreaLoggedIn)
+            else if (!PcaAppContext.Instance.IsDataAreaLoggedIn)
             {
                 // ログインされていない場合（証明書有効期限切れ）は終了する
                 notify.Cancel();
@@ -341,7 +342,7 @@ namespace SharedUI
                 }
 
                 // 未ログインの場合
-                if (!TormetoAppContext.Instance.IsDataAreaLoggedIn)
+                if (!PcaAppContext.Instance.IsDataAreaLoggedIn)
                 {
                     return false;
                 }

@@ -305,9 +305,9 @@ namespace SharedUI
             {
                 if (_SelectDataAreaButtonHeight <= 0)
                 {
-                    var normalHeight = FontStyle.SystemFontOfSize(PcaNamedSize.Small).MeasureString("W", GraphicsUnit.Forms).Height;
-                    var largeHeight = FontStyle.SystemFontOfSize(PcaNamedSize.Medium).MeasureString("W", GraphicsUnit.Forms).Height;
-                    var veryLargeHeight = FontStyle.SystemFontOfSize(PcaNamedSize.Large).MeasureString("W", GraphicsUnit.Forms).Height;
+                    var normalHeight = FontStyle.SystemFontOfSize(TormetoNamedSize.Small).MeasureString("W", GraphicsUnit.Forms).Height;
+                    var largeHeight = FontStyle.SystemFontOfSize(TormetoNamedSize.Medium).MeasureString("W", GraphicsUnit.Forms).Height;
+                    var veryLargeHeight = FontStyle.SystemFontOfSize(TormetoNamedSize.Large).MeasureString("W", GraphicsUnit.Forms).Height;
 
                     var nameSubMargin = 6;
                     var nameHeight = Math.Max(largeHeight, normalHeight + nameSubMargin);

@@ -101,7 +101,7 @@ namespace SharedUI
 		{
 			get
 			{
-				var converter = TormetoAppContext.Instance.DataAreaInfoDetailConverter;
+				var converter = PcaAppContext.Instance.DataAreaInfoDetailConverter;
 				if (this.Model == null || converter == null)
 				{
 					return string.Empty;
@@ -175,10 +175,10 @@ namespace SharedUI
 			{
 				throw new ArgumentNullException(nameof(items));
 			}
-			if (TormetoAppContext.Instance.DataAreaInfoComparison == null)
+			if (PcaAppContext.Instance.DataAreaInfoComparison == null)
 			{
 				throw new NotImplementedException(
-					"TormetoAppContext.DataAreaInfoComparison が未設定 (null) です。");
+					"PcaAppContext.DataAreaInfoComparison が未設定 (null) です。");
 			}
 			var departedGroup = items
 				.GroupBy(item => item.Model.CompanyChainId)

@@ -19,7 +19,8 @@ namespace SharedUI
         Micro,
         Small,
         Medium,
-        Large
+        Large,
+        Xlarge
     }
 
     public enum TormetoIndicatorStyles
@@ -67,7 +68,14 @@ namespace SharedUI
         DataArea        = 0b_010,
         SystemUser      = 0b_100,
 
-        All = ServiceUser | DataArea | SystemUser
+        All = ServiceUser | DataArea | SystemUser,
+        Company         = 0b_1000,
+        PerDB = All,
+        PerCompany = ServiceUser | Company | SystemUser,
+        Page = All,
+        SearchCondition = All,
+        DisplayMode = All,
+        Session = 0b_1_0000 | All,
     }
 
     public enum ImageOrientation

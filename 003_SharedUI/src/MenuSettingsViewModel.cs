@@ -37,7 +37,7 @@ namespace SharedUI
                 canExecute: CanExecuteOss);
 
             // プロパティを初期化します。
-            var ds = TormetoAppContext.Instance;
+            var ds = PcaAppContext.Instance;
             if (ds.DataAreaInfo != null)
             {
                 var items = ds.DataAreaInfoCaptionValueConverter(ds.DataAreaInfo);
@@ -155,7 +155,7 @@ namespace SharedUI
         /// <summary>
         /// BtoBクラウドサービスのユーザーIDを取得します。
         /// </summary>
-        public string ServiceUserId => TormetoAppContext.Instance.Account.ServiceUserId;
+        public string ServiceUserId => PcaAppContext.Instance.Account.ServiceUserId;
 
         /// <summary>
         /// BtoBクラウドサービスにログインの際に使用するアプリケーション名を取得します。
@@ -165,7 +165,7 @@ namespace SharedUI
         /// <summary>
         /// システムのユーザーIDを取得します。
         /// </summary>
-        public string SystemUserId => TormetoAppContext.Instance.Account.SystemUserId;
+        public string SystemUserId => PcaAppContext.Instance.Account.SystemUserId;
 
         /// <summary>
         /// パスコードの状態を取得します。
@@ -174,7 +174,7 @@ namespace SharedUI
         {
             get
             {
-                var s = TormetoAppContext.Instance.RSASecurIdInfo;
+                var s = PcaAppContext.Instance.RSASecurIdInfo;
                 if (s.IsServiceAvailable && s.IsSystemAvailable)
                 { return string.Empty; }
 
@@ -189,10 +189,10 @@ namespace SharedUI
         /// </summary>
         public bool OneTimePasswordTestEnabled
         {
-            get { return TormetoAppContext.Instance.OneTimePasswordTestEnabled; }
+            get { return PcaAppContext.Instance.OneTimePasswordTestEnabled; }
             set
             {
-                var ds = TormetoAppContext.Instance;
+                var ds = PcaAppContext.Instance;
                 if (ds.OneTimePasswordTestEnabled == value)
                 { return; }
                 ds.OneTimePasswordTestEnabled = value;
@@ -206,10 +206,10 @@ namespace SharedUI
         /// </summary>
         public bool CrashReportEnabled
         {
-            get { return TormetoAppContext.Instance.CrashReportEnabled; }
+            get { return PcaAppContext.Instance.CrashReportEnabled; }
             set
             {
-                var ds = TormetoAppContext.Instance;
+                var ds = PcaAppContext.Instance;
                 if (ds.CrashReportEnabled == value)
                 { return; }
                 ds.CrashReportEnabled = value;
@@ -374,7 +374,7 @@ namespace SharedUI
             {
                 IsNavigating = true;
 
-                var rsaConfiguration = TormetoAppContext.Instance.RSASecurIdInfo;
+                var rsaConfiguration = PcaAppContext.Instance.RSASecurIdInfo;
                 if (rsaConfiguration.IsServiceAvailable && rsaConfiguration.IsSystemAvailable)
                 {
                     // RSA SecurID 設定有の場合
@@ -481,7 +481,7 @@ namespace SharedUI
                 "削除", "キャンセル");
             if (!ret)
             { return; }
-            await TormetoAppContext.Instance.ResetLocalData(false);
+            await PcaAppContext.Instance.ResetLocalData(false);
         }
         private bool CanExecuteClearData()
         {

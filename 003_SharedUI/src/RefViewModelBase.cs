@@ -91,7 +91,7 @@ namespace SharedUI
 			UpdateDataSource(SearchScope, SearchString);
 		}
 
-		public void SetRecentScope(string recentScopeTitle, int defaultIndex)
+		public void SetRecentScope(string recentScopeTitle, int defaultIndex = 0)
 		{
 			if (String.IsNullOrEmpty(recentScopeTitle))
 			{

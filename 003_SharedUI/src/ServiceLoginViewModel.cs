@@ -307,7 +307,7 @@ namespace SharedUI
                 selectedAppId = demoApp.AppIdForDb;
             }
 
-            var appContext = TormetoAppContext.Instance;
+            var appContext = PcaAppContext.Instance;
             var appLockSettings = AppLockSettings.Instance;
 
             var view = this.View as ActivationContentView;
@@ -416,7 +416,7 @@ namespace SharedUI
         /// <param name="isDemoMode">デモモードかどうかを指定する値。</param>
         private void Login(string userId, string password, string appId, bool isDemoMode)
         {
-            var appContext = TormetoAppContext.Instance;
+            var appContext = PcaAppContext.Instance;
             var appLockSettings = AppLockSettings.Instance;
 
             // ログイン開始時にフラグを下ろす

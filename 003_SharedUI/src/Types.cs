@@ -54,5 +54,7 @@ namespace SharedUI
         None,
         RightToLeft,
         LeftToRight,
+        Up,
+        Down,
     }
 }

@@ -4,5 +4,7 @@ namespace SharedUI.Drawing
     {
         Forms,
         Platform,
+        Control,
+        Point,
     }
 }

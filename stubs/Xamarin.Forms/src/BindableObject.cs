@@ -100,10 +100,10 @@ namespace Xamarin.Forms
 			{
 				property.PropertyChanging?.Invoke(this, old, value);
 				_values[property] = value;
+				if (!fromBinding && _bindings.TryGetValue(property, out var binding)) binding.PushToSource(value);
 				OnPropertyChanged(property.PropertyName);
 				property.PropertyChanged?.Invoke(this, old, value);
 			}
-			if (!fromBinding && _bindings.TryGetValue(property, out var binding)) binding.PushToSource(value);
 		}
 
 		/// <summary>バインディングを設定し、すぐに適用する。</summary>

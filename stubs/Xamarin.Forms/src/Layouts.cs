@@ -147,7 +147,7 @@ namespace Xamarin.Forms
 			public void Add(View view, Constraint xConstraint = null, Constraint yConstraint = null, Constraint widthConstraint = null, Constraint heightConstraint = null)
 			{
 				Constraints[view] = new[] { xConstraint, yConstraint, widthConstraint, heightConstraint };
-				Add(view);
+				base.Add(view);
 			}
 		}
 

@@ -81,6 +81,8 @@ namespace Xamarin.Forms
 		public override int GetHashCode() => HashCode.Combine(Width, Height);
 	}
 
+	public record struct Point(double X, double Y);
+
 	public struct SizeRequest
 	{
 		public SizeRequest(Size request) { Request = request; }
