@@ -336,7 +336,7 @@ namespace AccApp
 			get
 			{
 				return Entity != null
-					&& Entity.LockType == TORMETO.CloudLib.MasterLockType.PermanentLock
+					&& Entity.LockType == PCA.CloudLib.MasterLockType.PermanentLock
 					&& Entity.ExistCloud;
 			}
 		}
@@ -420,7 +420,7 @@ namespace AccApp
 						// 削除
 						try
 						{
-							using (var scopePermanent = SqliteScope.NewForWrite(SharedUI.TormetoAppContext.Instance.ContextByApp.PermanentDBFileInfo))
+							using (var scopePermanent = SqliteScope.NewForWrite(SharedUI.PcaAppContext.Instance.ContextByApp.PermanentDBFileInfo))
 							using (var scopePocket = SqliteScope.NewForWrite(null))
 							{
 								MainViewModel.ListViewModel.DeleteEntity(scopePocket, scopePermanent, Entity);

@@ -1,4 +1,3 @@
-using AppResources;
 using SharedUI;
 using SharedUI.Drawing;
 using Xamarin.Forms;

@@ -1,4 +1,3 @@
-using AppResources;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 

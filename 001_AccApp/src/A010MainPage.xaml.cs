@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using AppResources;
 using SharedUI;
 using SharedUI.Drawing;
 

@@ -180,7 +180,7 @@ namespace AccApp
             {
                 if (this._RowHeight == 0)
                 {
-                    var height = FontStyle.BoldSystemFontOfSize(PcaNamedSize.Medium).MeasureString("W").Height;
+                    var height = FontStyle.BoldSystemFontOfSize(TormetoNamedSize.Medium).MeasureString("W").Height;
                     this._RowHeight = 16 + height + 4;
                 }
 
@@ -286,7 +286,7 @@ namespace AccApp
             {
                 if (this._MonthWidth == 0)
                 {
-                    this._MonthWidth = FontStyle.BoldSystemFontOfSize(PcaNamedSize.Medium).MeasureString("WW月度").Width;
+                    this._MonthWidth = FontStyle.BoldSystemFontOfSize(TormetoNamedSize.Medium).MeasureString("WW月度").Width;
                 }
 
                 return this._MonthWidth;

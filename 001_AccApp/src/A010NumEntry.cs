@@ -5,7 +5,7 @@ using SharedUI;
 
 namespace AccApp
 {
-    public class A010NumEntry : TormetoEntry
+    public class A010NumEntry : PcaEntry
     {
         public static readonly BindableProperty DefaultNumberProperty =
             BindableProperty.Create("DefaultNumber", typeof(int), typeof(A010NumEntry), 0, BindingMode.TwoWay);

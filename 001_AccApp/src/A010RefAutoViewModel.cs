@@ -31,7 +31,7 @@ namespace AccApp
 
         public override void LoadProfile()
         {
-            using (var l_Pf = TormetoAppContext.Instance.OpenProfile("A010", ProfileUnit.PerDB))
+            using (var l_Pf = PcaAppContext.Instance.OpenProfile("A010", ProfileUnit.PerDB))
             {
                 var recentIdStr = l_Pf.GetString(KeyRecentId, string.Empty);
                 if (!string.IsNullOrEmpty(recentIdStr))
@@ -50,7 +50,7 @@ namespace AccApp
         
         public override void SaveProfile(RefCellViewModel<Auto> item)
         {
-            using (var l_Pf = TormetoAppContext.Instance.OpenProfile("A010", ProfileUnit.PerDB))
+            using (var l_Pf = PcaAppContext.Instance.OpenProfile("A010", ProfileUnit.PerDB))
             {
                 _RecentIds.Push(item.Entity.Id.ToString());
                 var recentIdStr = XmlSerialize(_RecentIds);
@@ -96,7 +96,7 @@ namespace AccApp
                 var idList = new List<int>();
                 using (var s = SqliteScope.NewForRead())
                 {
-                    idList = new DAAuto().SelectCanUseIdList(s, TormetoAppContext.Instance.Account.SystemUserId,
+                    idList = new DAAuto().SelectCanUseIdList(s, PcaAppContext.Instance.Account.SystemUserId,
                         _MainKmk.Id, _MainHojo == null ? 0 : _MainHojo.Id, _MainBu == null ? 0 : _MainBu.Id,
                         queryBuilder.ToString(), new { Text = myQuery });
                 }
@@ -123,7 +123,7 @@ namespace AccApp
         {
             using (SqliteScope s = SqliteScope.NewForRead())
             {
-                foreach (var r in new DAAuto().Select(s, query, null, null))
+                foreach (var r in new DAAuto().Select(s, PcaAppContext.Instance.Account.SystemUserId, query, null))
                 {
                     cache[r.Id] = r;
                 }

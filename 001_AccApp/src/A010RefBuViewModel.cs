@@ -35,7 +35,7 @@ namespace AccApp
 
         public override void LoadProfile()
         {
-            using (var l_Pf = TormetoAppContext.Instance.OpenProfile("A010", ProfileUnit.PerDB))
+            using (var l_Pf = PcaAppContext.Instance.OpenProfile("A010", ProfileUnit.PerDB))
             {
                 var recentIdStr = l_Pf.GetString(KeyRecentId, string.Empty);
                 if (!string.IsNullOrEmpty(recentIdStr))
@@ -54,7 +54,7 @@ namespace AccApp
         
         public override void SaveProfile(RefCellViewModel<Bu> item)
         {
-            using (var l_Pf = TormetoAppContext.Instance.OpenProfile("A010", ProfileUnit.PerDB))
+            using (var l_Pf = PcaAppContext.Instance.OpenProfile("A010", ProfileUnit.PerDB))
             {
                 _RecentIds.Push(item.Entity.Id.ToString());
                 var recentIdStr = XmlSerialize(_RecentIds);
@@ -89,7 +89,7 @@ namespace AccApp
                         using(var s = SqliteScope.NewForRead())
                         {
                             queryBuilder.AppendLine("ORDER BY Code");
-                            idList =  new DABu().SelectCanUseIdList(s ,TormetoAppContext.Instance.Account.SystemUserId, queryBuilder.ToString() , new { Text = myQuery } );
+                            idList =  new DABu().SelectCanUseIdList(s ,PcaAppContext.Instance.Account.SystemUserId, queryBuilder.ToString() , new { Text = myQuery } );
                             if(_ShowNone)
                             {
                                 //表示指定の場合は、”しない”を追加
@@ -106,7 +106,7 @@ namespace AccApp
                             queryBuilder.AppendFormat("AND Id IN ({0})",
                                 String.Join(", ", recentIds.Where(c => int.TryParse(c, out _)).Select(c => "'" + c + "'")));
 
-                            idList =  new DABu().SelectCanUseIdList(s ,TormetoAppContext.Instance.Account.SystemUserId, queryBuilder.ToString() , new { Text = myQuery } );
+                            idList =  new DABu().SelectCanUseIdList(s ,PcaAppContext.Instance.Account.SystemUserId, queryBuilder.ToString() , new { Text = myQuery } );
                         
                             //もしも「しない」があり、かつ表示指定にチェックがあれば、追加
                             if (recentIds.ToList().Exists(i => i == A010Tools.NoneSelectBu.Id.ToString()) && _ShowNone)
@@ -185,7 +185,7 @@ namespace AccApp
                     }
                 }
 
-                var query = String.Format("Id in ({0});", String.Join(", ", canUseInfos));
+                var query = String.Format("AND Id in ({0});", String.Join(", ", canUseInfos));
 
                 SetEntitiesCacheCore(newCache, query);
                 EntityCache = newCache;
@@ -210,7 +210,7 @@ namespace AccApp
         {
             using (SqliteScope s = SqliteScope.NewForRead())
             {
-                foreach (var r in new DABu().Select(s, query, null, null))
+                foreach (var r in new DABu().Select(s, PcaAppContext.Instance.Account.SystemUserId, query, null))
                 {
                     cache[r.Id] = r;
                 }

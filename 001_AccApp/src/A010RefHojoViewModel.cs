@@ -35,7 +35,7 @@ namespace AccApp
 
         public override void LoadProfile()
         {
-            using (var l_Pf = TormetoAppContext.Instance.OpenProfile("A010", ProfileUnit.PerDB))
+            using (var l_Pf = PcaAppContext.Instance.OpenProfile("A010", ProfileUnit.PerDB))
             {
                 string key = string.Format($"{KeyRecentId}_{Kmk.Id}");
                 var recentIdStr = l_Pf.GetString(key, string.Empty);
@@ -55,7 +55,7 @@ namespace AccApp
         
         public override void SaveProfile(RefCellViewModel<Hojo> item)
         {
-            using (var l_Pf = TormetoAppContext.Instance.OpenProfile("A010", ProfileUnit.PerDB))
+            using (var l_Pf = PcaAppContext.Instance.OpenProfile("A010", ProfileUnit.PerDB))
             {
                 _RecentIds.Push(item.Entity.Id.ToString());
                 var recentIdStr = XmlSerialize(_RecentIds);
@@ -105,7 +105,7 @@ namespace AccApp
                 List<int> idList = new List<int>();
                 using (var s = SqliteScope.NewForRead())
                 {
-                    idList = new DAHojo().SelectCanUseIdList(s, TormetoAppContext.Instance.Account.SystemUserId,
+                    idList = new DAHojo().SelectCanUseIdList(s, PcaAppContext.Instance.Account.SystemUserId,
                         queryBuilder.ToString(), new { Text = myQuery }).ToList();
                 }
 
@@ -132,7 +132,7 @@ namespace AccApp
         {
             using (SqliteScope s = SqliteScope.NewForRead())
             {
-                foreach (var r in new DAHojo().Select(s, query, null, null))
+                foreach (var r in new DAHojo().Select(s, PcaAppContext.Instance.Account.SystemUserId, query, null))
                 {
                     cache[r.Id] = r;
                 }

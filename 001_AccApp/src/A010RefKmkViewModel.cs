@@ -43,7 +43,7 @@ namespace AccApp
 
         public override void LoadProfile()
         {
-            using (var l_Pf = TormetoAppContext.Instance.OpenProfile("A010", ProfileUnit.PerDB))
+            using (var l_Pf = PcaAppContext.Instance.OpenProfile("A010", ProfileUnit.PerDB))
             {
                 var recentIdFn = l_Pf.GetString(KeyRecentId, string.Empty);
                 if (!string.IsNullOrEmpty(recentIdFn))
@@ -62,7 +62,7 @@ namespace AccApp
         
         public override void SaveProfile(SharedUI.RefCellViewModel<Kmk> item)
         {
-            using (var l_Pf = TormetoAppContext.Instance.OpenProfile("A010", ProfileUnit.PerDB))
+            using (var l_Pf = PcaAppContext.Instance.OpenProfile("A010", ProfileUnit.PerDB))
             {
                 _RecentIds.Push(item.Entity.Id.ToString());
                 var recentIdStr = XmlSerialize(_RecentIds);
@@ -147,7 +147,7 @@ namespace AccApp
                                 }
 
                                 //よく使う科目
-                                var idList = new DAKmk().SelectCanUseIdList(s, TormetoAppContext.Instance.Account.SystemUserId,
+                                var idList = new DAKmk().SelectCanUseIdList(s, PcaAppContext.Instance.Account.SystemUserId,
                                     kmkFilterList, queryBuilder.ToString(), new { Text = myQuery });
 
                                 if (SearchScope == 1)
@@ -186,7 +186,7 @@ namespace AccApp
 
                 using (var s = SqliteScope.NewForRead())
                 {
-                    var idList = new DAKmk().SelectCanUseIdList(s, TormetoAppContext.Instance.Account.SystemUserId,
+                    var idList = new DAKmk().SelectCanUseIdList(s, PcaAppContext.Instance.Account.SystemUserId,
                         myKmkTypeList, queryBuilder.ToString(), new { Text = myQuery });
 
                     //最近の履歴順か？
@@ -208,7 +208,7 @@ namespace AccApp
         {
             using (SqliteScope s = SqliteScope.NewForRead())
             {
-                foreach (var r in new DAKmk().Select(s, query, null, null))
+                foreach (var r in new DAKmk().Select(s, PcaAppContext.Instance.Account.SystemUserId, query, null))
                 {
                     cache[r.Id] = r;
                 }

@@ -43,7 +43,7 @@ namespace AccApp
 
         public override void LoadProfile()
         {
-            using (var _ = TormetoAppContext.Instance.OpenProfile("A010", ProfileUnit.PerCompany))
+            using (var _ = PcaAppContext.Instance.OpenProfile("A010", ProfileUnit.PerCompany))
             {
                 var recentIdsString = _.GetString(KeyRecentId, string.Empty);
                 if (!string.IsNullOrEmpty(recentIdsString))
@@ -68,7 +68,7 @@ namespace AccApp
 
         public override void SaveProfile(RefCellViewModel<A010RefRem> item)
         {
-            using (var _ = TormetoAppContext.Instance.OpenProfile("A010", ProfileUnit.PerCompany))
+            using (var _ = PcaAppContext.Instance.OpenProfile("A010", ProfileUnit.PerCompany))
             {
                 string target;
                 if (item.Entity.Rem != null)
@@ -302,7 +302,7 @@ namespace AccApp
             using (var scope = SqliteScope.NewForRead())
             {
                 sb.AppendLine("ORDER BY Code");
-                return new AccLib.DAHojo().SelectCanUseUnionIdList(scope, TormetoAppContext.Instance.Account.SystemUserId, sb.ToString(), new { Text = glob })
+                return new AccLib.DAHojo().SelectCanUseUnionIdList(scope, PcaAppContext.Instance.Account.SystemUserId, sb.ToString(), new { Text = glob })
                                           .ConvertAll(HojoToDisplayRemId);
             }
         }
@@ -331,7 +331,7 @@ namespace AccApp
                     sb.AppendLine("AND (Code GLOB @Text OR Kana GLOB @Text OR Name GLOB @Text OR Tel GLOB @Text OR Fax GLOB @Text OR Address1 GLOB @Text OR Address2 GLOB @Text) ");
                 }
                 sb.AppendFormat("AND HojoUnionId IN ({0})", string.Join(", ", contaminedId.Select(c => "\'" + c + "\'")));
-                var ids2 = new AccLib.DAHojo().SelectCanUseUnionIdList(scope, TormetoAppContext.Instance.Account.SystemUserId, sb.ToString(), new { Text = glob })
+                var ids2 = new AccLib.DAHojo().SelectCanUseUnionIdList(scope, PcaAppContext.Instance.Account.SystemUserId, sb.ToString(), new { Text = glob })
                                           .ConvertAll(HojoToDisplayRemId);
 
                 ids.AddRange(ids2);
@@ -358,6 +358,11 @@ namespace AccApp
         }
 
         public override string Title => "摘要";
+
+        public override void SetEntitiesCacheCore(Dictionary<string, A010RefRem> cache, string query)
+        {
+            // 摘要と補助科目は GetEntity が ID の接頭辞で分けて読むため、ここでは読まない
+        }
 
         public override object GetEntity(int indexPath)
         {
@@ -409,7 +414,7 @@ namespace AccApp
                     if (hojoIds.Any())
                     {
                         var query = string.Format("AND HojoUnionId in ({0});", string.Join(", ", hojoIds));
-                        foreach (var entity in new AccLib.DAHojo().SelectDistinctUnion(scope, TormetoAppContext.Instance.Account.SystemUserId, query, null))
+                        foreach (var entity in new AccLib.DAHojo().SelectDistinctUnion(scope, PcaAppContext.Instance.Account.SystemUserId, query, null))
                         {
                             newCache[HojoToDisplayRemId(entity)] = new A010RefRem() { Hojo = entity };
                         }

@@ -30,7 +30,7 @@ namespace AccApp
 
         public override void LoadProfile()
         {
-            using (var _ = TormetoAppContext.Instance.OpenProfile("A010", ProfileUnit.PerCompany))
+            using (var _ = PcaAppContext.Instance.OpenProfile("A010", ProfileUnit.PerCompany))
             {
                 var recentIdsString = _.GetString(KeyRecentId, string.Empty);
                 if (!string.IsNullOrEmpty(recentIdsString))
@@ -54,7 +54,7 @@ namespace AccApp
 
         public override void SaveProfile(RefCellViewModel<TaxClass> item)
         {
-            using (var _ = TormetoAppContext.Instance.OpenProfile("A010", ProfileUnit.PerCompany))
+            using (var _ = PcaAppContext.Instance.OpenProfile("A010", ProfileUnit.PerCompany))
             {
                 _RecentIds.Push((item.Entity.Id).ToString());
                 var recentString = _RecentIds.XmlSerialize();

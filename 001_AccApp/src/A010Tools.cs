@@ -138,24 +138,24 @@ namespace AccApp
             using (var scope = new SqliteScope(parent))
             {
                 // 下層のテーブルから順に削除する
-                new DAAreaUser().Delete(scope);
-                new DAMasterLock().Delete(scope);
-                new DAFinancingItem().Delete(scope);
-                new DAMonthRange().Delete(scope);
+                new DAAreaUser().Delete(scope, 0);
+                new DAMasterLock().Delete(scope, 0);
+                new DAFinancingItem().Delete(scope, 0);
+                new DAMonthRange().Delete(scope, 0);
                 new DASyncChanges().Delete(scope);         // 同期情報も削除
-                new DABu().Delete(scope);
-                new DAKmkAttribute().Delete(scope);
-                new DARem().Delete(scope);
-                new DARemEntry().Delete(scope);
+                new DABu().Delete(scope, 0);
+                new DAKmkAttribute().Delete(scope, 0);
+                new DARem().Delete(scope, 0);
+                new DARemEntry().Delete(scope, 0);
                 new DAJournalBookEntry().Delete(scope, 0, true);
                 new DAJournalBookEntry().Delete(scope, 0, false);
-                new DAAuto().Delete(scope);
-                new DAAutoEntry().Delete(scope);
-                new DAComp().Delete(scope);
-                new DATaxClass().Delete(scope);
-                new DACashFlowItem().Delete(scope);
-                new DAKmk().Delete(scope);
-                new DAHojo().Delete(scope);
+                new DAAuto().Delete(scope, 0);
+                new DAAutoEntry().Delete(scope, 0);
+                new DAComp().Delete(scope, 0);
+                new DATaxClass().Delete(scope, 0);
+                new DACashFlowItem().Delete(scope, 0);
+                new DAKmk().Delete(scope, 0);
+                new DAHojo().Delete(scope, 0);
                 
                 scope.CommitIfNeed();
             }

@@ -68,7 +68,7 @@ namespace AccApp
             {
                 // パラメータが NULL だったなら新規入力なので、テンポラリレコードを作る。
                 ExpenseReportHeader result;
-                using (SqliteScope sqliteScope = SqliteScope.NewForWrite(TormetoAppContext.Instance.ContextByApp.PermanentDBFileInfo))
+                using (SqliteScope sqliteScope = SqliteScope.NewForWrite(PcaAppContext.Instance.ContextByApp.PermanentDBFileInfo))
                 {
                     DAExpenseReport da = new DAExpenseReport();
                     result = da.InsertTemporary(sqliteScope, "SuspensePayments");
@@ -526,7 +526,7 @@ namespace AccApp
                     // 画像登録処理
                     if (image != null)
                     {
-                        using (SqliteScope sqliteScope = SqliteScope.NewForRead(TormetoAppContext.Instance.ContextByApp.PermanentDBFileInfo))
+                        using (SqliteScope sqliteScope = SqliteScope.NewForRead(PcaAppContext.Instance.ContextByApp.PermanentDBFileInfo))
                         {
                             // 登録済みの写真情報を DB から読み直す。
                             ExpenseReportHeader entity = new DAExpenseReport().SelectWrapper(sqliteScope, true, "AND Id = @Id", new { Id = this.Entity.Id }).SingleOrDefault();
@@ -823,7 +823,7 @@ namespace AccApp
                 {
                     // 一時レコードの経費精算に紐づく写真を削除
                     List<ExpenseReportImage> imageList = new List<ExpenseReportImage>();
-                    using (SqliteScope sqliteScope = SqliteScope.NewForRead(TormetoAppContext.Instance.ContextByApp.PermanentDBFileInfo))
+                    using (SqliteScope sqliteScope = SqliteScope.NewForRead(PcaAppContext.Instance.ContextByApp.PermanentDBFileInfo))
                     {
                         DAExpenseReport da = new DAExpenseReport();
                         imageList = da.SelectImage(sqliteScope, "AND ExpenseReportId = @Id", new { Id = this.Entity.Id });
@@ -1191,7 +1191,7 @@ namespace AccApp
                     user = da.Select(sqliteScopeRead).SingleOrDefault();
                 }
 
-                using (SqliteScope sqliteScopeWrite = SqliteScope.NewForWrite(TormetoAppContext.Instance.ContextByApp.PermanentDBFileInfo))
+                using (SqliteScope sqliteScopeWrite = SqliteScope.NewForWrite(PcaAppContext.Instance.ContextByApp.PermanentDBFileInfo))
                 {
                     DAExpenseReport da = new DAExpenseReport();
                     result = da.UpdateWrapper(sqliteScopeWrite, entity, comp, user, false);
@@ -1236,7 +1236,7 @@ namespace AccApp
         {
             List<A020ThumbnailInfo> thumbnailList = new List<A020ThumbnailInfo>();
 
-            using (SqliteScope sqliteScope = SqliteScope.NewForWrite(TormetoAppContext.Instance.ContextByApp.PermanentDBFileInfo))
+            using (SqliteScope sqliteScope = SqliteScope.NewForWrite(PcaAppContext.Instance.ContextByApp.PermanentDBFileInfo))
             {
                 foreach (ExpenseReportImage image in this.Entity.ImageList)
                 {
@@ -1331,7 +1331,7 @@ namespace AccApp
                         A020PhotoPage view = new A020PhotoPage();
                         A020PhotoViewModel viewModel = new A020PhotoViewModel(image, this.Entity.Id, imageEntity =>
                         {
-                            using (SqliteScope sqliteScope = SqliteScope.NewForRead(TormetoAppContext.Instance.ContextByApp.PermanentDBFileInfo))
+                            using (SqliteScope sqliteScope = SqliteScope.NewForRead(PcaAppContext.Instance.ContextByApp.PermanentDBFileInfo))
                             {
                                 // 登録済みの写真情報を DB から読み直す。
                                 ExpenseReportHeader entity = new DAExpenseReport().SelectWrapper(sqliteScope, true, "AND Id = @Id", new { Id = this.Entity.Id }).SingleOrDefault();

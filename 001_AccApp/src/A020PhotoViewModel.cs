@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using AccLib;
-using SharedUI.ResPrompt;
 using SharedUI;
 using PCA.CloudLib;
-using PCA.CloudLib.FileMaker;
-using PCA.CloudLib.DatabaseAccess;
 using System.IO;
 using AndroidX.Core.Content;
 

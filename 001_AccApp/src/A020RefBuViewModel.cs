@@ -1,13 +1,10 @@
 using AccLib;
 using PCA.CloudLib;
-using PCA.CloudLib.DatabaseAccess;
 using SharedUI;
-using SharedUI.ResPrompt;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using SharedUI.Android.Res;
 using AccApp;
 
 namespace AccApp
@@ -179,7 +176,7 @@ namespace AccApp
         {
             using (var sqlite = SqliteScope.NewForRead())
             {
-                var list = new DABu().Select(sqlite, query);
+                var list = new DABu().Select(sqlite, PcaAppContext.Instance.Account.SystemUserId, query);
                 foreach (var item in list)
                 {
                     cache[item.Id] = item;

@@ -17,7 +17,7 @@ namespace AccApp
 
 		public override void LoadProfile()
 		{
-			using (var persist = SharedUI.TormetoAppContext.Instance.OpenProfile("A020", SharedUI.ProfileUnit.Page))
+			using (var persist = SharedUI.PcaAppContext.Instance.OpenProfile("A020", SharedUI.ProfileUnit.Page))
 			{
 				var recent = persist.GetString(KeyRecent, string.Empty);
 				if (!string.IsNullOrEmpty(recent))
@@ -35,7 +35,7 @@ namespace AccApp
 
 		public override void SaveProfile(RefCellViewModel<AccLib.ExpenseReportHeader> item)
 		{
-			using (var persist = SharedUI.TormetoAppContext.Instance.OpenProfile("A020", SharedUI.ProfileUnit.Page))
+			using (var persist = SharedUI.PcaAppContext.Instance.OpenProfile("A020", SharedUI.ProfileUnit.Page))
 			{
 				_Recents.Push(item.Entity.Business);
 				var recent = TORMETO.CloudLib.Extentions.XmlSerialize(_Recents);
@@ -75,7 +75,7 @@ namespace AccApp
 				switch (SearchScope)
 				{
 					case 0: // 全件
-						using (var scope = TORMETO.CloudLib.SqliteScope.NewForRead(TormetoAppContext.Instance.ContextByApp.PermanentDBFileInfo))
+						using (var scope = PCA.CloudLib.SqliteScope.NewForRead(PcaAppContext.Instance.ContextByApp.PermanentDBFileInfo))
 						{
 							sb.AppendLine("AND Business <> ''");
 							sb.AppendLine("ORDER BY Business");
@@ -87,7 +87,7 @@ namespace AccApp
 						}
 						break;
 					case 1: // 直近利用
-						using (var scope = TORMETO.CloudLib.SqliteScope.NewForRead(TormetoAppContext.Instance.ContextByApp.PermanentDBFileInfo))
+						using (var scope = PCA.CloudLib.SqliteScope.NewForRead(PcaAppContext.Instance.ContextByApp.PermanentDBFileInfo))
 						{
 							List<string> valuesIn = new List<string>();
 							foreach (var p in recents)
@@ -196,7 +196,7 @@ namespace AccApp
 		#region プライベートメソッド
 		public override void SetEntitiesCacheCore(System.Collections.Generic.Dictionary<int, AccLib.ExpenseReportHeader> cache, string query)
 		{
-			using (var scope = TORMETO.CloudLib.SqliteScope.NewForRead(TormetoAppContext.Instance.ContextByApp.PermanentDBFileInfo))
+			using (var scope = PCA.CloudLib.SqliteScope.NewForRead(PcaAppContext.Instance.ContextByApp.PermanentDBFileInfo))
 			{
 				var list = new AccLib.DAExpenseReport().SelectHeader(scope, query);
 				foreach (var item in list)

@@ -95,7 +95,7 @@ namespace AccApp
 
                 if (base.SearchScope == 0)
                 {
-                    using (var scope = SqliteScope.NewForRead(TormetoAppContext.Instance.ContextByApp.PermanentDBFileInfo))
+                    using (var scope = SqliteScope.NewForRead(PcaAppContext.Instance.ContextByApp.PermanentDBFileInfo))
                     {
                         //取り消しデータはのぞく
                         condition.AppendLine("AND ExpenseReportType = @ReportType AND (State = @State1 OR State = @State2) AND ");
@@ -108,11 +108,11 @@ namespace AccApp
                         var parameter = new
                         {
                             Text = pattern,
-                            ReportType = ExpenseReportType.SuspensePayments,
+                            ReportType = ExpenseReportHeader.ExpenseReportTypeString.SuspensePayments,
                             State1 = DataState.Add,
                             State2 = DataState.Update,
-                            TravelingReportType = ExpenseReportType.TravelingExpenses,
-                            BodyType = ExpenseReportHeader.ExpenseBodyType.SuspensePaymentsId,
+                            TravelingReportType = ExpenseReportHeader.ExpenseReportTypeString.TravelingExpenses,
+                            BodyType = ExpenseReportBody.BodyTypeString.SuspensePaymentsId,
                             EntityId = _ExpenseReportHeaderId,  //編集中のIdは除く
                         };
 
@@ -212,7 +212,7 @@ namespace AccApp
 
             #region 処理
 
-            using (var scope = SqliteScope.NewForRead(TormetoAppContext.Instance.ContextByApp.PermanentDBFileInfo))
+            using (var scope = SqliteScope.NewForRead(PcaAppContext.Instance.ContextByApp.PermanentDBFileInfo))
             {
                 var list = new DAExpenseReport().SelectHeader(scope, query);
                 //0をインサートで追加（出張集計表の一行目は空欄のため）

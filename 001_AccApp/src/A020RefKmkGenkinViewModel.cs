@@ -1,13 +1,10 @@
 using AccLib;
 using PCA.CloudLib;
-using PCA.CloudLib.DatabaseAccess;
 using SharedUI;
-using SharedUI.ResPrompt;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using SharedUI.Android.Res;
 using AccApp;
 
 namespace AccApp

@@ -21,7 +21,7 @@ namespace AccApp
 
 		public override void LoadProfile()
 		{
-			using (var persist = SharedUI.TormetoAppContext.Instance.OpenProfile("A020", SharedUI.ProfileUnit.Page))
+			using (var persist = SharedUI.PcaAppContext.Instance.OpenProfile("A020", SharedUI.ProfileUnit.Page))
 			{
 				var recent = persist.GetString(KeyRecent, string.Empty);
 				if (!string.IsNullOrEmpty(recent))
@@ -39,7 +39,7 @@ namespace AccApp
 
 		public override void SaveProfile(RefCellViewModel<AccLib.Kmk> item)
 		{
-			using (var persist = SharedUI.TormetoAppContext.Instance.OpenProfile("A020", SharedUI.ProfileUnit.Page))
+			using (var persist = SharedUI.PcaAppContext.Instance.OpenProfile("A020", SharedUI.ProfileUnit.Page))
 			{
 				_RecentIds.Push(item.Entity.Id.ToString());
 				var recent = TORMETO.CloudLib.Extentions.XmlSerialize(_RecentIds);
@@ -78,13 +78,13 @@ namespace AccApp
 
 				sb.AppendLine("AND KmkAttributeLinkNumber = @LinkNumber");
 				var linkNumber = 11150090;
-				var userId = SharedUI.TormetoAppContext.Instance.Account.SystemUserId;
+				var userId = SharedUI.PcaAppContext.Instance.Account.SystemUserId;
 
 				List<int> ids = new List<int>();
 				switch (SearchScope)
 				{
 					case 0: // 全件
-						using (var scope = TORMETO.CloudLib.SqliteScope.NewForRead())
+						using (var scope = PCA.CloudLib.SqliteScope.NewForRead())
 						{
 							sb.AppendLine("ORDER BY Code");
 
@@ -100,7 +100,7 @@ namespace AccApp
 
 						break;
 					case 1: // 直近利用
-						using (var scope = TORMETO.CloudLib.SqliteScope.NewForRead())
+						using (var scope = PCA.CloudLib.SqliteScope.NewForRead())
 						{
 							sb.AppendFormat("AND Id IN ({0})", string.Join(", ", recentIds.Where(r => int.TryParse(r, out _))));
 
@@ -184,9 +184,9 @@ namespace AccApp
 		#region プライベートメソッド
 		public override void SetEntitiesCacheCore(System.Collections.Generic.Dictionary<int, AccLib.Kmk> cache, string query)
 		{
-			using (var scope = TORMETO.CloudLib.SqliteScope.NewForRead())
+			using (var scope = PCA.CloudLib.SqliteScope.NewForRead())
 			{
-				var kmkList = new AccLib.DAKmk().Select(scope, SharedUI.TormetoAppContext.Instance.Account.SystemUserId, query);
+				var kmkList = new AccLib.DAKmk().Select(scope, SharedUI.PcaAppContext.Instance.Account.SystemUserId, query);
 
 				foreach (var item in kmkList)
 				{

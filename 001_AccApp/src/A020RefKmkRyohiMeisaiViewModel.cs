@@ -56,7 +56,7 @@ namespace AccApp
 
 		public override void LoadProfile()
 		{
-			using (var persist = SharedUI.TormetoAppContext.Instance.OpenProfile("A020", SharedUI.ProfileUnit.Page))
+			using (var persist = SharedUI.PcaAppContext.Instance.OpenProfile("A020", SharedUI.ProfileUnit.Page))
 			{
 				var recent = persist.GetString(_KeyRecent, string.Empty);
 				if (!string.IsNullOrEmpty(recent))
@@ -75,7 +75,7 @@ namespace AccApp
 
 		public override void SaveProfile(RefCellViewModel<AccLib.Kmk> item)
 		{
-			using (var persist = SharedUI.TormetoAppContext.Instance.OpenProfile("A020", SharedUI.ProfileUnit.Page))
+			using (var persist = SharedUI.PcaAppContext.Instance.OpenProfile("A020", SharedUI.ProfileUnit.Page))
 			{
 				_RecentIds.Push(item.Entity.Id.ToString());
 				var recent = TORMETO.CloudLib.Extentions.XmlSerialize(_RecentIds);
@@ -113,7 +113,7 @@ namespace AccApp
 
 				sb.AppendLine("AND Id NOT IN (SELECT Distinct KmkId FROM Hojo)");
 
-				var userId = SharedUI.TormetoAppContext.Instance.Account.SystemUserId;
+				var userId = SharedUI.PcaAppContext.Instance.Account.SystemUserId;
 				//科目区分
 				List<AccLib.KmkAttributeGroupType> nssgrp = new List<AccLib.KmkAttributeGroupType>();
 				nssgrp.Add(AccLib.KmkAttributeGroupType.Kinkyu);
@@ -123,7 +123,7 @@ namespace AccApp
 				switch (SearchScope)
 				{
 					case 0: // 全件
-						using (var scope = TORMETO.CloudLib.SqliteScope.NewForRead())
+						using (var scope = PCA.CloudLib.SqliteScope.NewForRead())
 						{
 							sb.AppendLine("ORDER BY Code");
 
@@ -134,7 +134,7 @@ namespace AccApp
 						}
 						break;
 					case 1: // 直近利用
-						using (var scope = TORMETO.CloudLib.SqliteScope.NewForRead())
+						using (var scope = PCA.CloudLib.SqliteScope.NewForRead())
 						{
 							sb.AppendFormat("AND Id IN ({0})", string.Join(", ", recentIds.Where(r => int.TryParse(r, out _))));
 
@@ -215,9 +215,9 @@ namespace AccApp
 		#region プライベートメソッド
 		public override void SetEntitiesCacheCore(System.Collections.Generic.Dictionary<int, AccLib.Kmk> cache, string query)
 		{
-			using (var scope = TORMETO.CloudLib.SqliteScope.NewForRead())
+			using (var scope = PCA.CloudLib.SqliteScope.NewForRead())
 			{
-				var kmkList = new AccLib.DAKmk().Select(scope, SharedUI.TormetoAppContext.Instance.Account.SystemUserId, query);
+				var kmkList = new AccLib.DAKmk().Select(scope, SharedUI.PcaAppContext.Instance.Account.SystemUserId, query);
 
 				foreach (var item in kmkList)
 				{

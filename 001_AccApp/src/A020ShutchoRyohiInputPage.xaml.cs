@@ -1,5 +1,4 @@
 using SharedUI;
-using SharedUI.Control;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,5 +1,4 @@
 using AccLib;
-using AppResources;
 using PCA.CloudLib;
 using SharedUI;
 using System;
@@ -191,17 +190,17 @@ namespace AccApp
             using (var scope = new SqliteScope(parent))
             {
                 new DASyncChanges().Delete(scope);
-                new DAComp().Delete(scope);
-                new DAMonthRange().Delete(scope);
-                new DATaxClass().Delete(scope);
-                new DAKmk().Delete(scope);
-                new DAKmkAttribute().Delete(scope);
-                new DAHojo().Delete(scope);
-                new DABu().Delete(scope);
-                new DAAreaUser().Delete(scope);
-                new DAMasterLock().Delete(scope);
-                new DACashFlowItem().Delete(scope);
-                new DAFinancingItem().Delete(scope);
+                new DAComp().Delete(scope, 0);
+                new DAMonthRange().Delete(scope, 0);
+                new DATaxClass().Delete(scope, 0);
+                new DAKmk().Delete(scope, 0);
+                new DAKmkAttribute().Delete(scope, 0);
+                new DAHojo().Delete(scope, 0);
+                new DABu().Delete(scope, 0);
+                new DAAreaUser().Delete(scope, 0);
+                new DAMasterLock().Delete(scope, 0);
+                new DACashFlowItem().Delete(scope, 0);
+                new DAFinancingItem().Delete(scope, 0);
                 scope.CommitIfNeed();
             }
         }

@@ -60,7 +60,7 @@ namespace AccApp
             get
             {
                 return new GridLength(
-                    FontStyle.SystemFontOfSize(PcaNamedSize.Large).MeasureString("Ｗ", SharedUI.Drawing.GraphicsUnit.Control).Height + 32);
+                    FontStyle.SystemFontOfSize(TormetoNamedSize.Large).MeasureString("Ｗ", SharedUI.Drawing.GraphicsUnit.Control).Height + 32);
             }
         }
 

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
+using AccLib;
 using Xamarin.Forms;
 
 namespace AccApp
@@ -94,6 +97,46 @@ namespace AccApp
                         A020Tools.ClearLocalCache(scope);
                         scope.CommitIfNeed();
                     }
+                }
+
+                // アプリが読むマスターをサーバー (デモモードではデモ用ファイル) から同期する。同期不要な表は BC*.FindDiff が同期情報だけを返す
+                var c = SharedUI.PcaAppContext.Instance;
+                var version = c.DataAreaInfo.DataVersion;
+                using (var scope = PCA.CloudLib.SqliteScope.NewForWrite(null))
+                {
+                    var r = new BCSyncLocal().Find(scope, targetSpec, target, new List<string> { "Comp", "KmkAttribute", "Kmk", "Hojo", "HojoUnion", "Bu", "TaxClass", "MonthRange", "Rem", "RemEntry", "Auto", "AutoEntry", "CashFlowItem", "FinancingItem", "AccAreaUser", "Common_App_AreaUser", "MasterLock" })
+                        .ToDictionary(result => result.SyncLocal.TableName);
+                    new DAComp().CreateTableIfNeed(scope);
+                    new DAComp().MergeDiff(scope, new BCComp().FindDiff(targetSpec, target, version, r["Comp"]), c.Account.CurrentAppId);
+                    new DAKmkAttribute().CreateTableIfNeed(scope);
+                    new DAKmkAttribute().MergeDiff(scope, new BCKmkAttribute().FindDiff(targetSpec, target, r["KmkAttribute"]));
+                    new DAKmk().CreateTableIfNeed(scope);
+                    new DAKmk().MergeDiff(scope, new BCKmk().FindDiff(targetSpec, target, r["Kmk"]));
+                    new DAHojo().CreateTableIfNeed(scope);
+                    new DAHojo().MergeDiff(scope, new BCHojo().FindDiff(targetSpec, target, r["Hojo"], r["HojoUnion"]));
+                    new DABu().CreateTableIfNeed(scope);
+                    new DABu().MergeDiff(scope, new BCBu().FindDiff(targetSpec, target, r["Bu"]));
+                    new DATaxClass().CreateTableIfNeed(scope);
+                    new DATaxClass().MergeDiff(scope, new BCTaxClass().FindDiff(targetSpec, target, version, r["TaxClass"]));
+                    new DAMonthRange().CreateTableIfNeed(scope);
+                    new DAMonthRange().MergeDiff(scope, new BCMonthRange().FindDiff(targetSpec, target, r["MonthRange"]));
+                    new DARem().CreateTableIfNeed(scope);
+                    new DARem().MergeDiff(scope, new BCRem().FindDiff(targetSpec, target, r["Rem"]));
+                    new DARemEntry().CreateTableIfNeed(scope);
+                    new DARemEntry().MergeDiff(scope, new BCRemEntry().FindDiff(targetSpec, target, r["RemEntry"]));
+                    new DAAuto().CreateTableIfNeed(scope);
+                    new DAAuto().MergeDiff(scope, new BCAuto().FindDiff(targetSpec, target, r["Auto"]));
+                    new DAAutoEntry().CreateTableIfNeed(scope);
+                    new DAAutoEntry().MergeDiff(scope, new BCAutoEntry().FindDiff(targetSpec, target, version, r["AutoEntry"]));
+                    new DACashFlowItem().CreateTableIfNeed(scope);
+                    new DACashFlowItem().MergeDiff(scope, new BCCashFlowItem().FindDiff(targetSpec, target, r["CashFlowItem"]));
+                    new DAFinancingItem().CreateTableIfNeed(scope);
+                    new DAFinancingItem().MergeDiff(scope, new BCFinancingItem().FindDiff(targetSpec, target, r["FinancingItem"]));
+                    new DAAreaUser().CreateTableIfNeed(scope);
+                    new DAAreaUser().MergeDiff(scope, new BCAreaUser().GetDiff(targetSpec, target, c.Account.SystemUserId, version, r["AccAreaUser"], r["Common_App_AreaUser"]));
+                    new DAMasterLock().CreateTableIfNeed(scope);
+                    new DAMasterLock().MergeDiff(scope, new BCMasterLock().FindDiff(targetSpec, target, new DAAreaUser().Select(scope)[0].Id, r["MasterLock"]));
+                    scope.CommitIfNeed();
                 }
             }
             catch (Exception)

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 
-using AppResources;
 using SharedUI;
 using SharedUI.Drawing;
 

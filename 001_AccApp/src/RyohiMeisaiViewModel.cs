@@ -167,7 +167,7 @@ namespace AccApp
         {
             get
             {
-                return FontStyle.SystemFontOfSize(PcaNamedSize.Small).MeasureString("WWWW", GraphicsUnit.Control).Width; ;
+                return FontStyle.SystemFontOfSize(TormetoNamedSize.Small).MeasureString("WWWW", GraphicsUnit.Control).Width; ;
             }
         }
 
@@ -175,7 +175,7 @@ namespace AccApp
         {
             get
             {
-                return FontStyle.SystemFontOfSize(PcaNamedSize.Small).MeasureString("WWWW", GraphicsUnit.Control).Height; ;
+                return FontStyle.SystemFontOfSize(TormetoNamedSize.Small).MeasureString("WWWW", GraphicsUnit.Control).Height; ;
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 
+using SharedUI;
 using Xamarin.Forms;
 
 namespace AccApp {
@@ -11,9 +12,9 @@ namespace AccApp {
 
 		public static double CellHeight {
 			get {
-				int dateHeight = (int)SharedUI.Drawing.FontStyle.SystemFontOfSize(SharedUI.PcaNamedSize.Medium).MeasureString("W").Height;
-				int valueHeight = (int)(SharedUI.Drawing.FontStyle.SystemFontOfSize(SharedUI.PcaNamedSize.Large).MeasureString("W").Height * 2);
-				int ptHeight = (int)(SharedUI.Drawing.FontStyle.SystemFontOfSize(SharedUI.PcaNamedSize.Small).MeasureString("W").Height);
+				int dateHeight = (int)SharedUI.Drawing.FontStyle.SystemFontOfSize(SharedUI.TormetoNamedSize.Medium).MeasureString("W").Height;
+				int valueHeight = (int)(SharedUI.Drawing.FontStyle.SystemFontOfSize(SharedUI.TormetoNamedSize.Large).MeasureString("W").Height * 2);
+				int ptHeight = (int)(SharedUI.Drawing.FontStyle.SystemFontOfSize(SharedUI.TormetoNamedSize.Small).MeasureString("W").Height);
 				var height = dateHeight + valueHeight + ptHeight + 20; // 20:余白
 
 				return Math.Max(44, height);

@@ -5,17 +5,15 @@ using Android.OS;
 
 using Xamarin.Essentials;
 using SharedUI;
-using SharedUI.Util;
 using SharedUI.Droid;
 using Android.Graphics;
 using Android.Views;
-using SharedUI.Control;
 using Xamarin.Forms;
 using Android;
 using XamarinAndroidPhotoViewer;
 
 namespace AccApp.Droid {
-	[Activity(Label = "会計クラウド", Theme = "@android:style/Theme.Holo.Light", MainLauncher = false, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation, WindowSoftInputMode = SoftInput.AdjustPan | SoftInput.StateHidden)]
+	[Activity(Label = "会計クラウド", Theme = "@android:style/Theme.Holo.Light", MainLauncher = true, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation, WindowSoftInputMode = SoftInput.AdjustPan | SoftInput.StateHidden)]
 	public class MainActivity : MenuBaseActivity {
 		public enum RequestCode {
 			A020EmailPdf = 1,

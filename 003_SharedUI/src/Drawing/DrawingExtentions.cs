@@ -68,6 +68,32 @@ namespace SharedUI.Drawing
 			return rect;
 		}
 
+		/// <summary>
+		/// rect に左・上・右・下 (ピクセル) を設定し、rect を返す
+		/// </summary>
+		public static Rect SetRect(this Rect rect, int left, int top, int right, int bottom)
+		{
+			rect.Set(left, top, right, bottom);
+			return rect;
+		}
+
+		/// <summary>
+		/// rect の辺を左・上・右・下それぞれ内側へ寄せ (左の窓枠に隠れる分を除くなど)、rect を返す
+		/// </summary>
+		public static Rect Inflate(this Rect rect, int left, int top, int right, int bottom)
+		{
+			rect.Set(rect.Left + left, rect.Top + top, rect.Right - right, rect.Bottom - bottom);
+			return rect;
+		}
+
+		/// <summary>
+		/// 0 でなければ min 以上にする (細い線を最低 1 ピクセルにする)
+		/// </summary>
+		public static float MaxIfNotZero(this float value, float min)
+		{
+			return value == 0 ? 0 : Math.Max(value, min);
+		}
+
 		#endregion
 
 		#region レイアウトの計算:
@@ -75,6 +101,22 @@ namespace SharedUI.Drawing
 		public static Rectangle Deflate(this Rectangle r, Thickness t)
 		{
 			return new Rectangle(r.X + t.Left, r.Y + t.Top, Math.Max(0, r.Width - t.HorizontalThickness), Math.Max(0, r.Height - t.VerticalThickness));
+		}
+
+		/// <summary>
+		/// 幅・高さを少なくとも width・height にする
+		/// </summary>
+		public static Rectangle ExpandToMax(this Rectangle r, double width, double height)
+		{
+			return new Rectangle(r.X, r.Y, Math.Max(r.Width, width), Math.Max(r.Height, height));
+		}
+
+		/// <summary>
+		/// color に other を割合 amount (0〜1) で混ぜた色
+		/// </summary>
+		public static Color AlphaBlend(this Color color, Color other, double amount)
+		{
+			return new Color(color.R + (other.R - color.R) * amount, color.G + (other.G - color.G) * amount, color.B + (other.B - color.B) * amount, color.A);
 		}
 
 		public static Size Size(this Thickness t)

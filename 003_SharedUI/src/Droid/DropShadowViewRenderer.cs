@@ -3,6 +3,8 @@ using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
 using Android.Graphics;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SharedUI.DropShadowView), typeof(SharedUI.Droid.DropShadowViewRenderer))]
+
 namespace SharedUI.Droid {
 	public class DropShadowViewRenderer : BoxRenderer {
 		public DropShadowViewRenderer(Context context) : base(context) {

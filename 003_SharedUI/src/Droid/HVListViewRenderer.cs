@@ -11,6 +11,8 @@ using SharedUI.Drawing;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SharedUI.HVListView), typeof(SharedUI.Droid.HVListViewRenderer))]
+
 namespace SharedUI.Droid {
 	public partial class HVListViewRenderer : ViewRenderer<HVListView, Android.Views.View>, IHVListViewRenderer {
 		#region ctor

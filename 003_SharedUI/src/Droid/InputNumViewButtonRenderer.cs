@@ -7,6 +7,8 @@ using Android.Runtime;
 using SharedUI.Drawing;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SharedUI.InputNumViewButton), typeof(SharedUI.Droid.InputNumViewButtonRenderer))]
+
 namespace SharedUI.Droid
 {
 	public class InputNumViewButtonRenderer : Xamarin.Forms.Platform.Android.ButtonRenderer

@@ -8,6 +8,8 @@ using Android.Views;
 using Android.Widget;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SharedUI.InputNumViewEditor), typeof(SharedUI.Droid.InputNumViewEditorRenderer))]
+
 namespace SharedUI.Droid
 {
 	public class InputNumViewEditorRenderer : Xamarin.Forms.Platform.Android.ViewRenderer<Xamarin.Forms.Editor, global::Android.Widget.EditText>

@@ -7,6 +7,8 @@ using Android.Views;
 using SharedUI.Drawing;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SharedUI.InputNumViewLabel), typeof(SharedUI.Droid.InputNumViewLabelRenderer))]
+
 namespace SharedUI.Droid
 {
 	public class InputNumViewLabelRenderer : LabelRenderer

@@ -2,6 +2,8 @@ using Android.Content;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SharedUI.RefCellContentView), typeof(SharedUI.Droid.RefCellContentViewRenderer))]
+
 namespace SharedUI.Droid
 {
     public class RefCellContentViewRenderer : VisualElementRenderer<RefCellContentView>

@@ -2,6 +2,8 @@ using Android.Widget;
 
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SharedUI.Droid.ToastService))]
+
 namespace SharedUI.Droid
 {
     public class ToastService : IToastManager

@@ -120,6 +120,8 @@ namespace Android.Views
 			if (m_Children.Remove(view)) view.Parent = null;
 		}
 
+		public int ChildCount => m_Children.Count;
+
 		public View GetChildAt(int index) => index >= 0 && index < m_Children.Count ? m_Children[index] : null;
 
 		public virtual void FocusableViewAvailable(View v) => Parent?.FocusableViewAvailable(v);

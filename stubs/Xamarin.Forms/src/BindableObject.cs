@@ -68,6 +68,7 @@ namespace Xamarin.Forms
 		bool _contextSet;
 
 		public event PropertyChangedEventHandler PropertyChanged;
+		public event EventHandler BindingContextChanged;
 
 		public object BindingContext
 		{
@@ -128,7 +129,7 @@ namespace Xamarin.Forms
 			OnBindingContextChanged();
 		}
 
-		protected virtual void OnBindingContextChanged() { }
+		protected virtual void OnBindingContextChanged() => BindingContextChanged?.Invoke(this, EventArgs.Empty);
 
 		protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
 			=> PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

@@ -118,6 +118,8 @@ namespace Xamarin.Forms
 		public double ColumnSpacing { get => (double)GetValue(ColumnSpacingProperty); set => SetValue(ColumnSpacingProperty, value); }
 		public RowDefinitionCollection RowDefinitions { get; } = new RowDefinitionCollection();
 		public ColumnDefinitionCollection ColumnDefinitions { get; } = new ColumnDefinitionCollection();
+
+		public static int GetRow(BindableObject bindable) => (int)bindable.GetValue(RowProperty);
 	}
 
 	/// <summary>RelativeLayout の子の位置・大きさの制約。</summary>

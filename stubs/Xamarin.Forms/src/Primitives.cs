@@ -14,6 +14,8 @@ namespace Xamarin.Forms
 	public enum ListViewCachingStrategy { RetainElement, RecycleElement, RecycleElementAndDataTemplate }
 	public enum ToolbarItemOrder { Default, Primary, Secondary }
 	public enum DependencyFetchTarget { GlobalInstance, NewInstance }
+	public enum NamedSize { Default, Micro, Small, Medium, Large }
+	[Flags] public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
 
 	/// <summary>色 (各成分 0〜1)。</summary>
 	public struct Color
@@ -33,6 +35,8 @@ namespace Xamarin.Forms
 		public static Color Gray => FromRgb(128, 128, 128);
 		public static Color Red => new Color(1, 0, 0);
 		public static Color Transparent => new Color(1, 1, 1, 0);
+		/// <summary>端末のアクセント色 (Android の Holo の青)。</summary>
+		public static Color Accent => FromRgb(51, 181, 229);
 
 		public Color MultiplyAlpha(double alpha) => new Color(R, G, B, A * alpha);
 
@@ -105,6 +109,7 @@ namespace Xamarin.Forms
 		public double Right => X + Width;
 		public double Bottom => Y + Height;
 		public static Rectangle Zero => new Rectangle();
+		public bool IsEmpty => Width <= 0 || Height <= 0;
 
 		public Rectangle Offset(double dx, double dy) => new Rectangle(X + dx, Y + dy, Width, Height);
 		public bool Contains(double x, double y) => x >= X && x < Right && y >= Y && y < Bottom;
@@ -158,5 +163,8 @@ namespace Xamarin.Forms
 		public double FontSize { get; private set; }
 
 		public static Font SystemFontOfSize(double size) => new Font { FontSize = size };
+
+		/// <summary>名前付きの大きさ (Android の値)。</summary>
+		public static Font SystemFontOfSize(NamedSize size) => SystemFontOfSize(new[] { 14.0, 10, 14, 17, 22 }[(int)size]);
 	}
 }

@@ -3,6 +3,8 @@ using Xamarin.Forms.Platform.Android;
 using Android.Views;
 using Android.Content;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.ViewCell), typeof(SharedUI.Droid.Renderers.DesignViewCellRenderer))]
+
 namespace SharedUI.Droid.Renderers
 {
     public class DesignViewCellRenderer : ViewCellRenderer

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace AccApp
+{
+    public partial class A020PhotoPage : ContentPage
+    {
+        public A020PhotoPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
