@@ -65,6 +65,8 @@ namespace AccApp
 				{
 					var today = IntDate.Today;
 					var monthRange = condition.MonthRange;
+					// 部門を指定しない行は共通部門にする
+					var commonBuId = new DABu().Select(scope, UserId, "AND Deletable = 0")[0].Id;
 					Entity = new JournalBookEntry
 					{
 						Date = monthRange.FromDate <= today && today <= monthRange.ToDate ? today : monthRange.FromDate,
@@ -73,7 +75,8 @@ namespace AccApp
 						MainDataDrCrMode = listViewModel.LeftDrCrMode,
 						MainKmkId = condition.MainKmk.Id,
 						MainHojoId = condition.MainHojo.Id,
-						MainBuId = condition.MainBu.Id,
+						MainBuId = condition.MainBu.Id == 0 ? commonBuId : condition.MainBu.Id,
+						MatchBuId = commonBuId,
 					};
 					SetMainTax(scope);
 				}

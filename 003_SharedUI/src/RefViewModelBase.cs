@@ -397,7 +397,7 @@ namespace SharedUI
 							ids_1.Add(i);
 					}
 
-					var query = $"Id in ({string.Join(", ", ids_1)});";
+					var query = $"AND Id in ({string.Join(", ", ids_1)});";
 					SetEntitiesCacheCore(cache_1, query);
 
 					EntityCache = cache_1;
