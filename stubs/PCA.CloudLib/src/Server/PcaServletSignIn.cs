@@ -70,6 +70,10 @@ namespace PCA.CloudLib
 		{
 			get
 			{
+				if (this.IsDemoMode)
+				{
+					return new DemoServiceUserInfos();
+				}
 				if (this.m_ServiceUserInfos == null)
 				{
 					this.m_ServiceUserInfos = this.ReadServiceUserInfos(
@@ -131,10 +135,14 @@ namespace PCA.CloudLib
 		}
 
 		/// <summary>
-		/// システムユーザーを確かめます。dataAreaName があれば、その領域の有効な領域ユーザーであることも確かめます。
+		/// システムユーザーを確かめます (デモモードでは確かめません)。dataAreaName があれば、その領域の有効な領域ユーザーであることも確かめます。
 		/// </summary>
 		public void ValidateUser(string appIdForCert, string systemUserId, string password, string dataAreaName)
 		{
+			if (this.IsDemoMode)
+			{
+				return;
+			}
 			using (var connection = Connect(dataAreaName, true))
 			{
 				CheckSystemUser(connection, systemUserId, password, dataAreaName != null);
@@ -198,6 +206,18 @@ namespace PCA.CloudLib
 				}
 				return infos;
 			});
+		}
+
+		/// <summary>
+		/// デモモードのサービスユーザーの情報: どのアプリの認証 ID にもデモのシステム領域を答えます。
+		/// </summary>
+		private class DemoServiceUserInfos : Dictionary<string, ServiceUserInfo>, IDictionary<string, ServiceUserInfo>
+		{
+			ServiceUserInfo IDictionary<string, ServiceUserInfo>.this[string key]
+			{
+				get { return new ServiceUserInfo { SystemAreaName = "DEMO" }; }
+				set { }
+			}
 		}
 
 		private static Account ReadAccount()
