@@ -1,8 +1,12 @@
 // 代役 (stand-in): Mono.Android の Android.Content (Context, Intent, PM, Res)。
 // アプリの外へ出る Intent は記録するだけ (Intent.Started)。アプリのファイルは ACCAPP_DATA_DIR の下。
+// Resources は ID をアプリの Resource クラス (Resource.designer.cs) で名前に直し、アセンブリに埋め込んだ Resources/ のファイルを読む。
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
 using Android.Content.PM;
 using Android.Content.Res;
 using Android.OS;
@@ -150,16 +154,80 @@ namespace Android.Content.PM
 
 namespace Android.Content.Res
 {
-	/// <summary>リソース。この代役には ID で引くリソース表がないので、ID で引くと NotFoundException になる。</summary>
+	/// <summary>
+	/// リソース。aapt の代わりに、ID は [assembly: ResourceDesigner] が名指す Resource クラスの定数から
+	/// "drawable/名前" に直し、同じアセンブリに "Resources/drawable/名前.xml" として埋め込んだファイルを読む。
+	/// </summary>
 	public sealed class Resources : Java.Lang.Object
 	{
+		const string AndroidNs = "http://schemas.android.com/apk/res/android";
+
 		public static Resources System { get; } = new Resources();
 
 		public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
 
-		public Android.Graphics.Drawables.Drawable GetDrawable(int id, Theme theme) => throw new NotFoundException(id);
+		/// <summary>XML の shape / selector / layer-list から Drawable を作る。</summary>
+		public Android.Graphics.Drawables.Drawable GetDrawable(int id, Theme theme)
+		{
+			var (resource, name) = Find(id);
+			using (var stream = resource.Assembly.GetManifestResourceStream("Resources/" + name + ".xml") ?? throw new NotFoundException(id))
+			{
+				return Inflate(XElement.Load(stream), resource);
+			}
+		}
 
-		public Android.Graphics.Color GetColor(int id, Theme theme) => throw new NotFoundException(id);
+		/// <summary>values/*.xml の &lt;color name="名前"&gt;#RRGGBB または #AARRGGBB&lt;/color&gt;。</summary>
+		public Android.Graphics.Color GetColor(int id, Theme theme)
+		{
+			var (resource, name) = Find(id);
+			var color = resource.Assembly.GetManifestResourceNames()
+				.Where(n => n.StartsWith("Resources/values/"))
+				.SelectMany(n => XElement.Load(resource.Assembly.GetManifestResourceStream(n)).Elements("color"))
+				.FirstOrDefault(c => "color/" + (string)c.Attribute("name") == name) ?? throw new NotFoundException(id);
+			var hex = color.Value.Trim().TrimStart('#');
+			return new Android.Graphics.Color(Convert.ToInt32(hex.Length == 6 ? "FF" + hex : hex, 16));
+		}
+
+		/// <summary>読み込まれたアセンブリの Resource クラスから ID を探す: (Resource クラス, "drawable/名前")。</summary>
+		static (Type, string) Find(int id)
+		{
+			foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				var designer = assembly.GetCustomAttribute<Android.Runtime.ResourceDesignerAttribute>();
+				var resource = designer == null ? null : assembly.GetType(designer.FullName);
+				var field = resource?.GetNestedTypes().SelectMany(t => t.GetFields(BindingFlags.Public | BindingFlags.Static))
+					.FirstOrDefault(f => f.FieldType == typeof(int) && (int)f.GetValue(null) == id);
+				if (field != null)
+				{
+					return (resource, field.DeclaringType.Name.ToLowerInvariant() + "/" + field.Name);
+				}
+			}
+			throw new NotFoundException(id);
+		}
+
+		/// <summary>"@id/名前" (または "@+id/名前") の ID。無ければ -1 (View.NO_ID)。</summary>
+		static int IdOf(Type resource, string reference)
+		{
+			var name = reference?.Split('/');
+			var field = name == null ? null : resource.GetNestedTypes().FirstOrDefault(t => t.Name.ToLowerInvariant() == name[0].TrimStart('@', '+'))?.GetField(name[1]);
+			return field == null ? -1 : (int)field.GetValue(null);
+		}
+
+		static Android.Graphics.Drawables.Drawable Inflate(XElement element, Type resource)
+		{
+			var items = element.Elements("item").ToArray();
+			switch (element.Name.LocalName)
+			{
+				case "selector":
+					return new Android.Graphics.Drawables.StateListDrawable(items.Select(i => Inflate(i.Elements().First(), resource)).ToArray());
+				case "layer-list":
+					return new Android.Graphics.Drawables.LayerDrawable(
+						items.Select(i => Inflate(i.Elements().First(), resource)).ToArray(),
+						items.Select(i => IdOf(resource, (string)i.Attribute(XName.Get("id", AndroidNs)))).ToArray());
+				default:
+					return new Android.Graphics.Drawables.GradientDrawable();
+			}
+		}
 
 		public sealed class Theme : Java.Lang.Object
 		{

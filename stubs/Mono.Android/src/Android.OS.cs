@@ -86,7 +86,13 @@ namespace Android.Runtime
 	[AttributeUsage(AttributeTargets.Assembly)]
 	public sealed class ResourceDesignerAttribute : Attribute
 	{
-		public ResourceDesignerAttribute(string fullName) { }
+		public ResourceDesignerAttribute(string fullName)
+		{
+			FullName = fullName;
+		}
+
+		/// <summary>アプリの Resource クラスの名前 (Resources が ID を名前に直すのに使う)。</summary>
+		public string FullName { get; }
 
 		public bool IsApplication { get; set; }
 	}
