@@ -25,9 +25,9 @@ namespace AccLib
 
         public const string JournalNumberName = "月別自動付番カウンタ";
 
-        public static readonly Dictionary<string, string> AppIdForCertDict = new Dictionary<string, string> { { "Acc10", "Acc10SDO" }, { "Acc20", "Acc20SDO" } };
+        public static readonly Dictionary<string, string> AppIdForCertDict = new Dictionary<string, string> { { "Acc10", "Acc10SDO" } };
 
-        public static readonly Dictionary<string, string> UnitIdDict = new Dictionary<string, string> { { "Acc10", "Acc10Unit" }, { "Acc20", "Acc20Unit" } };
+        public static readonly Dictionary<string, string> UnitIdDict = new Dictionary<string, string> { { "Acc10", "Acc10Unit" } };
 
         private const int FetchCount = 200;
 

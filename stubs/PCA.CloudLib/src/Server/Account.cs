@@ -8,7 +8,7 @@ namespace PCA.CloudLib
 	{
 		public string ServiceUserId { get; set; } = string.Empty;
 
-		/// <summary>選んだアプリの ID ("Acc10"、"Acc20")。</summary>
+		/// <summary>選んだアプリの ID ("Acc10")。</summary>
 		public string CurrentAppId { get; set; } = string.Empty;
 
 		/// <summary>LoginFirst が発行した証明書トークン。</summary>
