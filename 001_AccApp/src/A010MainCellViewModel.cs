@@ -93,14 +93,6 @@ namespace AccApp
 		}
 
 		/// <summary>
-		/// 表示用の消費税
-		/// </summary>
-		public string TaxMoney
-		{
-			get { return IsReferenceLock ? A010Tools.LockEntryMoneyString : Entity.MatchTaxMoney.CreateMoneyString(); }
-		}
-
-		/// <summary>
 		/// 表示用の残高
 		/// </summary>
 		public string Zan
@@ -117,14 +109,6 @@ namespace AccApp
 		}
 
 		/// <summary>
-		/// 表示用の自分部門
-		/// </summary>
-		public string MainBuName
-		{
-			get { return IsReferenceLock ? A010Tools.LockEntryString : Entity.MainBuName; }
-		}
-
-		/// <summary>
 		/// 表示用の相手科目
 		/// </summary>
 		public string MatchKmkName
@@ -138,22 +122,6 @@ namespace AccApp
 		public string MatchHojoName
 		{
 			get { return IsReferenceLock ? A010Tools.LockEntryString : Entity.MatchHojoName; }
-		}
-
-		/// <summary>
-		/// 表示用の相手部門
-		/// </summary>
-		public string MatchBuName
-		{
-			get { return IsReferenceLock ? A010Tools.LockEntryString : Entity.MatchBuName; }
-		}
-
-		/// <summary>
-		/// 表示用の相手税区分
-		/// </summary>
-		public string MatchTaxClassName
-		{
-			get { return IsReferenceLock ? A010Tools.LockEntryString : Entity.MatchTaxClassName; }
 		}
 	}
 }

@@ -2,6 +2,7 @@ using AccLib;
 using PCA.CloudLib;
 using SharedUI;
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
@@ -163,7 +164,14 @@ namespace AccApp
                             new { Unapproved = (int)ExpenseReportState.Unapproved, Approval = (int)ExpenseReportState.Approval });
                         if (combinations.Count == 0) { return; }
 
-                        var informations = new BCJournal().FindLatestJournalInformation(ExecuteTargetSpecify.SDO, context.DataAreaInfo.Name, combinations.Select(c => c.FirstJournalId).ToList());
+                        var account = context.Account;
+                        var target = new PcaSecurityScopeTarget(BCJournal.AppIdForCertDict[account.CurrentAppId], account.SystemUserId, account.PlaneSystemUserPassword);
+                        target.Programs.Add(new ProgramInfo(BCJournal.A210, BCJournal.ModuleNameExpenseReport_SDO, "表示できません。"));
+                        List<JournalInformation> informations;
+                        using (var security = PcaSecurityScope.Enter(context.DataAreaInfo.Name, target, true))
+                        {
+                            informations = new BCJournal().FindLatestJournalInformation(ExecuteTargetSpecify.SDO, security.JSessionId, combinations.Select(c => c.FirstJournalId).ToList());
+                        }
                         combinations.ForEach(c => c.JournalInformation = informations.FirstOrDefault(i => i.FirstJournalId == c.FirstJournalId));
                         da.UpdateForJournalInformation(scope, combinations);
                         scope.CommitIfNeed();

@@ -71,12 +71,6 @@ namespace AccApp
 
         public string Title { get { return new RyohiMeisaiViewModel(EntityBody).MeisaiType; } }
 
-        public DateTime MinimumDate { get { return new DateTime(1900, 1, 1); } }
-
-        public DateTime MaximumDate { get { return new DateTime(2087, 12, 31); } }
-
-        public string DateFormat { get { return "yyyy/MM/dd (ddd)"; } }
-
         public DateTime MeisaiDate
         {
             get { return (DateTime)(IntDate)EntityBody.GetDetail("Date").Value; }

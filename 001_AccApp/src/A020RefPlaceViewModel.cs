@@ -50,7 +50,7 @@ namespace AccApp
         {
             using (var scope = SqliteScope.NewForRead(PcaAppContext.Instance.ContextByApp.PermanentDBFileInfo))
             {
-                foreach (var item in new DAExpenseReport().SelectDetail(scope, "AND " + query))
+                foreach (var item in new DAExpenseReport().SelectDetail(scope, query))
                 {
                     cache[item.Id] = item;
                 }

@@ -222,38 +222,6 @@ namespace AccApp
         }
 
         /// <summary>
-        /// 申請日のカレンダー表示で入力可能な最小値のプロパティ。
-        /// </summary>
-        public DateTime ReportMinimumDate
-        {
-            get { return (DateTime)(this.Comp == null ? IntDate.UtcNow : this.Comp.StartDate); }
-        }
-
-        /// <summary>
-        /// 申請日のカレンダー表示で入力可能な最大値のプロパティ。
-        /// </summary>
-        public DateTime ReportMaximumDate
-        {
-            get { return (DateTime)(this.Comp == null ? IntDate.UtcNow : this.Comp.EndDate); }
-        }
-
-        /// <summary>
-        /// 日付範囲（自）（至）のカレンダー表示で入力可能な最小値のプロパティ。
-        /// </summary>
-        public DateTime FromToMinimumDate
-        {
-            get { return new DateTime(1900, 1, 1); }
-        }
-
-        /// <summary>
-        /// 日付範囲（自）（至）のカレンダー表示で入力可能な最大値のプロパティ。
-        /// </summary>
-        public DateTime FromToMaximumDate
-        {
-            get { return new DateTime(2087, 12, 31); }
-        }
-
-        /// <summary>
         /// カレンダー表示で使用する日付フォーマットのプロパティ。
         /// </summary>
         public string DateFormat

@@ -178,7 +178,7 @@ namespace SharedUI
 			if (PcaAppContext.Instance.DataAreaInfoComparison == null)
 			{
 				throw new NotImplementedException(
-					"PcaAppContext.DataAreaInfoComparison が未設定 (null) です。");
+					"TormetoAppContext.DataAreaInfoComparison が未設定 (null) です。");
 			}
 			var departedGroup = items
 				.GroupBy(item => item.Model.CompanyChainId)

@@ -220,15 +220,6 @@ namespace SharedUI
             this.DataSource?.OnTapped(part, pane, indexPath);
         }
 
-        /// <summary>
-        /// 一覧を描き直させます。
-        /// </summary>
-        public void SetNeedsRedraw()
-        {
-            this.Renderer?.ClearCache();
-            this.Invalidate?.Invoke(this, EventArgs.Empty);
-        }
-
         private Rectangle PaneBounds(HVPane pane, double top, double height)
         {
             var left = pane == HVPane.Right ? this.LeftPaneWidth : 0;

@@ -86,14 +86,6 @@ namespace SharedUI.Drawing
 			return rect;
 		}
 
-		/// <summary>
-		/// 0 でなければ min 以上にする (細い線を最低 1 ピクセルにする)
-		/// </summary>
-		public static float MaxIfNotZero(this float value, float min)
-		{
-			return value == 0 ? 0 : Math.Max(value, min);
-		}
-
 		#endregion
 
 		#region レイアウトの計算:

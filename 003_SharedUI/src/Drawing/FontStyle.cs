@@ -37,11 +37,6 @@ namespace SharedUI.Drawing
 			return new FontStyle(s_NamedSizes[(int)size], false);
 		}
 
-		public static FontStyle BoldSystemFontOfSize(double size)
-		{
-			return new FontStyle(size, true);
-		}
-
 		public static FontStyle BoldSystemFontOfSize(TormetoNamedSize size)
 		{
 			return new FontStyle(s_NamedSizes[(int)size], true);

@@ -46,16 +46,14 @@ namespace Android.OS
 	/// <summary>メッセージキュー。この代役にはイベントループがないので、登録した IIdleHandler は呼ばれない。</summary>
 	public sealed class MessageQueue : Java.Lang.Object
 	{
-		readonly List<IIdleHandler> m_IdleHandlers = new List<IIdleHandler>();
-
 		public interface IIdleHandler
 		{
 			bool QueueIdle();
 		}
 
-		public void AddIdleHandler(IIdleHandler handler) => m_IdleHandlers.Add(handler);
+		public void AddIdleHandler(IIdleHandler handler) { }
 
-		public void RemoveIdleHandler(IIdleHandler handler) => m_IdleHandlers.Remove(handler);
+		public void RemoveIdleHandler(IIdleHandler handler) { }
 	}
 
 	/// <summary>外部ストレージ。呼ぶ所はない (using の別名だけ)。</summary>

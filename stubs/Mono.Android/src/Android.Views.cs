@@ -177,7 +177,6 @@ namespace Android.Views
 
 	public enum KeyEventActions
 	{
-		Down = 0,
 		Up = 1,
 	}
 
@@ -253,7 +252,6 @@ namespace Android.Views
 
 	public enum LayerType
 	{
-		None = 0,
 		Software = 1,
 	}
 

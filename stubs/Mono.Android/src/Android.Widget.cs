@@ -95,7 +95,6 @@ namespace Android.Widget
 	public enum ToastLength
 	{
 		Short = 0,
-		Long = 1,
 	}
 
 	public class Toast : Java.Lang.Object

@@ -46,11 +46,9 @@ namespace Xamarin.Essentials
 		}
 	}
 
-	/// <summary>アプリのフォルダ (ACCAPP_DATA_DIR の下、Android の FilesDir / CacheDir と同じ)。</summary>
+	/// <summary>アプリのキャッシュフォルダ (ACCAPP_DATA_DIR の下、Android の CacheDir と同じ)。</summary>
 	public static class FileSystem
 	{
-		public static string AppDataDirectory => Application.Context.FilesDir.Path;
-
 		public static string CacheDirectory => Application.Context.CacheDir.Path;
 	}
 
@@ -74,11 +72,6 @@ namespace Xamarin.Essentials
 		public static void Open(string number) => Dialed.Add(number);
 	}
 
-	public class MediaPickerOptions
-	{
-		public string Title { get; set; }
-	}
-
 	public class FileResult
 	{
 		public FileResult(string fullPath)
@@ -87,10 +80,6 @@ namespace Xamarin.Essentials
 		}
 
 		public string FullPath { get; }
-
-		public string FileName => Path.GetFileName(FullPath);
-
-		public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullPath));
 	}
 
 	/// <summary>
@@ -103,9 +92,9 @@ namespace Xamarin.Essentials
 
 		public static bool IsCaptureSupported => !string.IsNullOrEmpty(PhotoFile);
 
-		public static Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null) => Task.FromResult(CopyPhoto());
+		public static Task<FileResult> CapturePhotoAsync() => Task.FromResult(CopyPhoto());
 
-		public static Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null) => Task.FromResult(CopyPhoto());
+		public static Task<FileResult> PickPhotoAsync() => Task.FromResult(CopyPhoto());
 
 		static FileResult CopyPhoto()
 		{

@@ -9,11 +9,9 @@ namespace Xamarin.Forms
 {
 	public sealed class BindableProperty
 	{
-		public delegate bool ValidateValueDelegate(BindableObject bindable, object value);
 		public delegate void BindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue);
 		public delegate void BindingPropertyChangingDelegate(BindableObject bindable, object oldValue, object newValue);
 		public delegate object CoerceValueDelegate(BindableObject bindable, object value);
-		public delegate object CreateDefaultValueDelegate(BindableObject bindable);
 
 		BindableProperty() { }
 
@@ -21,23 +19,19 @@ namespace Xamarin.Forms
 		public Type ReturnType { get; private set; }
 		public object DefaultValue { get; private set; }
 		public BindingMode DefaultBindingMode { get; private set; }
-		internal ValidateValueDelegate ValidateValue;
 		internal BindingPropertyChangedDelegate PropertyChanged;
 		internal BindingPropertyChangingDelegate PropertyChanging;
 		internal CoerceValueDelegate CoerceValue;
-		internal CreateDefaultValueDelegate DefaultValueCreator;
 
 		public static BindableProperty Create(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
-			BindingMode defaultBindingMode = BindingMode.OneWay, ValidateValueDelegate validateValue = null,
-			BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
-			CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
+			BindingMode defaultBindingMode = BindingMode.OneWay, BindingPropertyChangedDelegate propertyChanged = null,
+			BindingPropertyChangingDelegate propertyChanging = null, CoerceValueDelegate coerceValue = null)
 		{
 			return new BindableProperty
 			{
 				PropertyName = propertyName, ReturnType = returnType, DefaultValue = XamlConvert.To(defaultValue, returnType),
 				DefaultBindingMode = defaultBindingMode == BindingMode.Default ? BindingMode.OneWay : defaultBindingMode,
-				ValidateValue = validateValue, PropertyChanged = propertyChanged, PropertyChanging = propertyChanging,
-				CoerceValue = coerceValue, DefaultValueCreator = defaultValueCreator,
+				PropertyChanged = propertyChanged, PropertyChanging = propertyChanging, CoerceValue = coerceValue,
 			};
 		}
 
@@ -80,12 +74,7 @@ namespace Xamarin.Forms
 			}
 		}
 
-		public object GetValue(BindableProperty property)
-		{
-			if (_values.TryGetValue(property, out var value)) return value;
-			if (property.DefaultValueCreator == null) return property.DefaultValue;
-			return _values[property] = property.DefaultValueCreator(this);
-		}
+		public object GetValue(BindableProperty property) => _values.TryGetValue(property, out var value) ? value : property.DefaultValue;
 
 		public void SetValue(BindableProperty property, object value) => SetValueCore(property, value, false);
 
@@ -93,8 +82,6 @@ namespace Xamarin.Forms
 		{
 			value = XamlConvert.To(value, property.ReturnType);
 			if (property.CoerceValue != null) value = property.CoerceValue(this, value);
-			if (property.ValidateValue != null && !property.ValidateValue(this, value))
-				throw new ArgumentException($"Value was an invalid value for {property.PropertyName}", nameof(value));
 
 			var old = GetValue(property);
 			if (!Equals(old, value))

@@ -148,8 +148,6 @@ namespace Xamarin.Forms
 
 	public abstract class Cell : Element
 	{
-		bool _appeared;
-
 		/// <summary>セルの高さ (-1: 一覧の行の高さ)。</summary>
 		public double Height { get; set; } = -1;
 
@@ -158,21 +156,6 @@ namespace Xamarin.Forms
 
 		protected virtual void OnAppearing() { }
 		protected virtual void OnDisappearing() { }
-
-		/// <summary>セルが表示された (プラットフォームの代わり)。</summary>
-		public void SendAppearing()
-		{
-			if (_appeared) return;
-			_appeared = true;
-			OnAppearing();
-		}
-
-		public void SendDisappearing()
-		{
-			if (!_appeared) return;
-			_appeared = false;
-			OnDisappearing();
-		}
 	}
 
 	[ContentProperty("View")]
@@ -239,24 +222,14 @@ namespace Xamarin.Forms
 		public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(ToolbarItem));
 		public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(ToolbarItem));
 
-		readonly Action _activated;
-
 		public ToolbarItem() { }
 
 		public ToolbarItem(string name, string icon, Action activated, ToolbarItemOrder order = ToolbarItemOrder.Default, int priority = 0)
 		{
 			Text = name;
-			_activated = activated;
 		}
 
 		public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
 		public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
-
-		/// <summary>押す (プラットフォームの代わり)。</summary>
-		public void Activate()
-		{
-			_activated?.Invoke();
-			if (Command?.CanExecute(null) == true) Command.Execute(null);
-		}
 	}
 }

@@ -109,7 +109,6 @@ namespace Xamarin.Forms
 	{
 		public static readonly BindableProperty RowProperty = BindableProperty.CreateAttached("Row", typeof(int), typeof(Grid));
 		public static readonly BindableProperty ColumnProperty = BindableProperty.CreateAttached("Column", typeof(int), typeof(Grid));
-		public static readonly BindableProperty RowSpanProperty = BindableProperty.CreateAttached("RowSpan", typeof(int), typeof(Grid), 1);
 		public static readonly BindableProperty ColumnSpanProperty = BindableProperty.CreateAttached("ColumnSpan", typeof(int), typeof(Grid), 1);
 		public static readonly BindableProperty RowSpacingProperty = BindableProperty.Create(nameof(RowSpacing), typeof(double), typeof(Grid), 6.0);
 		public static readonly BindableProperty ColumnSpacingProperty = BindableProperty.Create(nameof(ColumnSpacing), typeof(double), typeof(Grid), 6.0);
@@ -172,8 +171,6 @@ namespace Xamarin.Forms
 
 	public class ScrolledEventArgs : EventArgs
 	{
-		public ScrolledEventArgs(double x, double y) { ScrollX = x; ScrollY = y; }
-		public double ScrollX { get; }
 		public double ScrollY { get; }
 	}
 
@@ -184,17 +181,10 @@ namespace Xamarin.Forms
 			propertyChanged: ContentView.Reparent);
 
 		public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
-		public double ScrollY { get; private set; }
+		public double ScrollY { get; }
 
 		public event EventHandler<ScrolledEventArgs> Scrolled;
 
 		internal override IEnumerable<Element> LogicalChildren => new Element[] { Content };
-
-		/// <summary>スクロール位置を知らせる (プラットフォームの代わり)。</summary>
-		public void SetScrolledPosition(double x, double y)
-		{
-			ScrollY = y;
-			Scrolled?.Invoke(this, new ScrolledEventArgs(x, y));
-		}
 	}
 }

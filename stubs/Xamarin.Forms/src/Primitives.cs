@@ -5,14 +5,14 @@ using System.Globalization;
 namespace Xamarin.Forms
 {
 	public enum BindingMode { Default, TwoWay, OneWay, OneWayToSource, OneTime }
-	public enum TargetIdiom { Unsupported, Phone, Tablet, Desktop, TV, Watch }
-	public enum Aspect { AspectFit, AspectFill, Fill }
+	public enum TargetIdiom { Phone, Tablet }
+	public enum Aspect { AspectFit, AspectFill }
 	public enum GridUnitType { Absolute, Star, Auto }
 	public enum LayoutAlignment { Start, Center, End, Fill }
 	public enum StackOrientation { Vertical, Horizontal }
 	public enum TextAlignment { Start, Center, End }
-	public enum ListViewCachingStrategy { RetainElement, RecycleElement, RecycleElementAndDataTemplate }
-	public enum ToolbarItemOrder { Default, Primary, Secondary }
+	public enum ListViewCachingStrategy { RecycleElement }
+	public enum ToolbarItemOrder { Default }
 	public enum DependencyFetchTarget { GlobalInstance, NewInstance }
 	public enum NamedSize { Default, Micro, Small, Medium, Large }
 	[Flags] public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
@@ -147,13 +147,8 @@ namespace Xamarin.Forms
 		public LayoutAlignment Alignment { get; }
 		public bool Expands { get; }
 
-		public static readonly LayoutOptions Start = new LayoutOptions(LayoutAlignment.Start, false);
 		public static readonly LayoutOptions Center = new LayoutOptions(LayoutAlignment.Center, false);
-		public static readonly LayoutOptions End = new LayoutOptions(LayoutAlignment.End, false);
 		public static readonly LayoutOptions Fill = new LayoutOptions(LayoutAlignment.Fill, false);
-		public static readonly LayoutOptions StartAndExpand = new LayoutOptions(LayoutAlignment.Start, true);
-		public static readonly LayoutOptions CenterAndExpand = new LayoutOptions(LayoutAlignment.Center, true);
-		public static readonly LayoutOptions EndAndExpand = new LayoutOptions(LayoutAlignment.End, true);
 		public static readonly LayoutOptions FillAndExpand = new LayoutOptions(LayoutAlignment.Fill, true);
 	}
 

@@ -12,11 +12,8 @@ namespace Xamarin.Forms
 		public const string iOS = "iOS";
 		public const string Android = "Android";
 
-		public static TargetIdiom Idiom { get; private set; } = TargetIdiom.Phone;
+		public static TargetIdiom Idiom => TargetIdiom.Phone;
 		public static string RuntimePlatform => Android;
-
-		/// <summary>端末の種類を決める (プラットフォームの初期化の代わり)。既定は Phone。</summary>
-		public static void SetIdiom(TargetIdiom value) => Idiom = value;
 
 		/// <summary>UI スレッドの代わりに、その場で実行する。</summary>
 		public static void BeginInvokeOnMainThread(Action action) => action();
@@ -29,19 +26,18 @@ namespace Xamarin.Forms
 			public WeakReference Subscriber;
 			public string Message;
 			public Type SenderType;
-			public object Source;
 			public Action<object> Callback;
 		}
 
 		static readonly List<Subscription> s_subscriptions = new List<Subscription>();
 
-		public static void Subscribe<TSender>(object subscriber, string message, Action<TSender> callback, TSender source = null) where TSender : class
+		public static void Subscribe<TSender>(object subscriber, string message, Action<TSender> callback) where TSender : class
 		{
 			lock (s_subscriptions)
 			{
 				s_subscriptions.Add(new Subscription
 				{
-					Subscriber = new WeakReference(subscriber), Message = message, SenderType = typeof(TSender), Source = source,
+					Subscriber = new WeakReference(subscriber), Message = message, SenderType = typeof(TSender),
 					Callback = sender => callback((TSender)sender),
 				});
 			}
@@ -62,7 +58,7 @@ namespace Xamarin.Forms
 			lock (s_subscriptions)
 			{
 				s_subscriptions.RemoveAll(s => !s.Subscriber.IsAlive);
-				targets = s_subscriptions.Where(s => s.Message == message && s.SenderType == typeof(TSender) && (s.Source == null || s.Source == sender)).ToList();
+				targets = s_subscriptions.Where(s => s.Message == message && s.SenderType == typeof(TSender)).ToList();
 			}
 			foreach (var s in targets) s.Callback(sender);
 		}

@@ -1,4 +1,4 @@
-// 代役 (stand-in): PCA.CloudLib / TORMETO.CloudLib の列挙型 (MasterLockType ほか)。
+// 代役 (stand-in): PCA.CloudLib の列挙型 (MasterLockType ほか)。
 namespace PCA.CloudLib
 {
 	/// <summary>
@@ -45,17 +45,5 @@ namespace PCA.CloudLib
 	{
 		Add = 1,
 		Update = 2,
-	}
-}
-
-namespace TORMETO.CloudLib
-{
-	/// <summary>
-	/// 登録・修正の許可。
-	/// </summary>
-	public enum ApplyInsertUpdateFlag
-	{
-		Permit = 0,
-		Unpermit = 1,
 	}
 }

@@ -82,21 +82,14 @@ namespace PCA.CloudLib
 		/// </summary>
 		public static bool DetectCanFetch(string responseText)
 		{
-			try
+			using (var doc = JsonDocument.Parse(responseText))
 			{
-				using (var doc = JsonDocument.Parse(responseText))
-				{
-					return doc.RootElement.ValueKind == JsonValueKind.Object
-						&& doc.RootElement.TryGetProperty("d", out var d)
-						&& d.ValueKind == JsonValueKind.Array
-						&& d.GetArrayLength() > 0
-						&& d[0].ValueKind == JsonValueKind.Number
-						&& d[0].GetInt32() > 0;
-				}
-			}
-			catch (Exception ex) when (ex is JsonException || ex is ArgumentNullException)
-			{
-				return false;
+				return doc.RootElement.ValueKind == JsonValueKind.Object
+					&& doc.RootElement.TryGetProperty("d", out var d)
+					&& d.ValueKind == JsonValueKind.Array
+					&& d.GetArrayLength() > 0
+					&& d[0].ValueKind == JsonValueKind.Number
+					&& d[0].GetInt32() > 0;
 			}
 		}
 

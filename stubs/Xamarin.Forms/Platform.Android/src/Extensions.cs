@@ -1,13 +1,17 @@
 // 代役 (stand-in): Xamarin.Forms.Platform.Android の拡張 (色、フォント、リソース) と画像の読み込み。
 // 画像は Android.Graphics.BitmapFactory (SkiaSharp) で本当に読む。
+using System;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Content.Res;
 using Android.Graphics;
 using Android.Graphics.Drawables;
+using Android.Runtime;
 using AColor = Android.Graphics.Color;
 
 namespace Xamarin.Forms.Platform.Android
@@ -26,8 +30,14 @@ namespace Xamarin.Forms.Platform.Android
 
 	public static class ResourceManager
 	{
-		/// <summary>名前でドローアブルを引く。この端末にはドローアブルのファイルがないので、いつも見つからない (null)。</summary>
-		public static Drawable GetDrawable(this Resources resource, string name) => null;
+		/// <summary>名前でドローアブルを引く: [assembly: ResourceDesigner] の Resource.Drawable の ID で Resources.GetDrawable。その名前が無ければ null。</summary>
+		public static Drawable GetDrawable(this Resources resource, string name)
+		{
+			var field = AppDomain.CurrentDomain.GetAssemblies()
+				.Select(a => a.GetCustomAttribute<ResourceDesignerAttribute>() is { } d ? a.GetType(d.FullName)?.GetNestedType("Drawable")?.GetField(name) : null)
+				.FirstOrDefault(f => f != null);
+			return field == null ? null : resource.GetDrawable((int)field.GetValue(null), null);
+		}
 	}
 
 	public interface IImageSourceHandler

@@ -1,6 +1,6 @@
 // 代役 (stand-in): Xamarin.Forms.Xaml の LoadFromXaml (埋め込みリソースの .xaml から要素をリフレクションで作る)。
 // 対応: Xamarin.Forms と clr-namespace の xmlns、属性 (型変換)、添付プロパティ (Grid.Row)、{Binding Path, Mode=…}、
-// {x:Static}、{x:Null}、プロパティ要素、[ContentProperty]、コレクションへの追加、DataTemplate、x:Name。
+// {x:Static}、プロパティ要素、[ContentProperty]、コレクションへの追加、DataTemplate、x:Name。
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -124,7 +124,7 @@ namespace Xamarin.Forms.Xaml
 
 			object value = a.Value;
 			var markup = a.Value.Trim();
-			if (markup.StartsWith("{") && !markup.StartsWith("{}"))
+			if (markup.StartsWith("{"))
 			{
 				value = Markup(markup[1..^1].Trim(), e);
 				if (value is Binding binding)
@@ -134,14 +134,13 @@ namespace Xamarin.Forms.Xaml
 					return;
 				}
 			}
-			else if (markup.StartsWith("{}")) value = a.Value[2..];
 
 			if (clr != null && clr.CanWrite) clr.SetValue(target, XamlConvert.To(value, clr.PropertyType));
 			else if (bp != null && target is BindableObject bindable) bindable.SetValue(bp, XamlConvert.To(value, bp.ReturnType));
 			else throw new XamlParseException($"{ownerType}.{name} は設定できません。");
 		}
 
-		/// <summary>{Binding …}、{x:Static …}、{x:Null}。</summary>
+		/// <summary>{Binding …}、{x:Static …}。</summary>
 		object Markup(string body, XElement e)
 		{
 			var space = body.IndexOf(' ');
@@ -154,7 +153,7 @@ namespace Xamarin.Forms.Xaml
 					foreach (var part in args.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
 					{
 						var kv = part.Split('=', 2, StringSplitOptions.TrimEntries);
-						if (kv.Length == 1 || kv[0] == "Path") binding.Path = kv[^1];
+						if (kv.Length == 1) binding.Path = kv[0];
 						else if (kv[0] == "Mode") binding.Mode = Enum.Parse<BindingMode>(kv[1]);
 						else throw new XamlParseException($"{{Binding}} の {kv[0]} には対応していません。");
 					}
@@ -167,8 +166,6 @@ namespace Xamarin.Forms.Xaml
 					var member = type.GetMember(args[(dot + 1)..], BindingFlags.Public | BindingFlags.Static).FirstOrDefault()
 						?? throw new XamlParseException($"{args} がありません。");
 					return XamlConvert.StaticValue(member);
-				case "x:Null":
-					return null;
 				default:
 					throw new XamlParseException($"{{{head}}} には対応していません。");
 			}
