@@ -1,5 +1,5 @@
 -- 代役 (stand-in): PCA クラウドのサーバー側データベース (PostgreSQL)。
--- 呼び出し側の SQL が名指す表と列だけを置く。PcaServerDatabase.Create がこのファイルを実行する。
+-- 呼び出し側の SQL が名指す表と列だけを置く。テスト (tests/AccApp.Tests/Server/ServerDatabase.cs) はこのファイルから新しいデータベースを作る。
 -- 前半はシステム領域 (public スキーマ)、「-- @area」の行から後はデータ領域ごとのスキーマに作る。
 
 -- サービスユーザー (LoginFirst)。アプリの認証 ID ごとにシステム領域名を持つ

@@ -59,13 +59,47 @@ INSERT INTO JournalNumber (BuId, Month1, UpdateTime) VALUES (NULL, 5, '2024-04-0
 			Environment.SetEnvironmentVariable("PCA_SERVER_DB", ConnectionString);
 			Environment.SetEnvironmentVariable("ACCAPP_DATA_DIR", this.m_DataDir);
 			PcaServlet.Instance.IsDemoMode = false;
-			PcaServerDatabase.Create(ConnectionString, Area);
+			Create();
 			this.Sql(Seed);
 		}
 
 		public void Dispose()
 		{
 			Directory.Delete(this.m_DataDir, true);
+		}
+
+		/// <summary>
+		/// データベースを作り直し、サーバーの代役のスキーマ (schema.sql) からシステム領域の表と、データ領域 area1 (スキーマ) の表を作る。
+		/// </summary>
+		private static void Create()
+		{
+			var maintenance = new NpgsqlConnectionStringBuilder(ConnectionString) { Database = "postgres", Pooling = false };
+			using (var connection = new NpgsqlConnection(maintenance.ConnectionString))
+			{
+				connection.Open();
+				Execute(connection, "DROP DATABASE IF EXISTS pcacloud_test WITH (FORCE); CREATE DATABASE pcacloud_test");
+			}
+			NpgsqlConnection.ClearAllPools();
+			string schema;
+			using (var reader = new StreamReader(typeof(PcaServlet).Assembly.GetManifestResourceStream("PCA.CloudLib.schema.sql")))
+			{
+				schema = reader.ReadToEnd();
+			}
+			var area = schema.IndexOf("\n-- @area\n");
+			using (var connection = new NpgsqlConnection(ConnectionString + ";Pooling=false"))
+			{
+				connection.Open();
+				Execute(connection, schema.Substring(0, area));
+				Execute(connection, $"CREATE SCHEMA {Area}; SET search_path TO {Area};{schema.Substring(area)}");
+			}
+		}
+
+		private static void Execute(NpgsqlConnection connection, string sql)
+		{
+			using (var cmd = new NpgsqlCommand(sql, connection))
+			{
+				cmd.ExecuteNonQuery();
+			}
 		}
 
 		/// <summary>サーバーのデータベースで SQL を実行し、最初の列の値を返す。</summary>
