@@ -117,6 +117,7 @@ namespace AccApp
 				BuId = SearchCondition.MainBu.Id,
 				FromDate = SearchCondition.MonthRange.FromDate,
 				ToDate = SearchCondition.MonthRange.ToDate,
+				DemoMode_Month = SearchCondition.MonthRange.Month,
 			};
 		}
 

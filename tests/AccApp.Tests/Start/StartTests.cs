@@ -110,7 +110,7 @@ INSERT INTO Common_Unit_DataAreaInfo VALUES ('{DataArea}', 'Acc10Unit', 0, '001'
 		}
 
 		[Fact]
-		public void デモログインでデモのデータのメニューまで進む()
+		public void デモログインでデモのデータのメニューと出納帳まで進む()
 		{
 			this.ViewModel<ServiceLoginViewModel>().DemoLoginCommand.Execute(null);
 			var dataArea = this.ViewModel<DataAreaLoginViewModel>();
@@ -121,6 +121,9 @@ INSERT INTO Common_Unit_DataAreaInfo VALUES ('{DataArea}', 'Acc10Unit', 0, '001'
 			{
 				Assert.Equal("現金", scope.ExecuteScalar("SELECT Name FROM Kmk WHERE Id = 34"));
 			}
+			this.Open("出納帳入力");
+			var main = (A010MainViewModel)this.Shown.BindingContext;
+			Until(() => main.ListViewModel.Items.Count == 3);
 			Assert.Empty(this.m_Alerts);
 		}
 
