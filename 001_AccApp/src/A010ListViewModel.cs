@@ -61,6 +61,11 @@ namespace AccApp
 		}
 
 		/// <summary>
+		/// 前月からの残高と、月度の借方・貸方の発生額の表記
+		/// </summary>
+		public string TotalText { get; private set; }
+
+		/// <summary>
 		/// 一覧の行
 		/// </summary>
 		public SmartObservableCollection<A010MainCellViewModel> Items
@@ -100,8 +105,11 @@ namespace AccApp
 			SearchCondition = condition;
 			var info = CreateJournalInfo();
 			Items.ClearAddRange(info.CellViewModels);
+			var total = info.JournalBookIdResult;
+			TotalText = string.Format("前残 {0}  借方 {1}  貸方 {2}", total.ZenZanMoney.CreateMoneyString(), total.DrOccurMoney.CreateMoneyString(), total.CrOccurMoney.CreateMoneyString());
 			OnPropertyChanged(nameof(SearchCondition));
 			OnPropertyChanged(nameof(ConditionText));
+			OnPropertyChanged(nameof(TotalText));
 			return info.ConditionChangedMessage;
 		}
 

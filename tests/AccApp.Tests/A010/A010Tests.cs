@@ -26,6 +26,7 @@ namespace AccApp.Tests.A010Tests
 			months.SelectedItem = months.MonthRanges[1];
 			Until(() => list.Items.Count == 1 && list.Items[0].Summary == "五月売上");
 			Assert.Equal(3600m, list.Items[0].Entity.ZanMoney);
+			Assert.Equal("前残 600 円  借方 3,000 円  貸方 0 円", list.TotalText);
 		}
 
 		[Fact]
