@@ -63,9 +63,21 @@ INSERT INTO JournalNumber (BuId, Month1, UpdateTime) VALUES (NULL, 5, '2024-04-0
 			this.Sql(Seed);
 		}
 
+		/// <summary>画面の読み込みが裏でまだ書いていることがあるので、消せるまで待つ。</summary>
 		public void Dispose()
 		{
-			Directory.Delete(this.m_DataDir, true);
+			for (var retry = 0; ; retry++)
+			{
+				try
+				{
+					Directory.Delete(this.m_DataDir, true);
+					return;
+				}
+				catch (IOException) when (retry < 50)
+				{
+					System.Threading.Thread.Sleep(100);
+				}
+			}
 		}
 
 		/// <summary>
