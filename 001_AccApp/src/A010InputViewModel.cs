@@ -627,14 +627,5 @@ namespace AccApp
 				IsNavigating = false;
 			}
 		}
-
-		private async Task ShowMessageAsync(string message)
-		{
-			var page = View as Xamarin.Forms.Page;
-			if (page != null)
-			{
-				await page.DisplayAlertExt(string.Empty, message, "OK");
-			}
-		}
 	}
 }

@@ -328,14 +328,5 @@ namespace AccApp
 				await ShowMessageAsync(exception.Message);
 			}
 		}
-
-		private async Task ShowMessageAsync(string message)
-		{
-			var page = View as Xamarin.Forms.Page;
-			if (page != null)
-			{
-				await page.DisplayAlertExt(string.Empty, message, "OK");
-			}
-		}
 	}
 }

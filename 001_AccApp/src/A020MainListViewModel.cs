@@ -297,15 +297,6 @@ namespace AccApp
             }
         }
 
-        async Task ShowMessageAsync(string message)
-        {
-            var page = View as Page;
-            if (page != null)
-            {
-                await page.DisplayAlertExt(string.Empty, message, "OK");
-            }
-        }
-
         /// <summary>
         /// ツールバーを変更する
         /// </summary>

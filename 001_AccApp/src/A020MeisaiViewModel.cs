@@ -183,11 +183,7 @@ namespace AccApp
 
             if (exception != null)
             {
-                var page = View as Page;
-                if (page != null)
-                {
-                    await page.DisplayAlertExt(string.Empty, exception.Message, "OK");
-                }
+                await ShowMessageAsync(exception.Message);
             }
         }
 

@@ -752,11 +752,7 @@ namespace AccApp
 
             if (exception != null)
             {
-                Page page = this.View as Page;
-                if (page != null)
-                {
-                    await page.DisplayAlertExt(string.Empty, exception.Message, "OK");
-                }
+                await ShowMessageAsync(exception.Message);
             }
 
             if (closed)
@@ -802,11 +798,7 @@ namespace AccApp
 
             if (exception != null)
             {
-                Page page = this.View as Page;
-                if (page != null)
-                {
-                    await page.DisplayAlertExt(string.Empty, exception.Message, "OK");
-                }
+                await ShowMessageAsync(exception.Message);
             }
 
             if (closed)

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 
 namespace SharedUI
@@ -34,6 +35,18 @@ namespace SharedUI
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
+        /// ビューがページなら、メッセージを OK ボタンだけのアラートで表示します。
+        /// </summary>
+        protected async Task ShowMessageAsync(string message)
+        {
+            var page = this.View as Page;
+            if (page != null)
+            {
+                await page.DisplayAlertExt(string.Empty, message, "OK");
+            }
         }
     }
 }
