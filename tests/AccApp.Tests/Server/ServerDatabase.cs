@@ -25,7 +25,8 @@ namespace AccApp.Tests.Server
 	{
 		protected const string Area = "area1";
 
-		protected static readonly string ConnectionString = "Host=localhost;Username=postgres;Database=pcacloud_test";
+		/// <summary>並行して走らせる作業ツリーごとに PCA_TEST_DB で別のデータベースを指せる。</summary>
+		protected static readonly string ConnectionString = Environment.GetEnvironmentVariable("PCA_TEST_DB") ?? "Host=localhost;Username=postgres;Database=pcacloud_test";
 
 		private readonly string m_DataDir = Path.Combine(Path.GetTempPath(), "accapp-server-" + Guid.NewGuid().ToString("N"));
 
@@ -89,7 +90,8 @@ INSERT INTO JournalNumber (BuId, Month1, UpdateTime) VALUES (NULL, 5, '2024-04-0
 			using (var connection = new NpgsqlConnection(maintenance.ConnectionString))
 			{
 				connection.Open();
-				Execute(connection, "DROP DATABASE IF EXISTS pcacloud_test WITH (FORCE); CREATE DATABASE pcacloud_test");
+				var name = new NpgsqlConnectionStringBuilder(ConnectionString).Database;
+				Execute(connection, $"DROP DATABASE IF EXISTS {name} WITH (FORCE); CREATE DATABASE {name}");
 			}
 			NpgsqlConnection.ClearAllPools();
 			string schema;
