@@ -106,11 +106,23 @@ namespace AccApp
 			var info = CreateJournalInfo();
 			Items.ClearAddRange(info.CellViewModels);
 			var total = info.JournalBookIdResult;
-			TotalText = string.Format("前残 {0}  借方 {1}  貸方 {2}", total.ZenZanMoney.CreateMoneyString(), total.DrOccurMoney.CreateMoneyString(), total.CrOccurMoney.CreateMoneyString());
+			// 一覧に出す未転送の仕訳も、残高と同じ金額でその貸借の発生額に数える
+			var unsent = info.CellViewModels.Select(c => c.Entity).Where(e => !e.ExistCloud && e.State == JournalState.Registered).ToList();
+			var drMoney = total.DrOccurMoney + unsent.Where(e => e.MainDataDrCrMode == DrCrMode.Dr).Sum(OccurMoney);
+			var crMoney = total.CrOccurMoney + unsent.Where(e => e.MainDataDrCrMode == DrCrMode.Cr).Sum(OccurMoney);
+			TotalText = string.Format("前残 {0}  借方 {1}  貸方 {2}", total.ZenZanMoney.CreateMoneyString(), drMoney.CreateMoneyString(), crMoney.CreateMoneyString());
 			OnPropertyChanged(nameof(SearchCondition));
 			OnPropertyChanged(nameof(ConditionText));
 			OnPropertyChanged(nameof(TotalText));
 			return info.ConditionChangedMessage;
+		}
+
+		/// <summary>
+		/// 仕訳の発生額 (税込経理なら消費税額を足す)
+		/// </summary>
+		private static decimal OccurMoney(JournalBookEntry entry)
+		{
+			return entry.MainTaxCalcMode == TaxCalcMode.TaxInclusion ? entry.Money + entry.MainTaxMoney : entry.Money;
 		}
 
 		/// <summary>

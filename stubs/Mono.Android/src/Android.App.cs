@@ -53,7 +53,16 @@ namespace Android.App
 
 		public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
 
-		public virtual bool DispatchKeyEvent(KeyEvent e) => false;
+		/// <summary>キー操作を配る。戻るキーを離したときの既定は、Android と同じく OnBackPressed。</summary>
+		public virtual bool DispatchKeyEvent(KeyEvent e)
+		{
+			if (e.KeyCode != Keycode.Back || e.Action != KeyEventActions.Up) return false;
+			OnBackPressed();
+			return true;
+		}
+
+		/// <summary>オプションメニューを作り直す: 新しいメニューを OnPrepareOptionsMenu に渡す。</summary>
+		public void InvalidateOptionsMenu() => OnPrepareOptionsMenu(new MenuBuilder());
 
 		/// <summary>アプリの外の Activity を起こす: 記録だけする (Intent.Started)。</summary>
 		public void StartActivityForResult(Intent intent, int requestCode) => StartActivity(intent);
@@ -75,7 +84,6 @@ namespace Android.App
 		public void CallActivityOnStart(Activity activity) => activity.OnStart();
 		public void CallActivityOnResume(Activity activity) => activity.OnResume();
 		public void CallActivityOnPause(Activity activity) => activity.OnPause();
-		public void CallActivityOnDestroy(Activity activity) => activity.OnDestroy();
 	}
 
 	public class Dialog : Java.Lang.Object

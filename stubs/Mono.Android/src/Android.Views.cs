@@ -155,6 +155,8 @@ namespace Android.Views
 	{
 		int Size();
 		IMenuItem GetItem(int index);
+		IMenuItem Add(int groupId, int itemId, int order, string title);
+		void Clear();
 	}
 
 	public interface IMenuItem
@@ -167,9 +169,67 @@ namespace Android.Views
 		IMenuItem SetIcon(Drawable icon);
 	}
 
-	/// <summary>キーの操作。この端末にはキーがないので作られない。</summary>
+	/// <summary>オプションメニュー (Activity.InvalidateOptionsMenu が作り、OnPrepareOptionsMenu に渡す)。</summary>
+	sealed class MenuBuilder : IMenu
+	{
+		readonly List<IMenuItem> m_Items = new List<IMenuItem>();
+
+		public int Size() => m_Items.Count;
+
+		public IMenuItem GetItem(int index) => m_Items[index];
+
+		public IMenuItem Add(int groupId, int itemId, int order, string title)
+		{
+			var item = new MenuItemImpl(itemId, title);
+			m_Items.Add(item);
+			return item;
+		}
+
+		public void Clear() => m_Items.Clear();
+
+		sealed class MenuItemImpl : IMenuItem
+		{
+			public MenuItemImpl(int itemId, string title)
+			{
+				ItemId = itemId;
+				TitleFormatted = new Java.Lang.String(title);
+			}
+
+			public int ItemId { get; }
+			public Java.Lang.ICharSequence TitleFormatted { get; }
+			public bool IsEnabled { get; private set; } = true;
+			public Drawable Icon { get; private set; }
+
+			public IMenuItem SetEnabled(bool enabled)
+			{
+				IsEnabled = enabled;
+				return this;
+			}
+
+			public IMenuItem SetIcon(Drawable icon)
+			{
+				Icon = icon;
+				return this;
+			}
+		}
+	}
+
+	/// <summary>キーの操作。ホストが作って Activity.DispatchKeyEvent に渡す。</summary>
 	public class KeyEvent : Java.Lang.Object
 	{
+		/// <summary>時刻を持たないキー操作 (起きた時刻は 0)。</summary>
+		public KeyEvent(KeyEventActions action, Keycode code) : this(0, 0, action, code, 0)
+		{
+		}
+
+		/// <summary>押した時刻と繰り返しの回数は、この端末では誰も読まない。</summary>
+		public KeyEvent(long downTime, long eventTime, KeyEventActions action, Keycode code, int repeat)
+		{
+			EventTime = eventTime;
+			Action = action;
+			KeyCode = code;
+		}
+
 		public long EventTime { get; }
 		public KeyEventActions Action { get; }
 		public Keycode KeyCode { get; }

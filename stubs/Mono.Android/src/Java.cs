@@ -27,6 +27,18 @@ namespace Java.Lang
 	{
 	}
 
+	public sealed class String : Object, ICharSequence
+	{
+		readonly string m_Value;
+
+		public String(string value)
+		{
+			m_Value = value;
+		}
+
+		public override string ToString() => m_Value;
+	}
+
 	public sealed class Runtime : Object
 	{
 		static readonly Runtime s_Runtime = new Runtime();

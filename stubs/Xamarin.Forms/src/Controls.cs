@@ -220,16 +220,34 @@ namespace Xamarin.Forms
 	public class ToolbarItem : Element
 	{
 		public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(ToolbarItem));
-		public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(ToolbarItem));
+		public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(ToolbarItem),
+			propertyChanging: (b, o, n) => { if (o is ICommand c) c.CanExecuteChanged -= ((ToolbarItem)b).OnCanExecuteChanged; },
+			propertyChanged: (b, o, n) => { if (n is ICommand c) c.CanExecuteChanged += ((ToolbarItem)b).OnCanExecuteChanged; ((ToolbarItem)b).OnCanExecuteChanged(null, null); });
+		public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(ToolbarItem), true);
+
+		readonly Action _activated;
 
 		public ToolbarItem() { }
 
+		/// <summary>アイコンはこの端末では描かない。</summary>
 		public ToolbarItem(string name, string icon, Action activated, ToolbarItemOrder order = ToolbarItemOrder.Default, int priority = 0)
 		{
 			Text = name;
+			_activated = activated;
 		}
 
 		public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
 		public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
+		public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
+
+		/// <summary>選ぶ (プラットフォームの代わり): Command を実行し、作るときに渡された動作を呼ぶ。</summary>
+		public void Activate()
+		{
+			if (!IsEnabled) return;
+			Command?.Execute(null);
+			_activated?.Invoke();
+		}
+
+		void OnCanExecuteChanged(object sender, EventArgs e) => IsEnabled = Command?.CanExecute(null) ?? true;
 	}
 }

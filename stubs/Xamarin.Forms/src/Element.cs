@@ -156,9 +156,6 @@ namespace Xamarin.Forms
 	public class TapGestureRecognizer : Element, IGestureRecognizer
 	{
 		public event EventHandler Tapped;
-
-		/// <summary>タップを起こす (プラットフォームの代わり)。</summary>
-		public void SendTapped(View sender) => Tapped?.Invoke(sender, EventArgs.Empty);
 	}
 
 	public static class ViewExtensions

@@ -1,5 +1,5 @@
 // 代役 (stand-in): Xamarin.Forms の Application / Page / ContentPage / NavigationPage / INavigation
-// (ページとモーダルの実際のスタック、OnAppearing/OnDisappearing、コンソールに書く DisplayAlert/DisplayActionSheet)。
+// (ページとモーダルの実際のスタック、OnAppearing/OnDisappearing、戻るキー、コンソールに書く DisplayAlert)。
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,6 +41,11 @@ namespace Xamarin.Forms
 		public void SendSleep() => OnSleep();
 		public void SendResume() => OnResume();
 
+		/// <summary>ページが現れた (プラットフォームはツールバーを作り直す)。</summary>
+		public event EventHandler<Page> PageAppearing;
+
+		internal void OnPageAppearing(Page page) => PageAppearing?.Invoke(this, page);
+
 		/// <summary>いま見えているページ (最上位のモーダル、無ければ MainPage)。</summary>
 		internal Page TopPage => ModalPages.LastOrDefault() ?? _mainPage;
 	}
@@ -69,7 +74,13 @@ namespace Xamarin.Forms
 			if (Appeared) return;
 			Appeared = true;
 			OnAppearing();
+			Application.Current?.OnPageAppearing(this);
 		}
+
+		/// <summary>戻るキー (プラットフォームから): 処理したら true。</summary>
+		public bool SendBackButtonPressed() => OnBackButtonPressed();
+
+		protected virtual bool OnBackButtonPressed() => false;
 
 		internal virtual void SendDisappearing()
 		{
@@ -112,12 +123,6 @@ namespace Xamarin.Forms
 
 		public Task<bool> DisplayAlert(string title, string message, string accept, string cancel)
 			=> Task.FromResult(Ask("DisplayAlert", title, message, new[] { accept, cancel }) == accept);
-
-		public Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons)
-		{
-			var all = new[] { cancel, destruction }.Concat(buttons).Where(b => b != null).ToArray();
-			return Task.FromResult(Ask("DisplayActionSheet", title, null, all) ?? cancel);
-		}
 	}
 
 	[ContentProperty("Content")]
@@ -161,6 +166,9 @@ namespace Xamarin.Forms
 			page.Parent = this;
 			if (Appeared) page.SendAppearing();
 		}
+
+		/// <summary>戻るキー: 前のページがあれば戻る。</summary>
+		protected override bool OnBackButtonPressed() => CurrentPage?.SendBackButtonPressed() == true || Pop() != null;
 
 		internal Page Pop()
 		{

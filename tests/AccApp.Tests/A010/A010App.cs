@@ -32,7 +32,7 @@ namespace AccApp.Tests.A010Tests
 		}
 
 		/// <summary>新規入力で、金額を電卓で打ち、相手科目を参照で選んで保存する (0 なら金額、null なら科目を入れない)。</summary>
-		protected static A010InputViewModel Enter(A010MainViewModel main, string money, string matchKmkName, string summary)
+		internal static A010InputViewModel Enter(A010MainViewModel main, string money, string matchKmkName, string summary)
 		{
 			main.NewEntryCommand.Execute(null);
 			var input = Shown<A010InputViewModel>();

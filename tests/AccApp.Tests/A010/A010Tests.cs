@@ -38,6 +38,7 @@ namespace AccApp.Tests.A010Tests
 			var items = main.ListViewModel.Items;
 			Until(() => items.Count == 2);
 			Assert.Equal(new[] { "小口売上:未転送:売上高:1500", "現金売上:6:売上高:2500" }, items.Select(i => $"{i.Summary}:{i.Number}:{i.MatchKmkName}:{i.Entity.ZanMoney}"));
+			Until(() => main.ListViewModel.TotalText == "前残 0 円  借方 2,500 円  貸方 0 円");
 			Assert.Empty(this.Alerts);
 		}
 

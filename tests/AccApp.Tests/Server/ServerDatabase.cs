@@ -64,9 +64,12 @@ INSERT INTO JournalNumber (BuId, Month1, UpdateTime) VALUES (NULL, 5, '2024-04-0
 			this.Sql(Seed);
 		}
 
-		/// <summary>画面の読み込みが裏でまだ書いていることがあるので、消せるまで待つ。</summary>
+		/// <summary>
+		/// 画面をすべて閉じて、データフォルダを消す。画面の読み込みが裏でまだ書いていることがあるので、消せるまで待つ。
+		/// </summary>
 		public void Dispose()
 		{
+			SharedUITests.SharedUIState.CloseApp();
 			for (var retry = 0; ; retry++)
 			{
 				try

@@ -31,10 +31,24 @@ namespace AccApp.Tests.SharedUITests
 
 		public void Dispose()
 		{
+			CloseApp();
 			if (Directory.Exists(this.m_DataDir))
 			{
 				Directory.Delete(this.m_DataDir, true);
 			}
+		}
+
+		/// <summary>
+		/// 画面をすべて閉じる。OnDisappearing でメッセージ (MenuUpdated、BackPreview) の購読が解かれ、
+		/// 前のテストの画面が次のテストのメッセージを受けない。
+		/// </summary>
+		internal static void CloseApp()
+		{
+			var app = Xamarin.Forms.Application.Current;
+			if (app?.MainPage == null) return;
+			var navigation = app.MainPage.Navigation;
+			app.MainPage = null;
+			while (navigation.ModalStack.Count > 0) navigation.PopModalAsync().Wait();
 		}
 
 		/// <summary>アプリを新しく起動したときと同じく、保存された状態を ACCAPP_DATA_DIR から読み直させる。</summary>

@@ -7,6 +7,7 @@ using AccApp.Tests.Server;
 using AccLib;
 using Android.App;
 using Android.OS;
+using Android.Views;
 using PCA.CloudLib;
 using SharedUI;
 using Xamarin.Forms;
@@ -107,6 +108,24 @@ INSERT INTO Common_Unit_DataAreaInfo VALUES ('{DataArea}', 'Acc10Unit', 0, '001'
 			Until(() => main.ListViewModel.Items.Count > 0);
 			Assert.Equal("現金売上", main.ListViewModel.Items.Single().Entity.Summary);
 			Assert.StartsWith("現金", main.ListViewModel.ConditionText);
+			// 未転送の仕訳がなければ、Activity のメニューの転送は使えない
+			Until(() => !this.MenuItem("転送").IsEnabled);
+			A010Tests.A010App.Enter(main, "1500", "売上高", "小口売上");
+			Until(() => this.MenuItem("転送").IsEnabled);
+
+			// 明細を開き、戻るキーで一覧へ戻る
+			main.SelectedItem = main.ListViewModel.Items[0];
+			Until(() => this.Shown is A010DetailPage);
+			this.m_Activity.DispatchKeyEvent(new KeyEvent(1000, 1000, KeyEventActions.Up, Keycode.Back, 0));
+			Until(() => this.Shown is A010MainPage);
+		}
+
+		[Fact]
+		public void メニューの設定を選ぶと設定画面が開く()
+		{
+			this.LoginToMenu();
+			this.m_Activity.OnOptionsItemSelected(this.MenuItem("設定"));
+			Until(() => this.Shown is MenuSettingsPage);
 		}
 
 		[Fact]
@@ -193,6 +212,19 @@ INSERT INTO Common_Unit_DataAreaInfo VALUES ('{DataArea}', 'Acc10Unit', 0, '001'
 			Until(() => login.SelectedDataArea != null && this.Shown is ActivationPage);
 			login.StartCommand.Execute(null);
 			Until(() => this.Shown is MenuPage);
+		}
+
+		/// <summary>Activity のオプションメニューにある、その文字の項目 (作られるまで待つ)。</summary>
+		private IMenuItem MenuItem(string title)
+		{
+			IMenuItem item = null;
+			Until(() =>
+			{
+				var menu = this.m_Activity.Menu;
+				item = Enumerable.Range(0, menu?.Size() ?? 0).Select(menu.GetItem).FirstOrDefault(i => i.TitleFormatted.ToString() == title);
+				return item != null;
+			});
+			return item;
 		}
 
 		/// <summary>メニューの項目を選ぶ。</summary>

@@ -1,10 +1,16 @@
 // 代役 (stand-in): Xamarin.Forms.Platform.Android の Forms と FormsApplicationActivity、ExportRenderer。
 // LoadApplication は Application.Current を設定する。Application の起動・休止・再開は Activity のライフサイクル
 // (OnStart / OnPause / OnResume、ホストは Android.App.Instrumentation で呼ぶ) から送る。
+// オプションメニューは最前面のページのツールバー項目から作り、戻るキーはアプリのナビゲーションへ渡す。
 using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using Android.Views;
 
 namespace Xamarin.Forms
 {
@@ -45,11 +51,80 @@ namespace Xamarin.Forms.Platform.Android
 		Application _application;
 		bool _started;
 		bool _paused;
+		Page _toolbarPage;
+		IList<ToolbarItem> _menuItems = new ToolbarItem[0];
 
 		protected void LoadApplication(Application application)
 		{
 			_application = application ?? throw new ArgumentNullException(nameof(application));
 			Application.Current = application;
+			application.PageAppearing += (sender, page) => TrackToolbar();
+		}
+
+		/// <summary>いま最前面のページ (最上位のモーダルかメイン。ナビゲーションならその先頭)。</summary>
+		Page TopPage
+		{
+			get
+			{
+				var page = _application.MainPage?.Navigation.ModalStack.LastOrDefault() ?? _application.MainPage;
+				while (page is NavigationPage navigation) page = navigation.CurrentPage;
+				return page;
+			}
+		}
+
+		/// <summary>最前面のページが変わったら、そのツールバー項目の変化を見はじめ、メニューを作り直す。</summary>
+		void TrackToolbar()
+		{
+			var page = TopPage;
+			if (page == _toolbarPage) return;
+			if (_toolbarPage != null)
+			{
+				((INotifyCollectionChanged)_toolbarPage.ToolbarItems).CollectionChanged -= OnToolbarItemsChanged;
+				foreach (var item in _toolbarPage.ToolbarItems) item.PropertyChanged -= OnToolbarItemChanged;
+			}
+			_toolbarPage = page;
+			if (page != null)
+			{
+				((INotifyCollectionChanged)page.ToolbarItems).CollectionChanged += OnToolbarItemsChanged;
+				foreach (var item in page.ToolbarItems) item.PropertyChanged += OnToolbarItemChanged;
+			}
+			InvalidateOptionsMenu();
+		}
+
+		void OnToolbarItemsChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			foreach (var item in e.OldItems?.Cast<ToolbarItem>() ?? Enumerable.Empty<ToolbarItem>()) item.PropertyChanged -= OnToolbarItemChanged;
+			foreach (var item in e.NewItems?.Cast<ToolbarItem>() ?? Enumerable.Empty<ToolbarItem>()) item.PropertyChanged += OnToolbarItemChanged;
+			InvalidateOptionsMenu();
+		}
+
+		void OnToolbarItemChanged(object sender, PropertyChangedEventArgs e) => InvalidateOptionsMenu();
+
+		/// <summary>メニューを最前面のページのツールバー項目で作る: 項目ごとに、その文字と使えるかどうか。</summary>
+		public override bool OnPrepareOptionsMenu(IMenu menu)
+		{
+			var items = _toolbarPage?.ToolbarItems.ToArray() ?? new ToolbarItem[0];
+			menu.Clear();
+			for (var i = 0; i < items.Length; i++) menu.Add(0, i + 1, i, items[i].Text).SetEnabled(items[i].IsEnabled);
+			_menuItems = items;
+			return base.OnPrepareOptionsMenu(menu);
+		}
+
+		/// <summary>メニューの項目が選ばれた: そのツールバー項目を実行する。</summary>
+		public override bool OnOptionsItemSelected(IMenuItem item)
+		{
+			var items = _menuItems;
+			if (item.ItemId < 1 || item.ItemId > items.Count) return base.OnOptionsItemSelected(item);
+			items[item.ItemId - 1].Activate();
+			return true;
+		}
+
+		/// <summary>戻るキーはアプリへ: 最前面のナビゲーションが前のページへ戻る。戻れなければ Activity を離れる。</summary>
+		public override void OnBackPressed()
+		{
+			var page = _application?.MainPage?.Navigation.ModalStack.LastOrDefault() ?? _application?.MainPage;
+			if (page?.SendBackButtonPressed() == true) return;
+			base.OnBackPressed();
 		}
 
 		protected override void OnStart()
