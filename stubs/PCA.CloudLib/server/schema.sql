@@ -47,10 +47,11 @@ CREATE TABLE Common_App_AreaUser (
     Status smallint NOT NULL DEFAULT 0,
     UpdateTime timestamp NOT NULL
 );
--- 領域ユーザーが実行できるプログラム (A250 出納帳入力、A210 出張旅費精算)
+-- 領域ユーザーが実行できるプログラム (A250 出納帳入力、A210 出張旅費精算) と、その権限 (view 表示のみ、update 更新も)
 CREATE TABLE Common_App_ProgramLevelPerm (
     UserId varchar(64) NOT NULL,
     ProgramId varchar(8) NOT NULL,
+    Level varchar(8) NOT NULL CHECK (Level IN ('view', 'update')),
     PRIMARY KEY (UserId, ProgramId)
 );
 CREATE TABLE Common_Unit_SyncLocal (

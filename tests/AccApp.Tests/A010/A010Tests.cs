@@ -91,16 +91,17 @@ namespace AccApp.Tests.A010Tests
 		}
 
 		[Fact]
-		public void 出納帳入力の権限を外された利用者の転送は拒否され仕訳に理由が残る()
+		public void 出納帳入力を表示だけできる利用者の転送は拒否され仕訳に理由が残る()
 		{
+			const string message = "出納帳入力(スマートデバイスオプション) の実行権限がありません。転送できません。";
 			var main = Open();
 			Enter(main, "1500", "売上高", "小口売上");
 			Until(() => main.ListViewModel.Items.Count == 1);
-			this.Sql($"DELETE FROM {DataArea}.Common_App_ProgramLevelPerm");
+			this.Sql($"UPDATE {DataArea}.Common_App_ProgramLevelPerm SET Level = 'view'");
 			main.TransportCommand.Execute(null);
-			Until(() => this.Alerts.Any(m => m.Contains("転送できません。")));
+			Until(() => this.Alerts.Contains(message));
 			Assert.Equal(0L, this.Sql($"SELECT COUNT(*) FROM {DataArea}.JournalHeader"));
-			Assert.Contains("転送できません。", Unsent().Single().ErrorMessage);
+			Assert.Equal(message, Unsent().Single().ErrorMessage);
 		}
 
 		[Fact]

@@ -4,14 +4,14 @@ using System.IO;
 namespace AccApp.Tests.A020Tests
 {
 	/// <summary>
-	/// 出張旅費精算のテストの操作。user1 は A210 を実行でき、仮払金 (リンク番号 11150090) が申請に使える科目。
+	/// 出張旅費精算のテストの操作。user1 は A210 を更新の権限で実行でき、仮払金 (リンク番号 11150090) が申請に使える科目。
 	/// </summary>
 	public abstract class A020App : LoggedInApp
 	{
 		protected A020App()
 			: base("INSERT INTO KmkAttribute VALUES (6, 11150090, 0, 1, '2024-04-01 09:00:00');"
 				+ "INSERT INTO Kmk VALUES (70, 11150090, '160', '仮払金', 'ｶﾘﾊﾞﾗｲｷﾝ', 0, 1, 1, 1, 1, 0, 0, 0, 0, 0, '2024-04-01 09:00:00');"
-				+ "INSERT INTO Common_App_ProgramLevelPerm VALUES ('user1', 'A210');")
+				+ "INSERT INTO Common_App_ProgramLevelPerm VALUES ('user1', 'A210', 'update');")
 		{
 		}
 

@@ -30,13 +30,13 @@ namespace AccApp.Tests.Server
 
 		private readonly string m_DataDir = Path.Combine(Path.GetTempPath(), "accapp-server-" + Guid.NewGuid().ToString("N"));
 
-		/// <summary>会社 1 社分のマスター。user1 は A250 (出納帳入力) を実行でき、user2 はできない。</summary>
+		/// <summary>会社 1 社分のマスター。user1 は A250 (出納帳入力) を更新の権限で実行でき、user2 はできない。</summary>
 		private const string Seed = @"
 INSERT INTO Common_Global_SystemUser VALUES ('user1', 'pass1'), ('user2', 'pass2');
 SET search_path TO area1;
 INSERT INTO Common_App_AreaUser VALUES (1, 'user1', '経理 太郎', 0, '2024-04-01 09:00:00'), (2, 'user2', '営業 花子', 0, '2024-04-01 09:00:00');
 INSERT INTO AccAreaUser VALUES (1, 1, 0, NULL, NULL), (2, 1, 0, NULL, NULL);
-INSERT INTO Common_App_ProgramLevelPerm VALUES ('user1', 'A250');
+INSERT INTO Common_App_ProgramLevelPerm VALUES ('user1', 'A250', 'update');
 INSERT INTO Comp VALUES (1, 20240401, 20250331, 0, 0, 0, 0, 20240331, 0, 0, 0, 0, 1, '3.8', '1.0', 5, '2024-04-01 09:00:00');
 INSERT INTO KmkAttribute VALUES (1, 11110100, 0, 1, '2024-04-01 09:00:00'), (2, 41110100, 0, 1, '2024-04-01 09:00:00'),
     (3, 11150100, 0, 1, '2024-04-01 09:00:00'), (4, 12120420, 0, 1, '2024-04-01 09:00:00'), (5, 19900010, 0, 1, '2024-04-01 09:00:00');

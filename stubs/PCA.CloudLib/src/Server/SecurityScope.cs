@@ -11,12 +11,13 @@ namespace PCA.CloudLib
 		/// <param name="programId">プログラム ID ("A250" など)。</param>
 		/// <param name="programName">プログラム名。</param>
 		/// <param name="operation">拒否したときに添える文 ("転送できません。" など)。</param>
-		/// <param name="updates">更新するプログラムかどうか (この代役では権限を区別しない)。</param>
+		/// <param name="updates">更新するプログラムかどうか (更新の権限が要る)。</param>
 		public ProgramInfo(string programId, string programName, string operation, bool updates = false)
 		{
 			this.ProgramId = programId;
 			this.ProgramName = programName;
 			this.Operation = operation;
+			this.Updates = updates;
 		}
 
 		public string ProgramId { get; }
@@ -24,6 +25,8 @@ namespace PCA.CloudLib
 		public string ProgramName { get; }
 
 		public string Operation { get; }
+
+		public bool Updates { get; }
 	}
 
 	/// <summary>
@@ -46,7 +49,7 @@ namespace PCA.CloudLib
 	}
 
 	/// <summary>
-	/// データ領域のセッション。入るときにシステムユーザー、領域ユーザー、各プログラムの実行権限を確かめ、
+	/// データ領域のセッション。入るときにシステムユーザー、領域ユーザー、各プログラムの実行権限 (更新するプログラムなら更新の権限) を確かめ、
 	/// 破棄するとセッションを閉じます (コミットしていないトランザクションは取り消されます)。
 	/// </summary>
 	public class PcaSecurityScope : TORMETO.CloudLib.TormetoSecurityScope, System.IDisposable
@@ -78,7 +81,7 @@ namespace PCA.CloudLib
 						new ServletParameter(JavaSqlTypes.VARCHAR, "@UserId", target.SystemUserId),
 						new ServletParameter(JavaSqlTypes.VARCHAR, "@ProgramId", program.ProgramId),
 					};
-					var granted = PcaServlet.Command(connection, null, "SELECT COUNT(*) FROM Common_App_ProgramLevelPerm WHERE UserId = @UserId AND ProgramId = @ProgramId", parameters, cmd => (long)cmd.ExecuteScalar());
+					var granted = PcaServlet.Command(connection, null, "SELECT COUNT(*) FROM Common_App_ProgramLevelPerm WHERE UserId = @UserId AND ProgramId = @ProgramId" + (program.Updates ? " AND Level = 'update'" : ""), parameters, cmd => (long)cmd.ExecuteScalar());
 					if (granted == 0)
 					{
 						throw new PcaSecurityException(string.Format("{0} の実行権限がありません。{1}", program.ProgramName, program.Operation), false);
