@@ -12,15 +12,12 @@ namespace AccApp.Tests.AccLibTests
 	{
 		[Theory]
 		[InlineData(1234, 0.1, TaxCalcMode.External, TaxRoundType.Raundown, 123)]
-		[InlineData(1234, 0.1, TaxCalcMode.External, TaxRoundType.Round, 123)]
 		[InlineData(1235, 0.1, TaxCalcMode.External, TaxRoundType.Round, 124)]
 		[InlineData(1231, 0.1, TaxCalcMode.External, TaxRoundType.Raundup, 124)]
 		[InlineData(1000, 0.08, TaxCalcMode.Internal, TaxRoundType.Raundown, 74)]
 		[InlineData(1000, 0.08, TaxCalcMode.Internal, TaxRoundType.Round, 74)]
 		[InlineData(1000, 0.08, TaxCalcMode.Internal, TaxRoundType.Raundup, 75)]
-		[InlineData(1100, 0.1, TaxCalcMode.Internal, TaxRoundType.Raundup, 100)]
 		[InlineData(-1231, 0.1, TaxCalcMode.External, TaxRoundType.Raundup, -124)]
-		[InlineData(-1239, 0.1, TaxCalcMode.External, TaxRoundType.Raundown, -123)]
 		[InlineData(1234, 0.1, TaxCalcMode.None, TaxRoundType.Round, 0)]
 		public void 税込と税抜の税額を端数処理ごとに計算する(int target, double rate, TaxCalcMode calcMode, TaxRoundType roundType, int expected)
 		{

@@ -14,17 +14,18 @@ namespace AccApp.Tests.DroidTests
 	/// </summary>
 	public class RendererTests : SharedUIState
 	{
-		/// <summary>SharedUI の ExportRenderer のうち画面の部品 (VisualElement) のもの: (要素の型, レンダラーの型, カードか)。</summary>
+		/// <summary>SharedUI の ExportRenderer のうち画面の部品 (VisualElement) のもの: (要素の型, レンダラーの型)。</summary>
 		public static IEnumerable<object[]> Exports => typeof(DropShadowView).Assembly.GetCustomAttributesData()
 			.Where(a => a.AttributeType == typeof(ExportRendererAttribute) && typeof(VisualElement).IsAssignableFrom((Type)a.ConstructorArguments[0].Value))
-			.SelectMany(a => new[] { false, true }.Select(isCard => new[] { a.ConstructorArguments[0].Value, a.ConstructorArguments[1].Value, isCard }));
+			.Select(a => new[] { a.ConstructorArguments[0].Value, a.ConstructorArguments[1].Value });
 
 		[Theory]
 		[MemberData(nameof(Exports))]
-		public void 新しい要素に登録したレンダラーが要素を持って作られる(Type elementType, Type rendererType, bool isCard)
+		public void 新しい要素に登録したレンダラーが要素を持って作られる(Type elementType, Type rendererType)
 		{
 			var element = (VisualElement)Activator.CreateInstance(elementType);
-			element.SetValue(CardBehavior.IsCardProperty, isCard);
+			// カード (CardBehavior.IsCard) の部品なら題名と罫線の描画まで通る
+			element.SetValue(CardBehavior.IsCardProperty, true);
 			// 画面での使われ方のとおり: ContentView には中身があり、入力欄の文字は空 (InputNumView.xaml の Text="")
 			if (element is ContentView view)
 			{

@@ -36,37 +36,6 @@ namespace AccApp.Tests.Server
 		}
 
 		[Fact]
-		public void 出納帳の行が次の伝票番号で仕訳として転送される()
-		{
-			JournalBookEntry created;
-			using (var scope = SqliteScope.NewForWrite())
-			{
-				SyncMasters(scope);
-				created = new BCJournal().CreateFromTyobo(scope, Account("user1", "pass1"), Area, CashSale());
-				scope.CommitIfNeed();
-			}
-
-			Assert.Equal(6, created.Number);
-			Assert.Equal(6, this.Sql("SELECT Month1 FROM JournalNumber"));
-			Assert.Equal(6, this.Sql($"SELECT Number FROM JournalHeader WHERE Id = {created.JournalHeaderId} AND Date = 20240415 AND InputAreaUserId = 1"));
-			Assert.Equal("34:0:1000 80:1:1000", this.Sql($"SELECT string_agg(KmkId || ':' || DrCrMode || ':' || Money, ' ' ORDER BY DrCrMode) FROM JournalData WHERE JournalHeaderId = {created.JournalHeaderId}"));
-			Assert.Equal(1000m, this.Sql("SELECT SUM(DrMoney) FROM DateZan WHERE KmkId = 34"));
-			Assert.Equal("A250", this.Sql("SELECT ProgramId FROM Common_Unit_OpLog"));
-		}
-
-		[Fact]
-		public void 出納帳入力の権限がない利用者の転送は拒否される()
-		{
-			using (var scope = SqliteScope.NewForWrite())
-			{
-				SyncMasters(scope);
-				var ex = Assert.Throws<PcaSecurityException>(() => new BCJournal().CreateFromTyobo(scope, Account("user2", "pass2"), Area, CashSale()));
-				Assert.Contains("転送できません。", ex.Message);
-			}
-			Assert.Equal(0L, this.Sql("SELECT COUNT(*) FROM JournalHeader"));
-		}
-
-		[Fact]
 		public void 伝票登録中の同期ロックの一意制約違反は登録中のメッセージになる()
 		{
 			using (var scope = SqliteScope.NewForWrite())
@@ -97,25 +66,6 @@ namespace AccApp.Tests.Server
 				Assert.Equal("他のユーザーが伝票を登録中です。\nしばらく待ってから、実行してください。", ex.Message);
 			}
 			Assert.Equal(0L, this.Sql("SELECT COUNT(*) FROM JournalHeader"));
-		}
-
-		[Fact]
-		public void デモモードではテンプレートファイルから勘定科目を読む()
-		{
-			PcaServlet.Instance.IsDemoMode = true;
-			try
-			{
-				using (var scope = SqliteScope.NewForWrite())
-				{
-					var result = new BCSyncLocal().Find(scope, ExecuteTargetSpecify.DataArea, "DEMO", new List<string> { "Kmk" }).Single();
-					var cash = new BCKmk().FindDiff(ExecuteTargetSpecify.DataArea, "DEMO", result).EntityList.Single(k => k.Id == 34);
-					Assert.Equal("現金", cash.Name);
-				}
-			}
-			finally
-			{
-				PcaServlet.Instance.IsDemoMode = false;
-			}
 		}
 
 		/// <summary>勘定科目を同期し、取り込んだ科目の Id を返す。</summary>

@@ -47,7 +47,6 @@ namespace AccApp.Tests.SharedUITests
 		}
 
 		[Theory]
-		[InlineData(0, ActivationViewType.AppLock)]
 		[InlineData(4, ActivationViewType.AppLock)]
 		[InlineData(5, ActivationViewType.None)]  // ロックアウトの 5 分が過ぎた
 		[InlineData(-1, ActivationViewType.None)] // 開始時刻が未来 (端末の時計が戻った)

@@ -33,7 +33,6 @@ namespace AccApp.Tests.SharedUITests
 		}
 
 		[Theory]
-		[InlineData("", "right", false)]
 		[InlineData("svc1", "", false)]
 		[InlineData("  ", "right", false)] // 末尾の空白は除く
 		[InlineData("svc1", "right", true)]

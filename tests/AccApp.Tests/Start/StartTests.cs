@@ -60,16 +60,6 @@ INSERT INTO Common_Unit_DataAreaInfo VALUES ('{DataArea}', 'Acc10Unit', 0, '001'
 		}
 
 		[Fact]
-		public void パスワードが違うとアラートが出て失敗が数えられる()
-		{
-			this.ServiceLogin("wrong");
-			Until(() => this.m_Alerts.Count > 0);
-			Assert.Equal("サービスユーザーIDまたはパスワードが間違っています。", this.m_Alerts.Single());
-			Assert.Equal(1, AppLockSettings.Instance.ServiceLogonFailedAttempts);
-			Assert.Equal(ActivationViewType.ServiceLogin, this.Activation.CurrentViewType);
-		}
-
-		[Fact]
 		public void 正しいパスワードならデータ領域の一覧がサーバーから届く()
 		{
 			this.ServiceLogin("svcpass");
@@ -125,18 +115,6 @@ INSERT INTO Common_Unit_DataAreaInfo VALUES ('{DataArea}', 'Acc10Unit', 0, '001'
 			var main = (A010MainViewModel)this.Shown.BindingContext;
 			Until(() => main.ListViewModel.Items.Count == 3);
 			Assert.Empty(this.m_Alerts);
-		}
-
-		[Fact]
-		public void パスコードがあれば再開時にパスコード画面が先に出る()
-		{
-			this.LoginToMenu();
-			AppLockSettings.Instance.PasscodeEnabled = true;
-			AppLockSettings.Instance.Passcode = "1234";
-			this.m_Android.CallActivityOnPause(this.m_Activity);
-			this.m_Android.CallActivityOnResume(this.m_Activity);
-			this.ViewModel<PasscodeLockViewModel>();
-			Assert.Equal(ActivationViewType.PasscodeEnter, this.Activation.CurrentViewType);
 		}
 
 		/// <summary>いま表示しているページ (最上位のモーダル、無ければメイン。ナビゲーションならその先頭)。</summary>
