@@ -17,6 +17,9 @@ namespace SharedUI
             this.InitializeComponent();
 
             this.BindingContext = new EmbeddedWebViewModel(startFileName, title) { View = this };
+
+            // ページを移るたびに、戻るボタンの活性状態を Web ビューの履歴に合わせる。
+            this.WebView.Navigated += (sender, e) => this.ViewModel.CanGoBack = this.WebView.CanGoBack;
         }
 
         /// <summary>

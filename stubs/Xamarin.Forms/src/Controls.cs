@@ -2,6 +2,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Windows.Input;
 
 namespace Xamarin.Forms
@@ -125,14 +127,57 @@ namespace Xamarin.Forms
 		public string Url { get; set; }
 	}
 
+	public class WebNavigatedEventArgs : EventArgs { }
+
+	/// <summary>
+	/// ブラウザーの代わり: file:///android_asset/… は、読み込まれたアセンブリに AndroidAsset として埋め込んだ "Assets/…" から読む
+	/// (無いアセットはエラー)。ネットワークは無いので https などは取りに行かない。表示したページを戻る履歴に持つ。
+	/// </summary>
 	public class WebView : View
 	{
-		public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(WebViewSource), typeof(WebView));
+		const string AssetUrl = "file:///android_asset/";
+
+		public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(WebViewSource), typeof(WebView),
+			propertyChanged: (b, o, n) => { if (n is UrlWebViewSource source) ((WebView)b).Navigate(source.Url); });
+
+		readonly Stack<string> _history = new Stack<string>();
 
 		public WebViewSource Source { get => (WebViewSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
 
-		/// <summary>ブラウザーが無いので、戻る履歴も無い。</summary>
-		public void GoBack() { }
+		/// <summary>表示しているページの HTML (画面の代わり)。取りに行かない URL では null。</summary>
+		public string Html { get; private set; }
+
+		public bool CanGoBack => _history.Count > 1;
+
+		public event EventHandler<WebNavigatedEventArgs> Navigated;
+
+		/// <summary>履歴の一つ前のページを表示する。</summary>
+		public void GoBack()
+		{
+			if (!CanGoBack) return;
+			_history.Pop();
+			Html = Load(_history.Peek());
+			Navigated?.Invoke(this, new WebNavigatedEventArgs());
+		}
+
+		void Navigate(string url)
+		{
+			Html = Load(url);
+			_history.Push(url);
+			Navigated?.Invoke(this, new WebNavigatedEventArgs());
+		}
+
+		static string Load(string url)
+		{
+			if (!url.StartsWith(AssetUrl)) return null;
+			var name = "Assets/" + url.Substring(AssetUrl.Length);
+			var stream = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).Select(a => a.GetManifestResourceStream(name)).FirstOrDefault(s => s != null)
+				?? throw new FileNotFoundException("アセットがありません: " + url, name);
+			using (var reader = new StreamReader(stream))
+			{
+				return reader.ReadToEnd();
+			}
+		}
 	}
 
 	/// <summary>セルやビューを作るテンプレート。</summary>

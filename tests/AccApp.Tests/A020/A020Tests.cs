@@ -40,6 +40,9 @@ namespace AccApp.Tests.A020Tests
 			Shown<A020KaribaraikinInputViewModel>().ExecuteApplyCommand.Execute(null);
 			Until(() => detail.State == ExpenseReportState.Applying);
 			Assert.Equal("70:0:50000 34:1:50000", this.Server("SELECT string_agg(KmkId || ':' || DrCrMode || ':' || Money, ' ' ORDER BY DrCrMode) FROM JournalData"));
+			// 摘要の実施日は MM/dd (申請した今日)
+			var today = DateTime.Now.ToString("MM'/'dd");
+			Assert.Contains($"、実施日 {today}～{today}、", (string)this.Server("SELECT Summary FROM JournalRem"));
 			Assert.Equal($"伝票番号 {6,5}", detail.DenpyoNo);
 			Until(() => main.KaribaraikinItems.Count == 1 && Row(main.KaribaraikinItems[0]) == "大阪出張:50,000円:申請中");
 

@@ -10,7 +10,7 @@ using static AccApp.Tests.SharedUITests.SharedUIState;
 namespace AccApp.Tests.SharedUITests
 {
 	/// <summary>
-	/// サービスログイン画面: 空の欄があれば押せず、パスワードが違えばアラートを出して失敗を数える。
+	/// サービスログイン画面: 空の欄があれば押せず、パスワードが違えばアラートを出して失敗を数える。ヘルプは概要のページを出す。
 	/// </summary>
 	[Collection("Server")]
 	public class ServiceLoginTests : ServerDatabase
@@ -60,6 +60,17 @@ namespace AccApp.Tests.SharedUITests
 			Assert.Equal(failedBefore + 1, saved.ServiceLogonFailedAttempts);
 			Assert.True(saved.ServiceLoginJustBeforeCertFailed);
 			Assert.False(PcaAppContext.Instance.IsServiceLoggedIn);
+		}
+
+		[Fact]
+		public void ヘルプを押すと概要のページが表示される()
+		{
+			var page = ShowActivation(ActivationViewType.ServiceLogin);
+
+			ButtonOf(Content(page), "ヘルプ").SendClicked();
+
+			var help = Assert.IsType<EmbeddedWebPage>(((NavigationPage)page.Parent).CurrentPage);
+			Assert.Contains("サービスユーザーIDとパスワードでサービスにログインし", help.FindByName<WebView>("WebView").Html);
 		}
 	}
 }

@@ -28,7 +28,7 @@ namespace PCA.CloudLib
 	/// yyyymmdd 形式の int で持つ日付です。0 が空日付です。
 	/// </summary>
 	[Serializable]
-	public struct IntDate : IEquatable<IntDate>, IComparable<IntDate>
+	public struct IntDate : IEquatable<IntDate>, IComparable<IntDate>, IFormattable
 	{
 		static readonly CultureInfo s_Japanese = new CultureInfo("ja-JP");
 
@@ -78,6 +78,9 @@ namespace PCA.CloudLib
 
 		/// <summary>DateTime の書式で文字列にします (日本語の曜日)。空日付は空文字列です。</summary>
 		public string ToString(string format) => m_Value == 0 ? string.Empty : ((DateTime)this).ToString(format, s_Japanese);
+
+		/// <summary>string.Format や $"{date:MM/dd}" の書式 (書式が無ければ yyyy/MM/dd)。</summary>
+		string IFormattable.ToString(string format, IFormatProvider formatProvider) => string.IsNullOrEmpty(format) ? ToString() : ToString(format);
 
 		/// <summary>暦モードと表示形式に従って表示文字列にします。</summary>
 		public string ToDisplayString(KoyomiMode mode = KoyomiMode.Western, IntDateDisplayStyle style = IntDateDisplayStyle.YMd)
