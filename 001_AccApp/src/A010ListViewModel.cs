@@ -92,7 +92,16 @@ namespace AccApp
 				_IsShowKmk = value;
 				JournalCellLabel.PaintSource = value ? JournalCellLabel.PaintSourceKmk : JournalCellLabel.PaintSourceDefault;
 				OnPropertyChanged(nameof(IsShowKmk));
+				OnPropertyChanged(nameof(RowHeight));
 			}
+		}
+
+		/// <summary>
+		/// 一覧の行の高さ (セルの定義ファイルの高さ。科目表示で変わる)
+		/// </summary>
+		public int RowHeight
+		{
+			get { return (int)Math.Ceiling(JournalCellLabel.DesignPaint.Height); }
 		}
 
 		/// <summary>

@@ -54,6 +54,20 @@ namespace SharedUI.Drawing
 			set { m_Root.BindingContext = value; }
 		}
 
+		/// <summary>
+		/// 内容が要る高さ (Xamarin.Forms の単位)。一覧の行の高さに使う
+		/// </summary>
+		public double Height
+		{
+			get
+			{
+				m_Root.InvalidateMeasure();
+				var height = m_Root.GetSizeRequest(double.PositiveInfinity, double.PositiveInfinity).Height;
+				m_IsInvalid = true;
+				return height;
+			}
+		}
+
 		public ElementBase FindElement(string name)
 		{
 			ElementBase element;

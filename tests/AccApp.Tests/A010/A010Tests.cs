@@ -104,6 +104,25 @@ namespace AccApp.Tests.A010Tests
 		}
 
 		[Fact]
+		public void 一覧の行は仕訳のセルで科目表示を切り替えると行の高さとともに作り直される()
+		{
+			var main = Open();
+			var list = ((StackLayout)((DialogHostPage)main.View).MainContent).Children.OfType<A010ListView>().Single();
+			var template = list.ItemTemplate;
+			var height = list.RowHeight;
+			Assert.IsType<JournalCell>(template.CreateContent());
+
+			main.ShowSettingCommand.Execute(null);
+			var setting = Shown<A010SettingViewModel>();
+			setting.IsShowKmk = true;
+			Assert.True(list.RowHeight > height);
+			Assert.NotSame(template, list.ItemTemplate);
+			Assert.IsType<JournalCell>(list.ItemTemplate.CreateContent());
+			setting.IsShowKmk = false;
+			Assert.Equal(height, list.RowHeight);
+		}
+
+		[Fact]
 		public void 科目の参照はコード順に科目を並べ行の科目を引く()
 		{
 			var picker = new A010RefKmkViewModel(DrCrMode.Dr, false);
