@@ -89,26 +89,26 @@ namespace AccLib
 		法人税等,
 		中間配当,
 		使用不可,
-		/// <summary>売上（属性値の対応なし）</summary>
-		Revenue,
-		/// <summary>費用（属性値の対応なし）</summary>
-		Expense,
 		/// <summary>属性値の対応なし</summary>
 		Bad,
 		/// <summary>属性値の対応なし</summary>
 		Recent,
-		/// <summary>近距離交通費（属性値の対応なし）</summary>
-		Kinkyu,
-		/// <summary>属性値の対応なし</summary>
-		DebtAccount,
-		/// <summary>交通費（属性値の対応なし）</summary>
-		TransportationCost,
-		/// <summary>日当（属性値の対応なし）</summary>
-		DailyAllowance,
 		/// <summary>資産（別名）</summary>
 		Asset = 資産,
 		/// <summary>負債（別名）</summary>
 		Debt = 負債,
+		/// <summary>負債（別名）</summary>
+		DebtAccount = 負債,
+		/// <summary>売上（売上高の別名）</summary>
+		Revenue = 売上高,
+		/// <summary>費用（販売費および一般管理費の別名）</summary>
+		Expense = 販売費および一般管理費,
+		/// <summary>近距離交通費（販売費および一般管理費の別名）</summary>
+		Kinkyu = 販売費および一般管理費,
+		/// <summary>交通費（販売費および一般管理費の別名）</summary>
+		TransportationCost = 販売費および一般管理費,
+		/// <summary>日当（販売費および一般管理費の別名）</summary>
+		DailyAllowance = 販売費および一般管理費,
 		/// <summary>現金（別名）</summary>
 		Cash = 現金,
 		/// <summary>現金（別名）</summary>

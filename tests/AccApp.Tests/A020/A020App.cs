@@ -5,12 +5,14 @@ namespace AccApp.Tests.A020Tests
 {
 	/// <summary>
 	/// 出張旅費精算のテストの操作。user1 は A210 を実行でき、仮払金 (リンク番号 11150090) が申請に使える科目。
+	/// 旅費交通費は販売費および一般管理費の科目。
 	/// </summary>
 	public abstract class A020App : LoggedInApp
 	{
 		protected A020App()
-			: base("INSERT INTO KmkAttribute VALUES (6, 11150090, 0, 1, '2024-04-01 09:00:00');"
-				+ "INSERT INTO Kmk VALUES (70, 11150090, '160', '仮払金', 'ｶﾘﾊﾞﾗｲｷﾝ', 0, 1, 1, 1, 1, 0, 0, 0, 0, 0, '2024-04-01 09:00:00');"
+			: base("INSERT INTO KmkAttribute VALUES (6, 11150090, 0, 1, '2024-04-01 09:00:00'), (7, 61160100, 9011597301252096, 1, '2024-04-01 09:00:00');"
+				+ "INSERT INTO Kmk VALUES (70, 11150090, '160', '仮払金', 'ｶﾘﾊﾞﾗｲｷﾝ', 0, 1, 1, 1, 1, 0, 0, 0, 0, 0, '2024-04-01 09:00:00'),"
+				+ " (90, 61160100, '616', '旅費交通費', 'ﾘｮﾋｺｳﾂｳﾋ', 0, 1, 1, 1, 1, 0, 0, 0, 0, 0, '2024-04-01 09:00:00');"
 				+ "INSERT INTO Common_App_ProgramLevelPerm VALUES ('user1', 'A210');")
 		{
 		}

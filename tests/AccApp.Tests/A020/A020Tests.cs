@@ -107,6 +107,18 @@ namespace AccApp.Tests.A020Tests
 			Assert.Equal("東京→新大阪:14000", $"{body["PlaceFrom"]}→{body["PlaceTo"]}:{body.Value}");
 		}
 
+		[Fact]
+		public void 交通費科目の参照は販売費および一般管理費の科目を並べ現金を並べない()
+		{
+			Open().SettingCommand.Execute(null);
+			var setting = Shown<A020SettingViewModel>();
+			Assert.Equal("旅費交通費", setting.TransportationCostKmkName);
+			setting.ShowRyohiMeisaiKmkRefCommand.Execute("TransportationCost");
+			var picker = Shown<A020RefKmkRyohiMeisaiViewModel>();
+			Until(() => picker.Items.Count > 0);
+			Assert.Equal(new[] { "旅費交通費" }, picker.Items.Select(i => i.Entity.Name));
+		}
+
 		[Theory]
 		[InlineData("", "50000", "用件を入力してください。")]
 		[InlineData("京都出張", "0", "仮払金額を入力してください。")]
