@@ -195,16 +195,18 @@ namespace SharedUI
         }
 
         /// <summary>
-        /// マスターが未初期化か needClear のとき、アプリごとの処理でデータ領域のマスターをローカルに同期します。
+        /// アプリごとの処理でデータ領域のマスターをローカルに同期します。
+        /// 初期化済みで needClear でなければ、サーバーで変わった分だけを取り込みます。
         /// </summary>
         /// <param name="needClear">同期の前にデータ領域のキャッシュを消す場合は true。</param>
         public async Task InitializeMastersIfNeedAsync(bool needClear)
         {
+            var dataAreaName = this.Account.CurrentDataAreaName;
             if (this.IsMastersInitialized && !needClear)
             {
+                await Task.Run(() => this.ContextByApp.InitializeMastersPartial(ExecuteTargetSpecify.DataArea, dataAreaName, false));
                 return;
             }
-            var dataAreaName = this.Account.CurrentDataAreaName;
             await Task.Run(() => this.ContextByApp.InitializeMastersPartial(ExecuteTargetSpecify.DataArea, dataAreaName, needClear));
             this.IsMastersInitialized = true;
             this.Save();

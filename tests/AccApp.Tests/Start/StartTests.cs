@@ -91,7 +91,7 @@ INSERT INTO Common_Unit_DataAreaInfo VALUES ('{DataArea}', 'Acc10Unit', 0, '001'
 		}
 
 		[Fact]
-		public void 出納帳入力で出納帳の一覧が開く()
+		public void 出納帳入力で出納帳の一覧が開き開き直すとサーバーで変えた科目名が出る()
 		{
 			this.LoginToMenu();
 			using (var scope = SqliteScope.NewForWrite())
@@ -107,6 +107,15 @@ INSERT INTO Common_Unit_DataAreaInfo VALUES ('{DataArea}', 'Acc10Unit', 0, '001'
 			Until(() => main.ListViewModel.Items.Count > 0);
 			Assert.Equal("現金売上", main.ListViewModel.Items.Single().Entity.Summary);
 			Assert.StartsWith("現金", main.ListViewModel.ConditionText);
+
+			// サーバーで科目名を変えると、メニューから開き直したときに差分が同期される
+			this.Sql($@"SET search_path TO {DataArea}; UPDATE Kmk SET Name = '小口現金', UpdateTime = '2024-06-01 10:00:00' WHERE Id = 34;
+INSERT INTO Common_Unit_SyncLocal VALUES ('Kmk', 1, 1, '2024-06-01 10:00:00');
+INSERT INTO Common_Unit_SyncLocalLog VALUES ('Kmk', 2, 'Id = 34', '2024-06-01 10:00:00');");
+			this.Shown.Navigation.PopAsync().Wait();
+			this.Open("出納帳入力");
+			main = (A010MainViewModel)this.Shown.BindingContext;
+			Until(() => main.ListViewModel.ConditionText.StartsWith("小口現金"));
 		}
 
 		[Fact]
