@@ -63,12 +63,39 @@ namespace Xamarin.Forms
 
 	public class Editor : InputView { }
 
+	/// <summary>Xamarin と同じく、Date は MinimumDate から MaximumDate の範囲に収められる。</summary>
 	public class DatePicker : View
 	{
-		public static readonly BindableProperty DateProperty = BindableProperty.Create(nameof(Date), typeof(DateTime), typeof(DatePicker), DateTime.Today, BindingMode.TwoWay);
+		public static readonly BindableProperty DateProperty = BindableProperty.Create(nameof(Date), typeof(DateTime), typeof(DatePicker), DateTime.Today, BindingMode.TwoWay,
+			coerceValue: (b, value) =>
+			{
+				var picker = (DatePicker)b;
+				var date = ((DateTime)value).Date;
+				if (date > picker.MaximumDate) date = picker.MaximumDate;
+				if (date < picker.MinimumDate) date = picker.MinimumDate;
+				return date;
+			});
+		public static readonly BindableProperty MinimumDateProperty = BindableProperty.Create(nameof(MinimumDate), typeof(DateTime), typeof(DatePicker), new DateTime(1900, 1, 1),
+			coerceValue: (b, value) =>
+			{
+				var picker = (DatePicker)b;
+				var date = ((DateTime)value).Date;
+				if (picker.Date < date) picker.Date = date;
+				return date;
+			});
+		public static readonly BindableProperty MaximumDateProperty = BindableProperty.Create(nameof(MaximumDate), typeof(DateTime), typeof(DatePicker), new DateTime(2100, 12, 31),
+			coerceValue: (b, value) =>
+			{
+				var picker = (DatePicker)b;
+				var date = ((DateTime)value).Date;
+				if (picker.Date > date) picker.Date = date;
+				return date;
+			});
 		public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(DatePicker), Color.Black);
 
 		public DateTime Date { get => (DateTime)GetValue(DateProperty); set => SetValue(DateProperty, value); }
+		public DateTime MinimumDate { get => (DateTime)GetValue(MinimumDateProperty); set => SetValue(MinimumDateProperty, value); }
+		public DateTime MaximumDate { get => (DateTime)GetValue(MaximumDateProperty); set => SetValue(MaximumDateProperty, value); }
 		public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
 	}
 

@@ -119,6 +119,17 @@ namespace AccApp.Tests.A020Tests
 			Assert.Equal(new[] { "旅費交通費" }, picker.Items.Select(i => i.Entity.Name));
 		}
 
+		[Fact]
+		public void 仮払発生日は会計期間の中に収められる()
+		{
+			Open().NewCommand.Execute(null);
+			var input = Shown<A020KaribaraikinInputViewModel>();
+			var picker = ((Page)input.View).FindByName<StackLayout>("ScrollContent").Children.OfType<DatePicker>().First();
+			Assert.Equal("2024/04/01-2025/03/31", $"{picker.MinimumDate:yyyy/MM/dd}-{picker.MaximumDate:yyyy/MM/dd}");
+			picker.Date = new DateTime(2030, 1, 1);
+			Assert.Equal(new DateTime(2025, 3, 31), input.ReportDate);
+		}
+
 		[Theory]
 		[InlineData("", "50000", "用件を入力してください。")]
 		[InlineData("京都出張", "0", "仮払金額を入力してください。")]
