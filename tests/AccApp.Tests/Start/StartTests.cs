@@ -82,7 +82,7 @@ INSERT INTO Common_Unit_DataAreaInfo VALUES ('{DataArea}', 'Acc10Unit', 0, '001'
 		}
 
 		[Fact]
-		public void 出納帳入力で出納帳の一覧が開く()
+		public void 出納帳入力の一覧から明細へ進み戻るキーで戻って開き直すとサーバーの変更が出る()
 		{
 			this.LoginToMenu();
 			using (var scope = SqliteScope.NewForWrite())
@@ -108,6 +108,16 @@ INSERT INTO Common_Unit_DataAreaInfo VALUES ('{DataArea}', 'Acc10Unit', 0, '001'
 			Until(() => this.Shown is A010DetailPage);
 			this.m_Activity.DispatchKeyEvent(new KeyEvent(1000, 1000, KeyEventActions.Up, Keycode.Back, 0));
 			Until(() => this.Shown is A010MainPage);
+
+			// サーバーで科目名を変えると、戻るキーでメニューへ戻って開き直したときに差分が同期される
+			this.Sql($@"SET search_path TO {DataArea}; UPDATE Kmk SET Name = '小口現金', UpdateTime = '2024-06-01 10:00:00' WHERE Id = 34;
+INSERT INTO Common_Unit_SyncLocal VALUES ('Kmk', 1, 1, '2024-06-01 10:00:00');
+INSERT INTO Common_Unit_SyncLocalLog VALUES ('Kmk', 2, 'Id = 34', '2024-06-01 10:00:00');");
+			this.m_Activity.DispatchKeyEvent(new KeyEvent(2000, 2000, KeyEventActions.Up, Keycode.Back, 0));
+			Until(() => this.Shown is MenuPage);
+			this.Open("出納帳入力");
+			main = (A010MainViewModel)this.Shown.BindingContext;
+			Until(() => main.ListViewModel.ConditionText.StartsWith("小口現金"));
 		}
 
 		[Fact]
