@@ -209,7 +209,7 @@ INSERT INTO Common_Unit_SyncLocalLog VALUES ('Kmk', 2, 'Id = 34', '2024-06-01 10
 			Until(() =>
 			{
 				var menu = this.m_Activity.Menu;
-				item = Enumerable.Range(0, menu?.Size() ?? 0).Select(menu.GetItem).FirstOrDefault(i => i.TitleFormatted.ToString() == title);
+				item = menu == null ? null : Enumerable.Range(0, menu.Size()).Select(menu.GetItem).FirstOrDefault(i => i.TitleFormatted.ToString() == title);
 				return item != null;
 			});
 			return item;

@@ -110,11 +110,12 @@ namespace Xamarin.Forms.Platform.Android
 			return base.OnPrepareOptionsMenu(menu);
 		}
 
-		/// <summary>メニューの項目が選ばれた: そのツールバー項目を実行する。</summary>
+		/// <summary>メニューの項目が選ばれた: そのツールバー項目を実行する (使えない項目は Android と同じく選べない)。</summary>
 		public override bool OnOptionsItemSelected(IMenuItem item)
 		{
 			var items = _menuItems;
 			if (item.ItemId < 1 || item.ItemId > items.Count) return base.OnOptionsItemSelected(item);
+			if (!item.IsEnabled) return false;
 			items[item.ItemId - 1].Activate();
 			return true;
 		}
