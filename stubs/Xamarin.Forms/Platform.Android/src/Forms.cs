@@ -61,12 +61,15 @@ namespace Xamarin.Forms.Platform.Android
 			application.PageAppearing += (sender, page) => TrackToolbar();
 		}
 
-		/// <summary>いま最前面のページ (最上位のモーダルかメイン。ナビゲーションならその先頭)。</summary>
+		/// <summary>最上位のモーダルか、無ければメインのページ。</summary>
+		Page RootPage => _application?.MainPage?.Navigation.ModalStack.LastOrDefault() ?? _application?.MainPage;
+
+		/// <summary>いま最前面のページ (RootPage。ナビゲーションならその先頭)。</summary>
 		Page TopPage
 		{
 			get
 			{
-				var page = _application.MainPage?.Navigation.ModalStack.LastOrDefault() ?? _application.MainPage;
+				var page = RootPage;
 				while (page is NavigationPage navigation) page = navigation.CurrentPage;
 				return page;
 			}
@@ -123,8 +126,7 @@ namespace Xamarin.Forms.Platform.Android
 		/// <summary>戻るキーはアプリへ: 最前面のナビゲーションが前のページへ戻る。戻れなければ Activity を離れる。</summary>
 		public override void OnBackPressed()
 		{
-			var page = _application?.MainPage?.Navigation.ModalStack.LastOrDefault() ?? _application?.MainPage;
-			if (page?.SendBackButtonPressed() == true) return;
+			if (RootPage?.SendBackButtonPressed() == true) return;
 			base.OnBackPressed();
 		}
 
