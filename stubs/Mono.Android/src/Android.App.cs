@@ -84,6 +84,9 @@ namespace Android.App
 		public void CallActivityOnStart(Activity activity) => activity.OnStart();
 		public void CallActivityOnResume(Activity activity) => activity.OnResume();
 		public void CallActivityOnPause(Activity activity) => activity.OnPause();
+
+		/// <summary>メインスレッドが片付くのを待つ。この代役ではホストの出来事は呼んだときに済んでいるので、待っている IdleHandler を呼ぶ。</summary>
+		public void WaitForIdleSync() => Looper.MyQueue().Idle();
 	}
 
 	public class Dialog : Java.Lang.Object

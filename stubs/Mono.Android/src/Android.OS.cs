@@ -43,17 +43,39 @@ namespace Android.OS
 		public static MessageQueue MyQueue() => s_Queue;
 	}
 
-	/// <summary>メッセージキュー。この代役にはイベントループがないので、登録した IIdleHandler は呼ばれない。</summary>
+	/// <summary>
+	/// メッセージキュー。登録した IIdleHandler は、ホストの出来事が片付いたとき (Instrumentation.WaitForIdleSync) に呼ばれ、
+	/// false を返したものは外れる。
+	/// </summary>
 	public sealed class MessageQueue : Java.Lang.Object
 	{
+		readonly List<IIdleHandler> m_IdleHandlers = new List<IIdleHandler>();
+
 		public interface IIdleHandler
 		{
 			bool QueueIdle();
 		}
 
-		public void AddIdleHandler(IIdleHandler handler) { }
+		public void AddIdleHandler(IIdleHandler handler)
+		{
+			lock (m_IdleHandlers) m_IdleHandlers.Add(handler);
+		}
 
-		public void RemoveIdleHandler(IIdleHandler handler) { }
+		public void RemoveIdleHandler(IIdleHandler handler)
+		{
+			lock (m_IdleHandlers) m_IdleHandlers.Remove(handler);
+		}
+
+		/// <summary>キューが空いた: 登録された IIdleHandler を呼ぶ。</summary>
+		internal void Idle()
+		{
+			IIdleHandler[] handlers;
+			lock (m_IdleHandlers) handlers = m_IdleHandlers.ToArray();
+			foreach (var handler in handlers)
+			{
+				if (!handler.QueueIdle()) RemoveIdleHandler(handler);
+			}
+		}
 	}
 
 	/// <summary>外部ストレージ。呼ぶ所はない (using の別名だけ)。</summary>

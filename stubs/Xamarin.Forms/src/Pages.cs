@@ -80,7 +80,13 @@ namespace Xamarin.Forms
 		/// <summary>戻るキー (プラットフォームから): 処理したら true。</summary>
 		public bool SendBackButtonPressed() => OnBackButtonPressed();
 
-		protected virtual bool OnBackButtonPressed() => false;
+		/// <summary>既定: モーダルの根のページならそのモーダルを閉じる。メインのページは処理せず、Activity に任せる。</summary>
+		protected virtual bool OnBackButtonPressed()
+		{
+			if (!(Parent is Application application) || this == application.MainPage) return false;
+			Navigation.PopModalAsync();
+			return true;
+		}
 
 		internal virtual void SendDisappearing()
 		{
@@ -167,8 +173,8 @@ namespace Xamarin.Forms
 			if (Appeared) page.SendAppearing();
 		}
 
-		/// <summary>戻るキー: 前のページがあれば戻る。</summary>
-		protected override bool OnBackButtonPressed() => CurrentPage?.SendBackButtonPressed() == true || Pop() != null;
+		/// <summary>戻るキー: 前のページがあれば戻る。無ければページの既定 (モーダルなら閉じる)。</summary>
+		protected override bool OnBackButtonPressed() => CurrentPage?.SendBackButtonPressed() == true || Pop() != null || base.OnBackButtonPressed();
 
 		internal Page Pop()
 		{

@@ -109,11 +109,27 @@ INSERT INTO Common_Unit_DataAreaInfo VALUES ('{DataArea}', 'Acc10Unit', 0, '001'
 			this.m_Activity.DispatchKeyEvent(new KeyEvent(1000, 1000, KeyEventActions.Up, Keycode.Back, 0));
 			Until(() => this.Shown is A010MainPage);
 
+			// 新規入力 (モーダル) は戻るキーで閉じ、Activity は終わらない
+			this.m_Activity.OnOptionsItemSelected(this.MenuItem("新規"));
+			Until(() => this.Shown is A010InputPage);
+			this.m_Activity.DispatchKeyEvent(new KeyEvent(2000, 2000, KeyEventActions.Up, Keycode.Back, 0));
+			Until(() => this.Shown is A010MainPage);
+
+			// アクションバーの戻る矢印でも一覧へ戻り、メインスレッドが片付けば二度目も効く
+			for (var i = 0; i < 2; i++)
+			{
+				main.SelectedItem = main.ListViewModel.Items[0];
+				Until(() => this.Shown is A010DetailPage);
+				this.m_Activity.OnOptionsItemSelected(new HomeItem());
+				this.m_Android.WaitForIdleSync();
+				Until(() => this.Shown is A010MainPage);
+			}
+
 			// サーバーで科目名を変えると、戻るキーでメニューへ戻って開き直したときに差分が同期される
 			this.Sql($@"SET search_path TO {DataArea}; UPDATE Kmk SET Name = '小口現金', UpdateTime = '2024-06-01 10:00:00' WHERE Id = 34;
 INSERT INTO Common_Unit_SyncLocal VALUES ('Kmk', 1, 1, '2024-06-01 10:00:00');
 INSERT INTO Common_Unit_SyncLocalLog VALUES ('Kmk', 2, 'Id = 34', '2024-06-01 10:00:00');");
-			this.m_Activity.DispatchKeyEvent(new KeyEvent(2000, 2000, KeyEventActions.Up, Keycode.Back, 0));
+			this.m_Activity.DispatchKeyEvent(new KeyEvent(3000, 3000, KeyEventActions.Up, Keycode.Back, 0));
 			Until(() => this.Shown is MenuPage);
 			this.Open("出納帳入力");
 			main = (A010MainViewModel)this.Shown.BindingContext;
@@ -220,6 +236,17 @@ INSERT INTO Common_Unit_SyncLocalLog VALUES ('Kmk', 2, 'Id = 34', '2024-06-01 10
 		{
 			this.MenuList.SelectedItem = this.Menu.Single(i => i.Title == title);
 			Until(() => !(this.Shown is MenuPage));
+		}
+
+		/// <summary>アクションバーの戻る矢印 (Android では ActionBar が作る Home の項目)。</summary>
+		private sealed class HomeItem : IMenuItem
+		{
+			public int ItemId => Android.Resource.Id.Home;
+			public Java.Lang.ICharSequence TitleFormatted => null;
+			public bool IsEnabled => true;
+			public Android.Graphics.Drawables.Drawable Icon => null;
+			public IMenuItem SetEnabled(bool enabled) => this;
+			public IMenuItem SetIcon(Android.Graphics.Drawables.Drawable icon) => this;
 		}
 
 		private static void Until(Func<bool> condition)

@@ -113,9 +113,18 @@ namespace Xamarin.Forms.Platform.Android
 			return base.OnPrepareOptionsMenu(menu);
 		}
 
-		/// <summary>メニューの項目が選ばれた: そのツールバー項目を実行する (使えない項目は Android と同じく選べない)。</summary>
+		/// <summary>
+		/// メニューの項目が選ばれた: そのツールバー項目を実行する (使えない項目は Android と同じく選べない)。
+		/// アクションバーの戻る矢印 (Home) なら、最前面のナビゲーションが前のページへ戻る。
+		/// </summary>
 		public override bool OnOptionsItemSelected(IMenuItem item)
 		{
+			if (item.ItemId == global::Android.Resource.Id.Home)
+			{
+				var navigation = RootPage as NavigationPage;
+				while (navigation?.CurrentPage is NavigationPage inner) navigation = inner;
+				return navigation?.Navigation.PopAsync().Result != null;
+			}
 			var items = _menuItems;
 			if (item.ItemId < 1 || item.ItemId > items.Count) return base.OnOptionsItemSelected(item);
 			if (!item.IsEnabled) return false;
@@ -123,7 +132,7 @@ namespace Xamarin.Forms.Platform.Android
 			return true;
 		}
 
-		/// <summary>戻るキーはアプリへ: 最前面のナビゲーションが前のページへ戻る。戻れなければ Activity を離れる。</summary>
+		/// <summary>戻るキーはアプリへ: 最前面のナビゲーションが前のページへ戻るか、モーダルを閉じる。どちらでもなければ Activity を離れる。</summary>
 		public override void OnBackPressed()
 		{
 			if (RootPage?.SendBackButtonPressed() == true) return;
