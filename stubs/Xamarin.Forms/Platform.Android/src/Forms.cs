@@ -119,12 +119,7 @@ namespace Xamarin.Forms.Platform.Android
 		/// </summary>
 		public override bool OnOptionsItemSelected(IMenuItem item)
 		{
-			if (item.ItemId == global::Android.Resource.Id.Home)
-			{
-				var navigation = RootPage as NavigationPage;
-				while (navigation?.CurrentPage is NavigationPage inner) navigation = inner;
-				return navigation?.Navigation.PopAsync().Result != null;
-			}
+			if (item.ItemId == global::Android.Resource.Id.Home) return (TopPage?.Parent as NavigationPage)?.Navigation.PopAsync().Result != null;
 			var items = _menuItems;
 			if (item.ItemId < 1 || item.ItemId > items.Count) return base.OnOptionsItemSelected(item);
 			if (!item.IsEnabled) return false;
