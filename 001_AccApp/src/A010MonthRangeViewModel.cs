@@ -164,7 +164,7 @@ namespace AccApp
                 this.CloseCommand.Execute(null);
 
                 // 月度範囲を変更したことを通知します。
-                if (MonthRangeSelected != null)
+                if (MonthRangeSelected != null && this._SelectedItem != null)
                 {
                     MonthRangeSelected(this, new MonthRangeSelectedEventArgs(this._SelectedItem.Entity));
                 }
