@@ -1013,6 +1013,17 @@ namespace AccApp
                     if (i.BodyType != "SuspensePayments"
                         && i.BodyType != "SuspensePaymentsId")
                     {
+                        // 12行を超える明細は次のページの表に続ける
+                        if (i_temp == 12)
+                        {
+                            PdfPage nextPage = document.Pages.Add();
+                            nextPage.Width = PaperA4Width;
+                            nextPage.Height = PaperA4Height;
+                            graphics_1 = nextPage.Graphics;
+                            graphics_1.DrawPath(pen, path);
+                            i_temp = 0;
+                        }
+
                         ExpenseReportBodyDetail detailDate =
                             i.DetailList.Find(
                                 delegate (ExpenseReportBodyDetail n)
