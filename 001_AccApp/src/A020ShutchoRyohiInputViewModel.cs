@@ -719,6 +719,8 @@ namespace AccApp
                     {
                         return;
                     }
+
+                    this.Entity.State = savedEntity.State;
                 }
                 catch (TormetoBusinessException ex)
                 {
