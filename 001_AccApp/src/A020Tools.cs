@@ -62,6 +62,8 @@ namespace AccApp
                 case ExpenseReportState.Approved:
                     col = Color.FromRgb(36, 106, 37);
                     break;
+                case ExpenseReportState.Provisional:
+                    break;
                 default:
                     throw new ArgumentException("予期しないstateが指定されました。");
             }
