@@ -32,6 +32,7 @@ namespace AccApp
             {
                 return;
             }
+            IsNavigating = true;
 
             Exception ex = null;
 
@@ -74,6 +75,7 @@ namespace AccApp
             {
                 return;
             }
+            IsNavigating = true;
 
             Exception ex = null;
 
