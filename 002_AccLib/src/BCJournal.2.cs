@@ -597,7 +597,7 @@ namespace AccLib
                     data.MatchTaxOrgMoney = tempData.TaxOrgMoney;
                 });
             }
-            else if ((drCount == 0 && crCount > 1) || (drCount > 1 && crCount == 0))
+            else if ((drCount == 0 && crCount > 0) || (drCount > 0 && crCount == 0))
             {
                 //特殊対象設定（借方空行・貸方複数）
                 //特殊対象設定（借方複数・貸方空行）
@@ -840,7 +840,7 @@ namespace AccLib
                     DrHojoId = target.DrData.HojoId,
                     DrId = target.DrData.Id,
                     DrKmkId = target.DrData.KmkId,
-                    DrMoney = target.DrData.Money,
+                    DrMoney = target.DrData.TaxCalcMode == TaxCalcMode.TaxNuki ? target.DrData.Money + target.DrData.TaxMoney : target.DrData.Money,
                     DrTaxCalcMode = target.DrData.TaxCalcMode,
                     DrTaxClassId = target.DrData.TaxClassId,
                     DrTaxMoney = target.DrData.TaxMoney,
@@ -851,7 +851,7 @@ namespace AccLib
                     CrHojoId = target.CrData.HojoId,
                     CrId = target.CrData.Id,
                     CrKmkId = target.CrData.KmkId,
-                    CrMoney = target.CrData.Money,
+                    CrMoney = target.CrData.TaxCalcMode == TaxCalcMode.TaxNuki ? target.CrData.Money + target.CrData.TaxMoney : target.CrData.Money,
                     CrTaxCalcMode = target.CrData.TaxCalcMode,
                     CrTaxClassId = target.CrData.TaxClassId,
                     CrTaxMoney = target.CrData.TaxMoney,
