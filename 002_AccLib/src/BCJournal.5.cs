@@ -634,7 +634,7 @@ namespace AccLib
             entry.MatchTaxOrgMoney = decimal.Zero;
 
             //借方科目が課税対象か・・・
-            if (masterInfo.MainTaxClass.Rate != decimal.Zero && masterInfo.MainKmk.IsTaxKmk == false)
+            if (masterInfo.MainTaxClass != null && masterInfo.MainTaxClass.Rate != decimal.Zero && masterInfo.MainKmk.IsTaxKmk == false)
             {
                 //補助科目の内容を適用します。
                 //丸め区分
