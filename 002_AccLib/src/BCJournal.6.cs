@@ -44,8 +44,8 @@ namespace AccLib {
 
 			for (int i = entryList.Count - 1; i >= 0; i--) {
 				JournalBookEntry entry = entryList[i];
-				//下行が削除行または仮削除行の場合は、下行の残高をそのまま設定し、計算しない
-				if (belowRow.State == JournalState.Deleted || belowRow.State == JournalState.TemporaryDeleted) {
+				//下行が削除行、仮削除行または仮登録行の場合は、下行の残高をそのまま設定し、計算しない
+				if (belowRow.State == JournalState.Deleted || belowRow.State == JournalState.TemporaryDeleted || belowRow.State == JournalState.Temporary) {
 					entry.ZanMoney = belowRow.ZanMoney;
 
 				} else {
