@@ -442,7 +442,7 @@ namespace AccLib
             inputSlipData.CrMoney = decimal.Zero;
             inputSlipData.CrTaxMoney = decimal.Zero;
             InputSlipData bodyData = inputSlipData;
-            bodyData.DrBuId = expenseReportSetting.BuId;
+            bodyData.DrBuId = GetBuId(expenseReportSetting.BuId, masters, kmk);
             bodyData.DrMoney = (decimal)expenseReportBody.Value;
             SetTaxFromExpenseReport(bodyData, masters);
             return bodyData;
