@@ -220,7 +220,7 @@ SELECT {0} AS TableName, 0 AS UpdateCount, 1 AS Incremental, {1} AS UpdateTime
 ) AS SyncLocal
 ";
 			string updateTimeQueryFormat = @"
-SELECT {0} AS TableName, 0 AS UpdateCount, 1 AS Incremental, MAX({1}.UpdateTime) AS SyncLocal_UpdateTime, CAST(1 AS smallint) AS CommandType, ' 1 = 1 ' AS Criteria, MAX({1}.UpdateTime) AS SyncLocalLog_UpdateTime
+SELECT {0} AS TableName, 0 AS UpdateCount, 1 AS Incremental, COALESCE(MAX({1}.UpdateTime), {2}) AS SyncLocal_UpdateTime, CAST(1 AS smallint) AS CommandType, ' 1 = 1 ' AS Criteria, COALESCE(MAX({1}.UpdateTime), {2}) AS SyncLocalLog_UpdateTime
 FROM {1}
 ";
 			StringBuilder query = new StringBuilder();
@@ -240,8 +240,9 @@ FROM {1}
 				// キャッシュフロー項目は順番が大事。全SyncLocalLogを取るため常によりUpdateTimeが大きい物を取って全て取り出す
 				if (s_MaxUpdateTimeTargetList.Contains(syncChanges.TableName))
 				{
-					query.AppendFormat(updateTimeQueryFormat, "@TableName" + index, syncChanges.TableName);
+					query.AppendFormat(updateTimeQueryFormat, "@TableName" + index, syncChanges.TableName, "@DbEmpty" + index);
 					parameters.Add(new ServletParameter(JavaSqlTypes.VARCHAR, "@TableName" + index, syncChanges.TableName, 64));
+					parameters.Add(new ServletParameter(JavaSqlTypes.TIMESTAMP, "@DbEmpty" + index, DateTimeExtension.DbEmpty));
 				}
 				else
 				{
