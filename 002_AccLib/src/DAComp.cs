@@ -124,7 +124,8 @@ namespace AccLib
             // SDODataVersion
             entity.SDODataVersion = reader.GetTrimmedString(index++);
             // JournalLockJournalClass
-            entity.JournalLockJournalClass = (JournalClass)reader.GetInt32(index++);
+            entity.JournalLockJournalClass = reader.IsDBNull(index) ? JournalClass.Close3 : (JournalClass)reader.GetInt32(index);
+            index++;
 
             return entity;
         }
