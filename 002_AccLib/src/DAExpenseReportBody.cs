@@ -138,6 +138,7 @@ namespace AccLib
             {
                 using (SqliteScope scope = new SqliteScope(parentScope))
                 {
+                    CreateTableIfNeed(scope);
                     List<ExpenseReportBody> tbody = new List<ExpenseReportBody>();
 
                     string sql = "SELECT Id, ExpenseReportId, BodyType, Value, OrderNumber FROM ExpenseReportBody WHERE 1 = 1 " + phraseAfterSelect;
