@@ -448,7 +448,7 @@ namespace AccLib
             entity.ZanMoney = reader.GetDecimal(index++);
             entity.DefaultNumber = reader.GetInt32(index++, 0);
             entity.ErrorMessage = reader.GetTrimmedString(index++);
-            entity.Acquired = reader.GetBoolean(index++);
+            entity.Acquired = reader.IsDBNull(index++) ? false : reader.GetBoolean(index - 1);
             return entity;
         }
 
@@ -974,7 +974,7 @@ namespace AccLib
             ValidateKmk(mainKmk, "自分科目");
             ValidateKmk(matchKmk, "相手科目");
 
-            if (mainTaxClass.Rate != 0 && matchTaxClass.Rate != 0)
+            if (mainTaxClass != null && mainTaxClass.Rate != 0 && matchTaxClass.Rate != 0)
             {
                 ThrowPcaBusinessException(
                     "貸借両方に税額が発生する仕訳は入力できません。");
@@ -987,7 +987,7 @@ namespace AccLib
                     "税額を入力できない科目で、税額が設定されています。");
             }
 
-            if ((mainTaxClass.Rate == 0 && journalBookEntry.MainTaxMoney != 0) ||
+            if (((mainTaxClass == null || mainTaxClass.Rate == 0) && journalBookEntry.MainTaxMoney != 0) ||
                 (matchTaxClass.Rate == 0 && journalBookEntry.MatchTaxMoney != 0))
             {
                 ThrowPcaBusinessException(
@@ -1004,7 +1004,7 @@ namespace AccLib
             var isCashMainKmk = 11110000 <= mainKmk.KmkAttributeLinkNumber && mainKmk.KmkAttributeLinkNumber <= 11119999;
             var isCashMatchKmk = 11110000 <= matchKmk.KmkAttributeLinkNumber && matchKmk.KmkAttributeLinkNumber <= 11119999;
 
-            if ((isCashMainKmk && mainTaxClass.Code != "00") ||
+            if ((isCashMainKmk && mainTaxClass != null && mainTaxClass.Code != "00") ||
                 (isCashMatchKmk && matchTaxClass.Code != "00"))
             {
                 ThrowPcaBusinessException(
