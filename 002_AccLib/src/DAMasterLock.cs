@@ -68,7 +68,7 @@ namespace AccLib
 					//                                [LockType]				"INTEGER NOT NULL, "
 					//                                [UpdateTime]				"TEXT NOT NULL, "
 					//                                
-					string sql = @"UPDATE [MasterLock] SET AreaUserId = @AreaUserId, LockKmkId = @LockKmkId, LockBuId = @LockBuId, LockType = @LockType, UpdateTime = @UpdateTime";
+					string sql = @"UPDATE [MasterLock] SET AreaUserId = @AreaUserId, LockKmkId = @LockKmkId, LockBuId = @LockBuId, LockType = @LockType, UpdateTime = @UpdateTime WHERE AreaUserId = @AreaUserId";
 					using (var cmd = scope.CreateCommand(sql))
 					{
 
