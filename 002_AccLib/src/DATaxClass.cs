@@ -114,7 +114,7 @@ namespace AccLib
 
 					// 入力が適用開始日未満であれば、過去の適用開始日を取得し直す
 					TaxClass priorTaxClass;
-					if (inputSlipDate < taxClass.StartDate &&
+					if (taxClass != null && inputSlipDate < taxClass.StartDate &&
 						dicEntities.TryGetValue(taxClass.PriorId, out priorTaxClass))
 						taxClass = priorTaxClass;
 				}
@@ -126,7 +126,7 @@ namespace AccLib
 						taxClass = new DATaxClass().Select(scope, string.Format("AND Id = {0}", taxClassId))[0];
 						// 過去の消費税区分を取得しなおす
 						if (inputSlipDate < taxClass.StartDate)
-							taxClass = new DATaxClass().Select(scope, string.Format("AND Id = {0}", taxClass.PriorId))[0];
+							taxClass = new DATaxClass().Select(scope, string.Format("AND Id = {0}", taxClass.PriorId)).FirstOrDefault() ?? taxClass;
 					}
 				}
 
