@@ -89,7 +89,9 @@ namespace SharedUI
                     catch (Exception exception)
                     {
                         ex = exception;
+                        this.IsBusy = false;
                     }
+                    view = view ?? View as ActivationContentView;
                     if (ex != null && view != null && view.ActivationPage != null)
                     {
                         await view.ActivationPage.DisplayAlertExt(string.Empty, ex.Message, "OK");
@@ -344,6 +346,7 @@ namespace SharedUI
                 var page = view.ActivationPage;
                 if (page == null)
                 {
+                    this.IsNavigating = false;
                     return;
                 }
                 var selectView = new DataAreaSelectView(this.SelectedDataAreaViewModel) { ActivationPage = page };
