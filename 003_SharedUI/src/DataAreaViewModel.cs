@@ -190,7 +190,7 @@ namespace SharedUI
 				{
 					var m1 = item1.Model;
 					var m2 = item2.Model;
-					var q = m1.CompanyTermStart - m2.CompanyTermStart;
+					var q = PcaAppContext.Instance.DataAreaInfoComparison(m1, m2);
 					if (q == 0)
 					{
 						q = m1.CompanyTerm - m2.CompanyTerm;
