@@ -195,6 +195,12 @@ namespace SharedUI
             this.InvalidateLayout();
         }
 
+        protected override void OnSizeAllocated(double width, double height)
+        {
+            _FormBound = Rectangle.Zero;
+            base.OnSizeAllocated(width, height);
+        }
+
         protected override void LayoutChildren(double x, double y, double width, double height)
         {
             base.LayoutChildren(x, y, width, height);
