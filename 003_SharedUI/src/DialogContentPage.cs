@@ -52,7 +52,7 @@ namespace SharedUI
 		protected override void OnDisappearing()
 		{
 			base.OnDisappearing();
-			if (!this.Navigation.ModalStack.Where(m => m == this).Any())
+			if (!this.Navigation.ModalStack.Where(m => m == this || (m != null && m == this.Parent)).Any())
 			{
 				var content = this.MainContent;
 
