@@ -196,7 +196,7 @@ namespace SharedUI.Drawing
 			if (type == typeof(ImageSource)) return ImageSource.FromFile(value);
 			if (type == typeof(Color))
 			{
-				return value.StartsWith("#") ? Color.FromHex(value) : typeof(Color).GetProperty(value, BindingFlags.Public | BindingFlags.Static).GetValue(null);
+				return value.StartsWith("#") ? Color.FromHex(value) : typeof(Color).GetField(value, BindingFlags.Public | BindingFlags.Static).GetValue(null);
 			}
 			if (type == typeof(GridLength))
 			{

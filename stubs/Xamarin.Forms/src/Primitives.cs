@@ -30,11 +30,11 @@ namespace Xamarin.Forms
 		public double B { get; }
 		public double A { get; }
 
-		public static Color Black => new Color(0, 0, 0);
-		public static Color White => new Color(1, 1, 1);
-		public static Color Gray => FromRgb(128, 128, 128);
-		public static Color Red => new Color(1, 0, 0);
-		public static Color Transparent => new Color(1, 1, 1, 0);
+		public static readonly Color Black = new Color(0, 0, 0);
+		public static readonly Color White = new Color(1, 1, 1);
+		public static readonly Color Gray = FromRgb(128, 128, 128);
+		public static readonly Color Red = new Color(1, 0, 0);
+		public static readonly Color Transparent = new Color(1, 1, 1, 0);
 		/// <summary>端末のアクセント色 (Android の Holo の青)。</summary>
 		public static Color Accent => FromRgb(51, 181, 229);
 
