@@ -57,7 +57,7 @@ namespace SharedUI.Droid
 			{
 				Control.Background.SetCallback(null);
 			}
-			Control.SetBackground(null);
+			Control?.SetBackground(null);
 		}
 
 		void Element_Invalidated(object sender, InvalidatedEventArgs e)
