@@ -48,7 +48,7 @@ namespace SharedUI.Droid
 
 		StateListDrawable GetDesignDrawable(InputNumViewButton button)
 		{
-			var design = (Resources.GetDrawable(Resource.Drawable.input_num_view_button, null) as StateListDrawable);
+			var design = (Resources.GetDrawable(Resource.Drawable.input_num_view_button, null).Mutate() as StateListDrawable);
 
 			// State = 押されてない状態
 			design.SelectDrawable(0);
