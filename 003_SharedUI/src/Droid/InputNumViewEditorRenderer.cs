@@ -71,7 +71,7 @@ namespace SharedUI.Droid
 		{
 			Control.Text = text;
 
-			Control.SetSelection(text.Length);
+			Control.SetSelection(text?.Length ?? 0);
 		}
 
 		#region Event
