@@ -183,7 +183,7 @@ namespace SharedUI.Droid
                 Color,                                                                          // pressed
                 Color,                                                                          // enabled
             } : new int[]{
-                Resources.GetColor(Resource.Color.button_text_color_gray, null),              // disabled
+                Resources.GetColor(Resource.Color.button_text_color_gray),                    // disabled
                 Color,                                                                        // pressed
                 Color,                                                                        // enabled
             };
@@ -303,6 +303,12 @@ namespace SharedUI.Droid
             public SegmentButtonDrawable(Drawable drawable, SegmentButtonBase_Android button) : base(new Drawable[] { drawable })
             {
                 Button = button;
+            }
+
+            protected override void OnBoundsChange(Rect bounds)
+            {
+                _ArrowPath = null;
+                base.OnBoundsChange(bounds);
             }
 
             private Android.Graphics.Path GetRightArrowPath(int width, int height)

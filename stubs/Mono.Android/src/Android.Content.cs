@@ -176,6 +176,9 @@ namespace Android.Content.Res
 			}
 		}
 
+		/// <summary>API 23 より前の形。</summary>
+		public Android.Graphics.Color GetColor(int id) => GetColor(id, null);
+
 		/// <summary>values/*.xml の &lt;color name="名前"&gt;#RRGGBB または #AARRGGBB&lt;/color&gt;。</summary>
 		public Android.Graphics.Color GetColor(int id, Theme theme)
 		{

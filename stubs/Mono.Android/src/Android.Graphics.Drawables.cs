@@ -16,6 +16,9 @@ namespace Android.Graphics.Drawables
 
 		public Drawable Mutate() => this;
 
+		/// <summary>大きさが変わったときに呼ばれる。この端末では大きさを与えるものがないので呼ばれない。</summary>
+		protected virtual void OnBoundsChange(Rect bounds) { }
+
 		public void SetCallback(ICallback cb) { }
 
 		public void ClearColorFilter() { }
