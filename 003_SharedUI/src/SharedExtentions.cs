@@ -424,7 +424,7 @@ namespace SharedUI
 
                 case BinarySearchOption.PreferLarger:
                     {
-                        for (int i = System.Math.Min(System.Math.Min(min, max), list.Count - 1); i < list.Count; i++)
+                        for (int i = System.Math.Min(System.Math.Max(System.Math.Min(min, max), 0), list.Count - 1); i < list.Count; i++)
                         {
                             var item = list[i];
                             var itemKey = keySelector(item);
