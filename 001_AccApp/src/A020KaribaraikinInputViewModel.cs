@@ -628,6 +628,8 @@ namespace AccApp
                     {
                         return;
                     }
+
+                    this.Entity.State = savedEntity.State;
                 }
                 catch (TormetoBusinessException ex)
                 {
