@@ -139,6 +139,7 @@ namespace AccLib
             {
                 using (SqliteScope scope = new SqliteScope(parentScope))
                 {
+                    CreateTableIfNeed(scope);
                     List<ExpenseReportBodyDetail> tbody = new List<ExpenseReportBodyDetail>();
 
                     string sql = "SELECT Id, ExpenseReportId, BodyId, ExpenseDetailType, Value, OrderNumber FROM ExpenseReportBodyDetail WHERE 1 = 1 " + phraseAfterSelect;
