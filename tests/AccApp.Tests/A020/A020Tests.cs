@@ -167,6 +167,24 @@ namespace AccApp.Tests.A020Tests
 		}
 
 		[Fact]
+		public void 申請が拒否された新しい仮払金をキャンセルで閉じても保存した写真は残る()
+		{
+			Photo();
+			var main = Open();
+			var input = NewAdvance(main, "大阪出張", "50000");
+			input.CameraCommand.Execute(null);
+			Until(() => input.Entity.ImageList.Count == 1 && input.CancelCommand.CanExecute(null));
+			var image = input.Entity.ImageList.Single();
+			this.Server("UPDATE Common_App_ProgramLevelPerm SET Level = 'view'");
+
+			input.ExecuteApplyCommand.Execute(null);
+			Until(() => this.Alerts.Contains("出張旅費精算(スマートデバイスオプション) の実行権限がありません。申請できません。") && input.CancelCommand.CanExecute(null));
+			input.CancelCommand.Execute(null);
+			Until(() => Shown<object>() == main);
+			Assert.True(File.Exists(A020PhotoTools.GetImageFullPath(image.ImageName)));
+		}
+
+		[Fact]
 		public void 仮払金申請書のPDFに申請の内容が書かれてメールに添付される()
 		{
 			var main = Open();
