@@ -36,6 +36,17 @@ namespace AccApp.Tests.Server
 		}
 
 		[Fact]
+		public void キャッシュフロー項目がまだないデータ領域もマスターを同期できる()
+		{
+			this.Sql("DELETE FROM CashFlowItem");
+			using (var scope = SqliteScope.NewForWrite())
+			{
+				SyncMasters(scope);
+				Assert.Equal(0L, scope.ExecuteScalar("SELECT COUNT(*) FROM CashFlowItem"));
+			}
+		}
+
+		[Fact]
 		public void 伝票登録中の同期ロックの一意制約違反は登録中のメッセージになる()
 		{
 			using (var scope = SqliteScope.NewForWrite())
