@@ -137,6 +137,21 @@ INSERT INTO Common_Unit_SyncLocalLog VALUES ('Kmk', 2, 'Id = 34', '2024-06-01 10
 		}
 
 		[Fact]
+		public void メニューを続けて二度押しても出納帳入力の画面は一つだけ開く()
+		{
+			this.LoginToMenu();
+			var menu = (MenuPageViewModel)this.Shown.BindingContext;
+			var item = this.Menu.Single(i => i.Title == "出納帳入力");
+			this.MenuList.SelectedItem = item;
+			this.MenuList.SelectedItem = item;
+			Until(() => this.Shown is A010MainPage && !menu.IsNavigating);
+			// 二度目の押下が画面を開くなら、一度目と同じ同期を終えてすぐに開く。戻るキー一回でメニューへ戻る
+			Thread.Sleep(1000);
+			this.m_Activity.DispatchKeyEvent(new KeyEvent(1000, 1000, KeyEventActions.Up, Keycode.Back, 0));
+			Until(() => this.Shown is MenuPage);
+		}
+
+		[Fact]
 		public void メニューの設定を選ぶと設定画面が開く()
 		{
 			this.LoginToMenu();
