@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using AccLib;
 using PCA.CloudLib;
@@ -59,6 +60,31 @@ namespace AccApp.Tests.AccLibTests
 			var entry = new JournalBookEntry { MainDataDrCrMode = drCrMode, MainTaxCalcMode = taxCalcMode, State = state, Money = 1000, MainTaxMoney = 100 };
 			BCJournal.SetNewJournalBookEntryZan(LocalDb.Kmk(1, "現金", 11110100, DrCrMode.Dr, 1), entry, 5000);
 			Assert.Equal(expected, entry.ZanMoney);
+		}
+
+		[Fact]
+		public void 下の行から戻す残高は仮登録の行の金額を引かない()
+		{
+			var above = CashSale();
+			var temporary = CashSale();
+			temporary.State = JournalState.Temporary;
+			temporary.ZanMoney = 5000;
+			BCJournal.SetJournalBookEntryZan(LocalDb.Kmk(1, "現金", 11110100, DrCrMode.Dr, 1), new List<JournalBookEntry> { above }, temporary);
+			Assert.Equal(5000m, above.ZanMoney);
+		}
+
+		[Fact]
+		public void 列を足す前に保存した会社情報と行も読める()
+		{
+			using (var db = new LocalDb())
+			{
+				var da = new DAJournalBookEntry();
+				da.Insert(db.Scope, new[] { CashSale() });
+				// 古い版の端末の行は、後から ALTER TABLE で足した列が NULL のまま
+				db.Scope.ExecuteNonQuery("UPDATE Comp SET JournalLockJournalClass = NULL; UPDATE JournalBookEntry SET Acquired = NULL");
+				Assert.Equal(JournalClass.Close3, new DAComp().Select(db.Scope).Single().JournalLockJournalClass);
+				Assert.False(da.Select(db.Scope).Single().Acquired);
+			}
 		}
 
 		[Theory]
