@@ -129,7 +129,7 @@ namespace SharedUI.Droid
 			{
 				Control.Background.SetCallback(null);
 			}
-			Control.SetBackground(null);
+			Control?.SetBackground(null);
 		}
 		#endregion
 	}

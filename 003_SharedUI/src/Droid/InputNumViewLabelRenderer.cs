@@ -75,7 +75,7 @@ namespace SharedUI.Droid
 			{
 				Control.Background.SetCallback(null);
 			}
-			Control.SetBackground(null);
+			Control?.SetBackground(null);
 		}
 		#endregion
 	}
