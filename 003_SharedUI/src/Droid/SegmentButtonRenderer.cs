@@ -93,7 +93,7 @@ namespace SharedUI.Droid
 
         protected override StateListDrawable SetColor(Drawable drawable)
         {
-            var stateDrawable = drawable as StateListDrawable;
+            var stateDrawable = drawable.Mutate() as StateListDrawable;
 
             var strokeWidth = (int)(2.0f * Xamarin.Essentials.Platform.CurrentActivity.Resources.DisplayMetrics.ScaledDensity);
             var alpha = 50;
@@ -147,7 +147,7 @@ namespace SharedUI.Droid
         {
             var strokeWidth = (int)(2.0f * Xamarin.Essentials.Platform.CurrentActivity.Resources.DisplayMetrics.ScaledDensity);
             var alpha = 50;
-            var stateDrawable = drawable as StateListDrawable;
+            var stateDrawable = drawable.Mutate() as StateListDrawable;
 
             stateDrawable.SelectDrawable(0);
             var enabledDrawable = stateDrawable.Current as GradientDrawable;
