@@ -53,11 +53,10 @@ namespace AccLib
 			servletParameterCollection.Add(new ServletParameter(JavaSqlTypes.VARCHAR, "@H_ReserveString2", Tool.ToDBString(journalHeader.ReserveString2), 128));
 			servletParameterCollection.Add(new ServletParameter(JavaSqlTypes.VARCHAR, "@H_ReserveString3", Tool.ToDBString(journalHeader.ReserveString3), 256));
 			servletParameterCollection.Add(new ServletParameter(JavaSqlTypes.TIMESTAMP, "@H_UpdateTime", Tool.ToDBDateTime(journalHeader.UpdateTime)));
-			ServletParameterCollection servletParameterCollection2 = servletParameterCollection;
 			return new BCJournal.QueryAndParameter
 			{
 				Query = commandText,
-				Params = servletParameterCollection2
+				Params = servletParameterCollection
 			};
 		}
 
@@ -120,8 +119,7 @@ namespace AccLib
 				{
 					parameters.Add(new ServletParameter(JavaSqlTypes.INTEGER, string.Format("@D_DrCrMatchNumber_{0}", counter), data.DrCrMatchNumber));
 				}
-				int num = counter;
-				counter = num + 1;
+				counter++;
 			});
 			return new BCJournal.QueryAndParameter
 			{
@@ -150,8 +148,7 @@ namespace AccLib
 					new ServletParameter(JavaSqlTypes.VARCHAR, string.Format("@R_Summary_{0}", counter), Tool.ToDBString(rem.Summary), 256),
 					new ServletParameter(JavaSqlTypes.TIMESTAMP, string.Format("@R_UpdateTime_{0}", counter), Tool.ToDBDateTime(rem.UpdateTime))
 				});
-				int num = counter;
-				counter = num + 1;
+				counter++;
 			});
 			return new BCJournal.QueryAndParameter
 			{
@@ -205,10 +202,7 @@ namespace AccLib
 			int counter = 0;
 			dateZanList.ForEach(delegate(DateZan dateZan)
 			{
-				DateZan current = dateZan;
-				int num = dateZanId;
-				dateZanId = num + 1;
-				current.Id = num;
+				dateZan.Id = dateZanId++;
 				dateZan.UpdateTime = updateTime;
 				stringBuilder.AppendFormat("INSERT INTO DateZan (Id,Date,JournalClass,DateClass,ManageClass,BuId,KmkId,HojoId,TaxClassId,DrMoney,CrMoney,DrTaxMoney,CrTaxMoney,HsId,CombinationMode,UpdateTime)  VALUES (@Id_{0},@Date_{0},@JournalClass_{0},@DateClass_{0},@ManageClass_{0},@BuId_{0},@KmkId_{0},@HojoId_{0},@TaxClassId_{0},@DrMoney_{0},@CrMoney_{0},@DrTaxMoney_{0},@CrTaxMoney_{0},@HsId_{0},@CombinationMode_{0},@UpdateTime_{0});", counter);
 				parameters.AddRange(new List<ServletParameter>
@@ -230,8 +224,7 @@ namespace AccLib
 					new ServletParameter(JavaSqlTypes.INTEGER, string.Format("@CombinationMode_{0}", counter), (int)dateZan.CombinationMode),
 					new ServletParameter(JavaSqlTypes.TIMESTAMP, string.Format("@UpdateTime_{0}", counter), Tool.ToDBDateTime(dateZan.UpdateTime))
 				});
-				int num2 = counter;
-				counter = num2 + 1;
+				counter++;
 			});
 			return new BCJournal.QueryAndParameter
 			{

@@ -126,12 +126,10 @@ namespace AccLib
             inputSlipHeader.InputProgramClass = InputProgramClass.Other;
             inputSlipHeader.InputMode = JournalInputMode.Other;
             inputSlipHeader.InputModuleName = "出納帳入力(スマートデバイスオプション)";
-            InputSlipHeader header = inputSlipHeader;
-            InputSlipData inputSlipData = new InputSlipData();
-            inputSlipData.Id = journalBookEntry.JournalHeaderId;
-            inputSlipData.Summary = journalBookEntry.Summary;
-            inputSlipData.LineNumber = 1;
-            InputSlipData slipData = inputSlipData;
+            InputSlipData slipData = new InputSlipData();
+            slipData.Id = journalBookEntry.JournalHeaderId;
+            slipData.Summary = journalBookEntry.Summary;
+            slipData.LineNumber = 1;
             if (journalBookEntry.MainDataDrCrMode == DrCrMode.Dr)
             {
                 slipData.DrId = journalBookEntry.MainDataId;
@@ -190,7 +188,7 @@ namespace AccLib
             }
             InputSlip inputSlip = new InputSlip();
             inputSlip.LocalId = journalBookEntry.LocalId;
-            inputSlip.Header = header;
+            inputSlip.Header = inputSlipHeader;
             inputSlip.DefaultNumber = journalBookEntry.DefaultNumber;
             inputSlip.DataList.Add(slipData);
             return inputSlip;
@@ -311,20 +309,18 @@ namespace AccLib
                 inputSlipData.CrTaxClassId = GetDefaultTaxClassId(childScopeMaster, expenseReportHeader.Date, cashKmk.CrTaxClassId, masters.TaxClassList);
                 inputSlipData.CrMoney = expenseReportHeader.TotalMoney;
                 inputSlipData.Summary = $"仮払金申請: 申請者 {masters.InputUser.NameCache}、用件 {expenseReportHeader.Business}、用務地 {expenseReportHeader.BusinessTo}、実施日 {expenseReportHeader.FromDate:MM/dd}～{expenseReportHeader.EndDate:MM/dd}、{expenseReportHeader.Memo}";
-                InputSlipData suspenseData = inputSlipData;
-                SetTaxFromExpenseReport(suspenseData, masters);
-                inputSlip.DataList.Add(suspenseData);
+                SetTaxFromExpenseReport(inputSlipData, masters);
+                inputSlip.DataList.Add(inputSlipData);
             }
             else if (expenseReportHeader.ExpenseReportType == "TravelingExpenses")
             {
-                InputSlipData inputSlipData = new InputSlipData();
-                inputSlipData.DrKmkId = 0;
-                inputSlipData.DrBuId = 0;
-                inputSlipData.DrTaxClassId = 0;
-                inputSlipData.DrMoney = decimal.Zero;
-                inputSlipData.DrTaxMoney = decimal.Zero;
-                inputSlipData.Summary = $"出張旅費精算: 申請者 {masters.InputUser.NameCache}、用件 {expenseReportHeader.Business}、用務地 {expenseReportHeader.BusinessTo}、実施日 {expenseReportHeader.FromDate:MM/dd}～{expenseReportHeader.EndDate:MM/dd}、{expenseReportHeader.Memo}";
-                InputSlipData headData = inputSlipData;
+                InputSlipData headData = new InputSlipData();
+                headData.DrKmkId = 0;
+                headData.DrBuId = 0;
+                headData.DrTaxClassId = 0;
+                headData.DrMoney = decimal.Zero;
+                headData.DrTaxMoney = decimal.Zero;
+                headData.Summary = $"出張旅費精算: 申請者 {masters.InputUser.NameCache}、用件 {expenseReportHeader.Business}、用務地 {expenseReportHeader.BusinessTo}、実施日 {expenseReportHeader.FromDate:MM/dd}～{expenseReportHeader.EndDate:MM/dd}、{expenseReportHeader.Memo}";
                 int suspensePaymentsId = (int)expenseReportHeader["SuspensePaymentsId"].Value;
                 if (suspensePaymentsId == 0)
                 {
@@ -441,11 +437,10 @@ namespace AccLib
             inputSlipData.CrTaxClassId = 0;
             inputSlipData.CrMoney = decimal.Zero;
             inputSlipData.CrTaxMoney = decimal.Zero;
-            InputSlipData bodyData = inputSlipData;
-            bodyData.DrBuId = GetBuId(expenseReportSetting.BuId, masters, kmk);
-            bodyData.DrMoney = (decimal)expenseReportBody.Value;
-            SetTaxFromExpenseReport(bodyData, masters);
-            return bodyData;
+            inputSlipData.DrBuId = GetBuId(expenseReportSetting.BuId, masters, kmk);
+            inputSlipData.DrMoney = (decimal)expenseReportBody.Value;
+            SetTaxFromExpenseReport(inputSlipData, masters);
+            return inputSlipData;
         }
 
         private int GetDefaultTaxClassId(SqliteScope parentScope, IntDate inputSlipDate, int taxClassId, List<TaxClass> taxClassList)
