@@ -86,7 +86,7 @@ namespace AccLib
 			entity.FromDate = (IntDate)reader.GetInt32(i++);
 			entity.ToDate = (IntDate)reader.GetInt32(i++);
 			Boolean state = reader.GetBoolean(i++);
-			entity.State = (Boolean)state;
+			entity.State = state;
 			entity.OrderNumber = reader.GetInt32(i++);
 			return entity;
 		}
