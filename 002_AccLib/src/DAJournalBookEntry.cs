@@ -1001,8 +1001,8 @@ namespace AccLib
                     "仕訳明細の税計算モードに [税計算しない] が設定されています。" + Environment.NewLine + "消費税額は指定できません。");
             }
 
-            var isCashMainKmk = 11110000 <= mainKmk.KmkAttributeLinkNumber && mainKmk.KmkAttributeLinkNumber <= 11119999;
-            var isCashMatchKmk = 11110000 <= matchKmk.KmkAttributeLinkNumber && matchKmk.KmkAttributeLinkNumber <= 11119999;
+            var isCashMainKmk = KmkAttributeRange.Genyokin_From <= mainKmk.KmkAttributeLinkNumber && mainKmk.KmkAttributeLinkNumber <= KmkAttributeRange.Genyokin_To;
+            var isCashMatchKmk = KmkAttributeRange.Genyokin_From <= matchKmk.KmkAttributeLinkNumber && matchKmk.KmkAttributeLinkNumber <= KmkAttributeRange.Genyokin_To;
 
             if ((isCashMainKmk && mainTaxClass != null && mainTaxClass.Code != "00") ||
                 (isCashMatchKmk && matchTaxClass.Code != "00"))
