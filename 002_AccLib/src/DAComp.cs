@@ -124,8 +124,7 @@ namespace AccLib
             // SDODataVersion
             entity.SDODataVersion = reader.GetTrimmedString(index++);
             // JournalLockJournalClass
-            entity.JournalLockJournalClass = reader.IsDBNull(index) ? JournalClass.Close3 : (JournalClass)reader.GetInt32(index);
-            index++;
+            entity.JournalLockJournalClass = (JournalClass)reader.GetInt32(index++, (int)JournalClass.Close3);
 
             return entity;
         }

@@ -448,7 +448,7 @@ namespace AccLib
             entity.ZanMoney = reader.GetDecimal(index++);
             entity.DefaultNumber = reader.GetInt32(index++, 0);
             entity.ErrorMessage = reader.GetTrimmedString(index++);
-            entity.Acquired = reader.IsDBNull(index++) ? false : reader.GetBoolean(index - 1);
+            entity.Acquired = reader.GetInt32(index++, 0) != 0;
             return entity;
         }
 
