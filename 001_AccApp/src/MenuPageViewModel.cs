@@ -42,7 +42,6 @@ namespace AccApp
                 await PcaAppContext.Instance.InitializeMastersIfNeedAsync(false);
                 IsBusy = false;
 
-                IsNavigating = true;
                 var mainView = new A010MainPage();  // を先に開く
                 await Navigation.PushAsync(mainView);
                 (mainView.BindingContext as A010MainViewModel)?.Init();
@@ -85,7 +84,6 @@ namespace AccApp
                 await PcaAppContext.Instance.InitializeMastersIfNeedAsync(false);
                 IsBusy = false;
 
-                IsNavigating = true;
                 // 一覧画面を先に開く
                 var mainView = new A020MainListPage();
                 await Navigation.PushAsync(mainView);
