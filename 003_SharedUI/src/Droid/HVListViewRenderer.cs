@@ -44,7 +44,7 @@ namespace SharedUI.Droid {
 			_Observer?.Dispose();
 
 			var ele = e.NewElement;
-			_Observer = Observable
+			if (ele != null) _Observer = Observable
 				.FromEvent<System.EventHandler, System.EventArgs>(
 					h => (sender, e2) => h(e2),
 					h => ele.Invalidate += h,

@@ -72,6 +72,7 @@ namespace SharedUI.Droid
             base.OnElementChanged(e);
 
             var element = e.NewElement;
+            if (element == null) return;
 
             var nativeView = new PullDownRefreshLayout_Android(Context);
 

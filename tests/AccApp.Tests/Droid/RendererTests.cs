@@ -21,7 +21,7 @@ namespace AccApp.Tests.DroidTests
 
 		[Theory]
 		[MemberData(nameof(Exports))]
-		public void 新しい要素に登録したレンダラーが要素を持って作られる(Type elementType, Type rendererType)
+		public void 新しい要素に登録したレンダラーが要素を持って作られ外されると手放す(Type elementType, Type rendererType)
 		{
 			var element = (VisualElement)Activator.CreateInstance(elementType);
 			// カード (CardBehavior.IsCard) の部品なら題名と罫線の描画まで通る
@@ -40,6 +40,10 @@ namespace AccApp.Tests.DroidTests
 
 			Assert.IsType(rendererType, renderer);
 			Assert.Same(element, renderer.Element);
+
+			// 要素を外されても (新しい要素が null) 落ちずに手放す
+			renderer.SetElement(null);
+			Assert.Null(renderer.Element);
 		}
 	}
 }

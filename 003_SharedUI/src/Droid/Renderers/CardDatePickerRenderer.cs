@@ -14,7 +14,7 @@ namespace SharedUI.Droid.Renderers
             base.OnElementChanged(e);
             IsFontStyled = false;
             if (Control != null) Control.LongClickable = false;
-            if (!CardBehavior.GetIsCard(Element)) return;
+            if (!CardBehavior.GetIsCard(Element ?? e.OldElement)) return;
             if (e.OldElement != null)
             {
                 e.OldElement.BindingContextChanged -= newElement_BindingContextChanged;
