@@ -61,6 +61,24 @@ namespace SharedUI.Droid {
 			}
 		}
 
+		protected override void OnAttachedToWindow() {
+			base.OnAttachedToWindow();
+
+			// 外れたときに解放した購読を、同じ要素のまま戻ったら作り直す
+			var ele = this.Element;
+			if (_Observer == null && ele != null) {
+				_Observer = Observable
+					.FromEvent<System.EventHandler, System.EventArgs>(
+						h => (sender, e2) => h(e2),
+						h => ele.Invalidate += h,
+						h => ele.Invalidate -= h)
+					.Throttle(TimeSpan.FromMilliseconds(200))
+					.Subscribe(e2 => {
+						this.PostInvalidate();
+					});
+			}
+		}
+
 		protected override void OnDetachedFromWindow() {
 			base.OnDetachedFromWindow();
 

@@ -66,6 +66,18 @@ namespace SharedUI.Droid
 			label.DesignPaint.Draw(canvas, new Xamarin.Forms.Rectangle(0, 0, label.Width, label.Height));
 		}
 
+		protected override void OnAttachedToWindow()
+		{
+			base.OnAttachedToWindow();
+
+			// 外れたときに解除した購読を、同じ要素のまま戻ったら付け直す (二重にはしない)
+			if (Element is InputNumViewLabel label)
+			{
+				label.Invalidated -= Element_Invalidated;
+				label.Invalidated += Element_Invalidated;
+			}
+		}
+
 		protected override void OnDetachedFromWindow()
 		{
 			base.OnDetachedFromWindow();
